@@ -38,7 +38,7 @@ public class BuildingComponent : MonoBehaviour
     {
         ISpriteContainer spritecontainer = gameObject.GetComponent(typeof(ISpriteContainer)) as ISpriteContainer;
         // Any team other than blue, including neutral, gets the red badge.
-        string pastillename = "pastille-" + (this.Team == Team.Blue ? "blue" : "red") + ".png";
+        string pastillename = "pastille-" + (this.Team == Team.Allied ? "blue" : "red") + ".png";
         this.pastille = SpriteManager.Instance.CreateSprite<FSprite>(pastillename);
         this.pastille.anchorX = 0;
         this.pastille.anchorY = 0;
@@ -131,7 +131,7 @@ public class BuildingComponent : MonoBehaviour
             FAnimatedSpriteComponent anim = gameObject.GetComponent<FAnimatedSpriteComponent>();
             FAnimatedSpriteInstance aft = anim.Sprite as FAnimatedSpriteInstance;
             aft.ChangeElement(name);
-            string pastillename = "pastille-" + (this.Team == Team.Blue ? "blue" : "red") + ".png";
+            string pastillename = "pastille-" + (this.Team == Team.Allied ? "blue" : "red") + ".png";
             this.pastille.element = Futile.atlasManager.GetElementWithName(pastillename);
             this.pastille.HandleElementChanged();
             RefreshHealth();

@@ -228,7 +228,7 @@ public class BuyMenu : FContainer, FSingleTouchableInterface, FCapturedTouchable
 			Team team = Game.Instance.GetCurrentPlayer().team;
 
 			Dictionary<string, object> newunit = new Dictionary<string, object>() { 
-				{ "type", (int)(global::ActionType.CreateUnit) }, 
+				{ "type", (int)(global::ActionType.ActionSpawnUnit) }, 
 				{ "uid" , Game.Instance.UnitNumber++ }, 
 				{ "utp", (int)type }, 
 				{ "utm", (int)team }, 

@@ -120,6 +120,7 @@ public class CampaignPage : InGamePage, FSingleTouchableInterface, FCapturedTouc
     protected FSprite europemap;
     protected Vector2 mappos;
     protected eCampaign selectedcampaign = eCampaign.AlliedCampaign;
+    public static int FirstTutorial, AxisFirstTutorial;
 
     private Vector2 touchpos;
     private Vector2 scroll;

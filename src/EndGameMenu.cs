@@ -196,7 +196,7 @@ public class EndGameMenu : FContainer, FSingleTouchableInterface, FCapturedTouch
                         case Difficulty.DifficultyEasy:
                             nbstarvisible = 1;
                             break;
-                        case Difficulty.DifficultyMedium:
+                        case Difficulty.DifficultyNormal:
                         default:
                             nbstarvisible = 2;
                             break;

@@ -47,7 +47,7 @@ public class GameInfo
 		info.gameid = dic.GetFieldValue<string>("gid");
 		info.currentplayer = dic.GetFieldValue("cp", 0);
 		// Missing keys fall back to defaults: no losing team, game type 0.
-		info.losingteam = (Team)dic.GetFieldValue("lt", (int)Team.None);
+		info.losingteam = (Team)dic.GetFieldValue("lt", (int)Team.NumTeams);
 		info.gametype = (GameType)dic.GetFieldValue("gt", 0);
 		info.mapname = dic.GetFieldValue<string>("map");
 		// Turns are read before "ct" because a missing current turn defaults to the turn count,
@@ -59,7 +59,7 @@ public class GameInfo
 		info.version = dic.GetFieldValue<string>("v");
 		info.custommap = dic.GetFieldValue<bool>("cmap", false);
 		// Records without a difficulty load as Hard.
-		info.difficulty = (Difficulty)dic.GetFieldValue("dif", (int)Difficulty.Hard);
+		info.difficulty = (Difficulty)dic.GetFieldValue("dif", (int)Difficulty.DifficultyHard);
 
 		return info;
 	}

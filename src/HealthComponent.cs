@@ -35,7 +35,7 @@ public class HealthComponent : MonoBehaviorWithUnitData
         ISpriteContainer spritecontainer = gameObject.GetComponent(typeof(ISpriteContainer)) as ISpriteContainer;
         UnitDataComponent unitdata = gameObject.GetComponent<UnitDataComponent>();
 
-        string pastillename = "pastille-" + (unitdata.Team == Team.Blue ? "blue" : "red") + ".png";
+        string pastillename = "pastille-" + (unitdata.Team == Team.Allied ? "blue" : "red") + ".png";
         
         this.pastille = SpriteManager.Instance.CreateSprite<FSprite>(pastillename);
         this.pastille.anchorX = 0;

@@ -361,9 +361,9 @@ public class Main : MonoBehaviour, FMultiTouchableInterface {
 					
 					Console.Instance.AddCommand("End mission", () => { 
 						
-						if (Game.Instance.Gameinfos.gametype == GameType.SinglePlayer || Game.Instance.Gameinfos.gametype == GameType.Tutorial)
+						if (Game.Instance.Gameinfos.gametype == GameType.Campaign || Game.Instance.Gameinfos.gametype == GameType.Tutorial)
 						{
-							if (campaignpage.SelectedCampaign == Campaign.Allied)
+							if (campaignpage.SelectedCampaign == CampaignPage.eCampaign.AlliedCampaign)
 								Game.Instance.EndGame(Team.Axis, false);
 							else
 								Game.Instance.EndGame(Team.Allied, false);
@@ -435,14 +435,14 @@ public class Main : MonoBehaviour, FMultiTouchableInterface {
 			{
 				CampaignPage.FirstTutorial = 0;
 				GoToPage(unitfightpage, PageTransitionType.Immediate);
-				unitfightpage.LaunchTutorial();
+				campaignpage.LaunchTutorial();
 				return;	
 			}
 			else if (CampaignPage.AxisFirstTutorial == 2)
 			{
 				CampaignPage.AxisFirstTutorial = 0;
 				GoToPage(unitfightpage, PageTransitionType.Immediate);
-				unitfightpage.LaunchTutorial();
+				campaignpage.LaunchTutorial();
 				return;
 			}
 		}
@@ -662,7 +662,7 @@ public class Main : MonoBehaviour, FMultiTouchableInterface {
 	//-------------------------------------------------------------
 	public void UnlockPremiumContentCallback(IAP.eTransactionResult tr)
 	{
-		if (tr == IAP.eTransactionResult.Success)
+		if (tr == IAP.eTransactionResult.Succeeded)
 		{
 			ConsoleLog.Log("Unlock premium content");
 			
@@ -697,7 +697,7 @@ public class Main : MonoBehaviour, FMultiTouchableInterface {
 	//-------------------------------------------------------------
 	public void UnlockAxisCampaignCallback(IAP.eTransactionResult tr)
 	{
-		if (tr == IAP.eTransactionResult.Success)
+		if (tr == IAP.eTransactionResult.Succeeded)
 		{
 			ConsoleLog.Log("Unlock Axis Campaign succeeded");
 			

@@ -182,6 +182,10 @@ public class MapEditorMenu:MonoBehaviour,FSingleTouchableInterface,FCapturedTouc
 		Hide();
 		
 	}
+
+	public void Continue(){
+		Continue(null);
+	}
 	
 	public void Hide(){
 		

@@ -137,7 +137,7 @@ public class MapEditorPage : InGamePage, FSingleTouchableInterface, FMultiToucha
             {
                 var bd = bldgdata as Dictionary<string, object>;
                 BuildingType bt = (BuildingType)bd.GetFieldValue("bt", (int)BuildingType.City);
-                Team t = (Team)bd.GetFieldValue("t", (int)Team.Blue);
+                Team t = (Team)bd.GetFieldValue("t", (int)Team.Allied);
                 int id = bd.GetFieldValue<int>("bid", 0);
                 // A building id packs its tile into one number as x + y * width. For example, with
                 // a width of 20, id 45 is tile (5, 2).
@@ -161,8 +161,8 @@ public class MapEditorPage : InGamePage, FSingleTouchableInterface, FMultiToucha
             foreach (var unitdata in units)
             {
                 var ud = unitdata as Dictionary<string, object>;
-                UnitType uType = (UnitType)ud.GetFieldValue("ut", (int)UnitType.Infantry);
-                Team uTeam = (Team)ud.GetFieldValue("t", (int)Team.Blue);
+                UnitType uType = (UnitType)ud.GetFieldValue("ut", (int)UnitType.Soldier);
+                Team uTeam = (Team)ud.GetFieldValue("t", (int)Team.Allied);
                 AIUnitBehavior ubehavior = (AIUnitBehavior)ud.GetFieldValue("b", (int)AIUnitBehavior.BehaviorAggressive);
                 int mapx = ud.GetFieldValue<int>("x", 0);
                 int mapy = ud.GetFieldValue<int>("y", 0);

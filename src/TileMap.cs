@@ -492,7 +492,7 @@ public class TileMap : FContainer
 				currenttsector.SectorId = sectorid;
 				currenttsector.SectorId2 = sectorid2;
 
-				if (currenttsector.Sectortype != SectorType.Unknown)
+				if (currenttsector.Sectortype != SectorType.NumSectorTypes)
 				{
 					// NumSectorIDs marks "no tile" for either layer, so no sprite is added for it.
 					if (currenttsector.SectorId != SectorID.NumSectorIDs)
@@ -564,7 +564,7 @@ public class TileMap : FContainer
 		s.AddChild(tile);
 		// Grass ids are not redrawn over the base tile, but any other primary id is re-added
 		// before the new second-layer tile so the order stays base, primary, overlay.
-		if ((s.SectorId != SectorID.Grass) && (s.SectorId != SectorID.Grass2) && (s.SectorId != SectorID.Grass3) && (s.SectorId != SectorID.Grass4) && (s.SectorId != SectorID.NumSectorIDs))
+		if ((s.SectorId != SectorID.Grass1) && (s.SectorId != SectorID.Grass2) && (s.SectorId != SectorID.Grass3) && (s.SectorId != SectorID.Grass4) && (s.SectorId != SectorID.NumSectorIDs))
 		{
 			int index1 = (int)s.SectorId;
 			tile = new Tile(sectortextures[index1].tilesetElementName, _tileSize, sectortextures[index1].tileid);
@@ -721,7 +721,7 @@ public class TileMap : FContainer
 					}
 					// Ids from Desert through WastelandRoad go to the second layer; all others,
 					// including NumSectorIDs when untagged, replace the primary id.
-					if ((id >= SectorID.Desert && id <= SectorID.WastelandRoad))
+					if ((id >= SectorID.Mountain && id <= SectorID.BridgeH))
 					{
 						s.SectorId2 = id;
 					}

@@ -393,7 +393,7 @@ public class UnitCombatComponent : MonoBehaviorWithUnitData {
         var attackaction = new Dictionary<string, object>();
 
         attackaction["uid"] = UnitData.unitID;
-        attackaction["type"] = PlayerActionType.UnitAttack;
+        attackaction["type"] = (int)ActionType.ActionAttackUnit;
         attackaction["aid"] = unitdata.unitID;
         attackaction["did"] = enemydata.unitID;
         attackaction["dist"] = (int)distance;

@@ -38,7 +38,7 @@ public class UnitDataComponent : MonoBehaviour {
     }
 
     public bool IsInfantry {
-        get {return UnitType == UnitType.Infantry || UnitType == UnitType.HeavySoldier;}
+        get {return UnitType == UnitType.Soldier || UnitType == UnitType.HeavySoldier;}
     }
 
     public bool IsGroundUnit {

@@ -475,7 +475,7 @@ public class UnitMoveComponent : MonoBehaviorWithUnitData
 						{
 							var captureaction = new Dictionary<string, object>();
 							captureaction["bid"] = buildingcomponent.bID;
-							captureaction["type"] = (int)Action.Capture;
+							captureaction["type"] = (int)ActionType.ActionCapture;
 							captureaction["uid"] = UnitData.unitID;
 							// Health is rounded up to tenths, so 91 to 100 gives 10 and 1 gives 1.
 							captureaction["d"] = (unithealth.health + 9) / 10;
@@ -558,7 +558,7 @@ public class UnitMoveComponent : MonoBehaviorWithUnitData
 		// ExecuteAction with the same fields.
 		var action = new Dictionary<string, object>();
 		action["uid"] = UnitData.unitID;
-		action["type"] = (int)Action.Move;
+		action["type"] = (int)ActionType.ActionMoveUnit;
 		action["fromx"] = currentsector.MapX;
 		action["fromy"] = currentsector.MapY;
 		action["tox"] = _targetsector.MapX;

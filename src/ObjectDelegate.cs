@@ -1,0 +1,2 @@
+// Callback that receives one object (selected object, damaged or captured building, created unit).
+public delegate void ObjectDelegate(object o);

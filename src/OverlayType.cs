@@ -1,0 +1,6 @@
+// Marker drawn over a sector a unit can attack or capture.
+public enum OverlayType
+{
+	Attack,
+	Capture,
+}

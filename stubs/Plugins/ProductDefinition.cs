@@ -1,0 +1,7 @@
+// Stands in for the Unibill billing plugin's ProductDefinition (the game passes only a null list of them).
+namespace Unibill
+{
+	public class ProductDefinition
+	{
+	}
+}

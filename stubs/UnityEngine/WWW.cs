@@ -1,0 +1,64 @@
+// Stand-in for UnityEngine.WWW: a real HTTP request (GET, or POST with a body) with a 5 s time-out; error is set when it fails or the status isn't 2xx.
+using System;
+using System.Collections.Generic;
+using System.Net.Http;
+using System.Text;
+using System.Threading.Tasks;
+
+namespace UnityEngine
+{
+	public class WWW
+	{
+		static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(5) };
+
+		readonly Task request;
+		byte[] body = new byte[0];
+		string failure;
+
+		public WWW(string url) : this(url, null, null) { }
+
+		public WWW(string url, byte[] postData) : this(url, postData, null) { }
+
+		public WWW(string url, byte[] postData, Dictionary<string, string> headers)
+		{
+			this.url = url;
+			request = Task.Run(() => Send(postData, headers));
+		}
+
+		async Task Send(byte[] postData, Dictionary<string, string> headers)
+		{
+			try
+			{
+				HttpRequestMessage message = new HttpRequestMessage(postData == null ? HttpMethod.Get : HttpMethod.Post, url);
+				if (postData != null) message.Content = new ByteArrayContent(postData);
+				if (headers != null)
+					foreach (KeyValuePair<string, string> h in headers)
+						if (!message.Headers.TryAddWithoutValidation(h.Key, h.Value) && message.Content != null)
+							message.Content.Headers.TryAddWithoutValidation(h.Key, h.Value);
+				using (HttpResponseMessage response = await client.SendAsync(message))
+				{
+					body = await response.Content.ReadAsByteArrayAsync();
+					if (!response.IsSuccessStatusCode) failure = (int)response.StatusCode + " " + response.ReasonPhrase;
+				}
+			}
+			catch (Exception e)
+			{
+				failure = e is TaskCanceledException ? "Request timeout" : e.Message;
+			}
+		}
+
+		public string url { get; private set; }
+		public bool isDone { get { return request.IsCompleted; } }
+		public string error { get { return isDone ? failure : null; } }
+		public byte[] bytes { get { return isDone ? body : new byte[0]; } }
+		public string text { get { return Encoding.UTF8.GetString(bytes); } }
+		public Texture2D texture { get { return new Texture2D(); } }
+
+		// A coroutine that yields this WWW waits here until the reply (or the time-out) is in.
+		internal bool WaitUntilDone()
+		{
+			request.Wait();
+			return true;
+		}
+	}
+}
