@@ -52,7 +52,7 @@ public class AIContextMenu : FContainer, FSingleTouchableInterface, FCapturedTou
     public bool HandleSingleTouchBegan(FTouch touch)
     {
         // Takes only touches inside its background; touches outside reach the targets below.
-        if(background.textureRect.Contains(touch.position))
+        if(background.textureRect.Contains(background.GetLocalTouchPosition(touch)))
             return true;
         return false;
     }

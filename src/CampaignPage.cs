@@ -164,6 +164,7 @@ public class CampaignPage : InGamePage, FSingleTouchableInterface, FCapturedTouc
         // of 384 gives 463.5, so a map 800 tall sits at 400.
         mappos = new Vector2(Futile.screen.halfWidth, Mathf.Min(europemap.GetHeight() / 2f, Futile.screen.halfHeight - yoffset));
         mapcontainer.SetPosition(mappos);
+        scroll = mappos;
         mapcontainer.AddChild(europemap);
         AddChild(mapcontainer);
 
@@ -251,7 +252,7 @@ public class CampaignPage : InGamePage, FSingleTouchableInterface, FCapturedTouc
     /// </summary>
     void OnBack()
     {
-        if (classifiedfile.isVisible)
+        if (classifiedfile.container != null)
         {
             classifiedfile.Close();
         }
@@ -496,8 +497,8 @@ public class CampaignPage : InGamePage, FSingleTouchableInterface, FCapturedTouc
     }
 
     /// <summary>
-    /// Records the result of currentmission and persists the profile. stars is stored as a string,
-    /// while reads use GetFieldValue&lt;int&gt; with a default of 0.
+    /// Records the result of currentmission and persists the profile. stars is stored as an int,
+    /// as the reads (GetFieldValue&lt;int&gt; with a default of 0) expect.
     /// </summary>
     public void CompleteCurrentMission(bool completed, int stars)
     {
@@ -545,7 +546,7 @@ public class CampaignPage : InGamePage, FSingleTouchableInterface, FCapturedTouc
             // The bare mission name set to true is the completed flag that the unlock walk in
             // HandleAddedToStage checks.
             d[dkey] = true;
-            d[skey] = stars.ToString();
+            d[skey] = stars;
             d.Remove(savekey);
         }
         else

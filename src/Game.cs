@@ -157,7 +157,12 @@ public class Game
 			}
 			FWPlayer player;
 			if (id == "PlayerAI")
+			{
 				player = new PlayerAI();
+				// The tutorial plays the Axis side itself (TutorialPopup steps 17-18).
+				if (gi.gametype == GameType.Tutorial)
+					player.Release();
+			}
 			else if (IsOnline(gi.gametype) && i != me)
 				player = new RemotePlayer();
 			else

@@ -89,7 +89,6 @@ public class GamePage : InGamePage, FSingleTouchableInterface, FCapturedTouchabl
 		AddChild(ingamemenu.Container);
 
 		PlacePanels();
-		isVisible = false;
 	}
 
 	//-------------------------------------------------------------
@@ -448,7 +447,6 @@ public class GamePage : InGamePage, FSingleTouchableInterface, FCapturedTouchabl
 	public override void HandleAddedToStage()
 	{
 		base.HandleAddedToStage();
-		isVisible = true;
 		Futile.touchManager.AddSingleTouchTarget(this);
 		EventManager.Instance.OnBack += OnBack;
 		EventManager.Instance.Update += UpdateHud;
@@ -466,7 +464,6 @@ public class GamePage : InGamePage, FSingleTouchableInterface, FCapturedTouchabl
 		EventManager.Instance.OnSelectObject -= OnSelectObject;
 		EventManager.Instance.OnUnSelectObject -= OnUnSelectObject;
 		EventManager.Instance.OnTouchGround -= OnTouchGround;
-		isVisible = false;
 		base.HandleRemovedFromStage();
 	}
 }

@@ -627,9 +627,9 @@ public class Main : MonoBehaviour, FMultiTouchableInterface {
        		default: {
            		newPage = page;
 				newPage.x = 0.0f;
+            	previousPage = currentPage;
             	pagecontainer.AddChild(newPage);
             	pagecontainer.RemoveChild(currentPage);
-            	previousPage = currentPage;
             	currentPage = newPage;
           		break;
 			}
@@ -937,15 +937,15 @@ public class Main : MonoBehaviour, FMultiTouchableInterface {
 			}
 		}
 		
-		if (Input.GetKeyDown(KeyCode.R) && gamepage.isVisible)
+		if (Input.GetKeyDown(KeyCode.R) && gamepage.stage != null)
 		{
 			gamepage.ZoomIn();
 		}
-		if (Input.GetKeyDown(KeyCode.F) && gamepage.isVisible)
+		if (Input.GetKeyDown(KeyCode.F) && gamepage.stage != null)
 		{
 			gamepage.ZoomOut(false);
 		}
-		if (Input.GetKeyDown(KeyCode.G) && gamepage.isVisible)
+		if (Input.GetKeyDown(KeyCode.G) && gamepage.stage != null)
 		{
 			if (TileMap.Instance.SelectedSector != null)
 				gamepage.ScrollTo(TileMap.Instance.SelectedSector.MapX, TileMap.Instance.SelectedSector.MapY, true);

@@ -174,6 +174,7 @@ public class MapEditorMenu:MonoBehaviour,FSingleTouchableInterface,FCapturedTouc
 		Futile.touchManager.AddSingleTouchTarget (this);
 
 		// Back acts like Continue while the menu is shown; Hide removes this handler again.
+		EventManager.Instance.OnBack -= Continue;
 		EventManager.Instance.OnBack += Continue;
 	}
 	
@@ -205,6 +206,7 @@ public class MapEditorMenu:MonoBehaviour,FSingleTouchableInterface,FCapturedTouc
     /// </summary>
     protected void dohide()
     {
+        EventManager.Instance.OnBack -= Continue;
         Main.Instance.TimeScale = 1f;
         Main.Instance.Paused = false;
 
@@ -247,6 +249,8 @@ public class MapEditorMenu:MonoBehaviour,FSingleTouchableInterface,FCapturedTouc
         // Read before the map is unloaded and kept for the difficulty menu opened later.
         string mapname = Main.Instance.Mapeditorpage.MapName;
 		Main.Instance.Mapeditorpage.UnloadMap();
+        // The page stays on stage until the game starts: Back must not reopen this menu over the unloaded map.
+        EventManager.Instance.OnBack -= Show;
 
         dohide();
 		

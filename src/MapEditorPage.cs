@@ -196,7 +196,7 @@ public class MapEditorPage : InGamePage, FSingleTouchableInterface, FMultiToucha
     {
         if (currentmap != null)
         {
-            RemoveChild(currentmap);
+            mapcontainer.RemoveChild(currentmap);
             currentmap.Release();
             currentmap = null;
         }

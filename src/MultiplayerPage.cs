@@ -485,7 +485,7 @@ public class MultiplayerPage : MenuPage
 								gt.timestamp = (int)(DateTime.UtcNow - Main.Instance.epochStart).TotalSeconds;
 								if (friendid != string.Empty)
 								{
-									FacebookManager.Instance.SendAppRequest("Hey it's your turn!",pid,string.Empty);
+									FacebookManager.Instance.SendAppRequest("Hey it's your turn!",friendid,string.Empty);
 								}
 								RefreshGame(gameitem);
 							};

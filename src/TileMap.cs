@@ -546,6 +546,7 @@ public class TileMap : FContainer
 			s.AddChild(tile);
 		}
 		s.SectorId = sid;
+		s.SectorId2 = SectorID.NumSectorIDs;
 		s.Sectortype = t;
 		return true;
 	}

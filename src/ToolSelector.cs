@@ -131,7 +131,7 @@ public class ToolSelector : FContainer, FSingleTouchableInterface, FCapturedTouc
     /// </summary>
     public bool HandleSingleTouchBegan(FTouch touch)
     {
-        if (background.textureRect.Contains(touch.position))
+        if (background.textureRect.Contains(background.GetLocalTouchPosition(touch)))
             return true;
         return false;
     }

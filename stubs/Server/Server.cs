@@ -1,0 +1,147 @@
+// Stands in for the game's server: answers the actions the game posts (login, findgamerequest, getgames, getmessages, erasemessages, deletegame, getmaps, updategame, verify) from what it keeps in memory.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Text;
+using System.Text.Json.Nodes;
+
+public static class Server
+{
+	static Dictionary<string, string> passwords = new Dictionary<string, string>();
+	// gameid -> the GameInfo JSON string and its last update time
+	static Dictionary<string, (string game, DateTime time)> games = new Dictionary<string, (string, DateTime)>();
+	// gameid -> the user who took its open seat through findgamerequest
+	static Dictionary<string, string> joined = new Dictionary<string, string>();
+	// "GameID" messages: key, user id, game id
+	static List<(int key, string user, string gameid)> messages = new List<(int, string, string)>();
+	static int nextkey = 1;
+
+	public static void Main()
+	{
+		string url = Environment.GetEnvironmentVariable("GAME_SERVER_URL");
+		HttpListener listener = new HttpListener();
+		listener.Prefixes.Add(string.IsNullOrEmpty(url) ? "http://127.0.0.1:8080/" : url);
+		listener.Start();
+		Console.WriteLine("Server listening on " + listener.Prefixes.First());
+		while (true)
+		{
+			HttpListenerContext context = listener.GetContext();
+			string action = context.Request.Url.Segments.Last();
+			string body = new StreamReader(context.Request.InputStream).ReadToEnd();
+			JsonObject reply;
+			try
+			{
+				reply = Answer(action, JsonNode.Parse(body) as JsonObject);
+			}
+			catch (Exception e)
+			{
+				Console.WriteLine(action + ": " + e.Message);
+				reply = null;
+			}
+			Console.WriteLine(action + " " + body + " -> " + (reply == null ? "404" : reply.ToJsonString()));
+			context.Response.StatusCode = reply == null ? 404 : 200;
+			byte[] bytes = Encoding.UTF8.GetBytes(reply == null ? "unknown action" : reply.ToJsonString());
+			context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+			context.Response.Close();
+		}
+	}
+
+	static string Str(JsonObject p, string key)
+	{
+		return p[key] == null ? string.Empty : p[key].ToString();
+	}
+
+	static string Date(DateTime t)
+	{
+		return t.ToString("yyyy-MM-ddTHH:mm:ssZ");
+	}
+
+	static void AddGameMessage(string user, string gameid)
+	{
+		if (user != string.Empty && !messages.Any(m => m.user == user && m.gameid == gameid))
+			messages.Add((nextkey++, user, gameid));
+	}
+
+	static JsonObject Answer(string action, JsonObject p)
+	{
+		switch (action)
+		{
+			case "login":
+			{
+				string user = Str(p, "user"), pw = Str(p, "pw");
+				if (!passwords.ContainsKey(user))
+					passwords[user] = pw;
+				if (passwords[user] != pw)
+					return new JsonObject { ["error"] = "wrong password" };
+				return new JsonObject { ["pw"] = pw };
+			}
+			case "findgamerequest":
+			{
+				string user = Str(p, "player1");
+				foreach (var kv in games)
+				{
+					var players = JsonNode.Parse(kv.Value.game)["players"].AsArray();
+					bool open = players.Any(o => o["id"].ToString() == "Unknown");
+					bool mine = players.Any(o => o["userid"] != null && o["userid"].ToString() == user);
+					if (open && !mine && !joined.ContainsKey(kv.Key))
+					{
+						joined[kv.Key] = user;
+						AddGameMessage(user, kv.Key);
+						return new JsonObject { ["gameid"] = kv.Key, ["game"] = kv.Value.game };
+					}
+				}
+				return new JsonObject();
+			}
+			case "updategame":
+			{
+				string gameid = Str(p, "gameid"), game = Str(p, "game");
+				games[gameid] = (game, DateTime.UtcNow);
+				foreach (var o in JsonNode.Parse(game)["players"].AsArray())
+					if (o["userid"] != null)
+						AddGameMessage(o["userid"].ToString(), gameid);
+				AddGameMessage(Str(p, "to"), gameid);
+				return new JsonObject();
+			}
+			case "getmessages":
+			{
+				string user = Str(p, "uid");
+				var list = new JsonArray();
+				foreach (var m in messages.Where(m => m.user == user))
+					list.Add(new JsonObject { ["type"] = "GameID", ["value"] = new JsonObject { ["gameid"] = m.gameid }.ToJsonString(), ["k"] = m.key });
+				return new JsonObject { ["messages"] = list };
+			}
+			case "erasemessages":
+			{
+				var keys = p["values"].AsArray().Select(k => k.GetValue<int>()).ToList();
+				messages.RemoveAll(m => keys.Contains(m.key));
+				return new JsonObject();
+			}
+			case "getgames":
+			{
+				var list = new JsonArray();
+				foreach (var k in p["keys"].AsArray())
+				{
+					string gameid = k.ToString();
+					list.Add(games.ContainsKey(gameid) ? new JsonObject { ["value"] = games[gameid].game, ["lastupdatetime"] = Date(games[gameid].time) } : null);
+				}
+				return new JsonObject { ["games"] = list, ["datetime"] = Date(DateTime.UtcNow) };
+			}
+			case "deletegame":
+			{
+				foreach (var k in p["keys"].AsArray())
+				{
+					games.Remove(k.ToString());
+					messages.RemoveAll(m => m.gameid == k.ToString());
+				}
+				return new JsonObject();
+			}
+			case "getmaps":
+				return new JsonObject { ["maps"] = new JsonObject() };
+			case "verify":
+				return new JsonObject { ["error"] = "receipt refused" };
+		}
+		return null;
+	}
+}
