@@ -647,7 +647,7 @@ public class Game
 	{
 		bool defeat = true;
 		foreach (FWPlayer player in players)
-			if (player.team != gameinfos.losingteam && player.IsLocalPlayer)
+			if (player.team != gameinfos.losingteam && IsLocalPlayer(player.team))
 				defeat = false;
 		Main.Instance.Gamepage.ShowEndGame(gameinfos, defeat);
 	}

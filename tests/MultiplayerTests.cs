@@ -121,7 +121,7 @@ public class MultiplayerTests : IDisposable
 			Assert.True(bob.Logged("Game found!"));
 			Assert.True(bob.Shows("bob") && bob.Shows("End Turn"));
 			bob.Tap("factory-axis.png");
-			bob.Tap("Light Tank");
+			bob.Tap("lighttank-axis.png");
 			bob.Tap("BUY", 10);
 			bob.Tap("End Turn", 10);
 			Assert.True(bob.Shows("alice's turn"));
@@ -148,6 +148,8 @@ public class MultiplayerTests : IDisposable
 			p.Tap("Menu", 20);
 			p.Tap("Surrender");
 			p.Tap("Ok", 90);
+			// in pass and play the side whose turn it is surrendered
+			Assert.True(p.Shows("Defeat..."));
 			p.Tap("Ok", 15);
 			// the close cross is anchored at its top right corner
 			Match cross = Regex.Match(p.Screen().Last(l => l.Contains("\"btnclose.png\"")), @"x=(\S+) y=(\S+)");

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
+using System.Threading.Tasks;
 using Xunit;
 
 // Plain slips mended in place (issue 10), each seen through the player.
@@ -66,7 +67,7 @@ public class SlipTests
 	//-------------------------------------------------------------
 	// alice waits three days for bob, a friend whose Facebook id is known: Poke sends to that id, not to bob's player id.
 	[Fact]
-	public void PokeSendsTheRequestToTheFriendsFacebookId()
+	public async Task PokeSendsTheRequestToTheFriendsFacebookId()
 	{
 		TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
 		probe.Start();
@@ -84,7 +85,7 @@ public class SlipTests
 				string game = "{\"gid\":\"g1\",\"cp\":1,\"lt\":3,\"gt\":4,\"map\":\"smallmap\",\"turns\":[{\"tid\":0,\"actions\":[],\"ts\":" + ts + "}],\"state\":{},"
 					+ "\"players\":[{\"id\":\"alice\",\"userid\":\"alice\",\"team\":0},{\"id\":\"bob\",\"userid\":\"bob\",\"team\":1}],\"v\":\"1.0.0\"}";
 				string body = System.Text.Json.JsonSerializer.Serialize(new { gameid = "g1", game = game, to = "bob" });
-				http.PostAsync(url + "updategame", new StringContent(body)).Result.EnsureSuccessStatusCode();
+				(await http.PostAsync(url + "updategame", new StringContent(body))).EnsureSuccessStatusCode();
 
 				string dir = Directory.CreateTempSubdirectory("game").FullName;
 				File.WriteAllText(Path.Combine(dir, "profile"), "{\"user\":\"alice\",\"userid\":\"alice\",\"pw\":\"x\"}");
