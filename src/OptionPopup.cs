@@ -2,34 +2,24 @@
 using System;
 using UnityEngine;
 
-public class OptionPopup : MonoBehaviour, FSingleTouchableInterface, FCapturedTouchableInterface
+public class OptionPopup : MonoBehaviour
 {
 	public Action OnOk;
 
-	protected FContainer container = new FContainer();
-	protected FSprite overlay;
+	protected ModalPopup popup;
 	protected StdButton btnfight;
 
 	//-------------------------------------------------------------
 	void Awake()
 	{
-		overlay = new FSprite("bgblack.png");
-		overlay.anchorX = 0;
-		overlay.anchorY = 0;
-		overlay.width = Futile.screen.width;
-		overlay.height = Futile.screen.height;
-		overlay.alpha = 0.5f;
-		container.AddChild(overlay);
-
+		popup = new ModalPopup();
+		popup.AddBackground(600, 400);
 		float cx = Futile.screen.halfWidth;
 		float cy = Futile.screen.halfHeight;
-		FSliceSprite background = new FSliceSprite("slice1.png", 600 * Main.Instance.SpriteScale, 400 * Main.Instance.SpriteScale, 50, 50, 50, 50);
-		background.SetPosition(cx, cy);
-		container.AddChild(background);
 
 		FDFontLabel title = new FDFontLabel(Main.Instance.MainFont, Language.Get("Settings"), 36 * Main.Instance.FontScale);
 		title.SetPosition(cx, cy + 130 * Main.Instance.SpriteScale);
-		container.AddChild(title);
+		popup.container.AddChild(title);
 
 		btnfight = new StdButton(string.Empty);
 		btnfight.SetPosition(cx, cy + 20 * Main.Instance.SpriteScale);
@@ -40,7 +30,7 @@ public class OptionPopup : MonoBehaviour, FSingleTouchableInterface, FCapturedTo
 			PlayerPrefs.Save();
 			UpdateCaption();
 		};
-		container.AddChild(btnfight);
+		popup.container.AddChild(btnfight);
 
 		StdButton btnok = new StdButton(Language.Get("Ok"));
 		btnok.SetPosition(cx, cy - 120 * Main.Instance.SpriteScale);
@@ -49,7 +39,7 @@ public class OptionPopup : MonoBehaviour, FSingleTouchableInterface, FCapturedTo
 			if (OnOk != null)
 				OnOk();
 		};
-		container.AddChild(btnok);
+		popup.container.AddChild(btnok);
 	}
 
 	//-------------------------------------------------------------
@@ -62,15 +52,13 @@ public class OptionPopup : MonoBehaviour, FSingleTouchableInterface, FCapturedTo
 	public void Show()
 	{
 		UpdateCaption();
-		Futile.stage.AddChild(container);
-		Futile.touchManager.AddSingleTouchTarget(this);
+		popup.Show();
 	}
 
 	//-------------------------------------------------------------
 	public void Close()
 	{
-		container.RemoveFromContainer();
-		Futile.touchManager.RemoveSingleTouchTarget(this);
+		popup.Close();
 	}
 
 	//-------------------------------------------------------------
@@ -78,17 +66,4 @@ public class OptionPopup : MonoBehaviour, FSingleTouchableInterface, FCapturedTo
 	{
 		Close();
 	}
-
-	//-------------------------------------------------------------
-	public bool HandleSingleTouchBegan(FTouch touch)
-	{
-		return true;
-	}
-
-	public void HandleSingleTouchMoved(FTouch touch) { }
-	public void HandleSingleTouchEnded(FTouch touch) { }
-	public void HandleSingleTouchCanceled(FTouch touch) { }
-
-	//-------------------------------------------------------------
-	public int touchPriority { get { return overlay.depth; } }
 }

@@ -3,10 +3,9 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 
-public class StdMessageBox : MonoBehaviour, FSingleTouchableInterface, FCapturedTouchableInterface
+public class StdMessageBox : MonoBehaviour
 {
-	protected FContainer container = new FContainer();
-	protected FSprite overlay;
+	protected ModalPopup popup;
 	protected FSliceSprite background;
 	protected float fontsize;
 	protected float boxwidth;
@@ -17,13 +16,7 @@ public class StdMessageBox : MonoBehaviour, FSingleTouchableInterface, FCaptured
 	//-------------------------------------------------------------
 	void Awake()
 	{
-		overlay = new FSprite("bgblack.png");
-		overlay.anchorX = 0;
-		overlay.anchorY = 0;
-		overlay.width = Futile.screen.width;
-		overlay.height = Futile.screen.height;
-		overlay.alpha = 0.5f;
-		container.AddChild(overlay);
+		popup = new ModalPopup();
 
 		fontsize = 28 * Main.Instance.FontScale;
 		labels["txt"] = new FDFontLabel(Main.Instance.AlternateFont, string.Empty, fontsize);
@@ -53,34 +46,31 @@ public class StdMessageBox : MonoBehaviour, FSingleTouchableInterface, FCaptured
 		float cx = Futile.screen.halfWidth;
 		float cy = Futile.screen.halfHeight;
 
-		background = new FSliceSprite("slice1.png", boxwidth, boxheight, 50, 50, 50, 50);
-		background.SetPosition(cx, cy);
-		container.AddChild(background);
+		background = popup.AddBackground(width, height);
 
 		FDFontLabel txt = labels["txt"];
 		txt.text = string.Empty;
 		txt.SetPosition(cx, cy + boxheight * 0.15f);
-		container.AddChild(txt);
+		popup.container.AddChild(txt);
 
 		StdButton ok = buttons["btnok"];
 		StdButton cancel = buttons["btncancel"];
 		float by = cy - boxheight / 2 + ok.GetHeight() * 0.75f;
 		SetActionOnButton("btnok", Language.Get("Ok"), Close);
-		container.AddChild(ok);
+		popup.container.AddChild(ok);
 		if (layout == "stdmessagebox")
 		{
 			SetActionOnButton("btncancel", Language.Get("Cancel"), Close);
 			ok.SetPosition(cx - boxwidth / 4, by);
 			cancel.SetPosition(cx + boxwidth / 4, by);
-			container.AddChild(cancel);
+			popup.container.AddChild(cancel);
 		}
 		else
 		{
 			ok.SetPosition(cx, by);
 		}
 
-		Futile.stage.AddChild(container);
-		Futile.touchManager.AddSingleTouchTarget(this);
+		popup.Show();
 	}
 
 	//-------------------------------------------------------------
@@ -104,13 +94,12 @@ public class StdMessageBox : MonoBehaviour, FSingleTouchableInterface, FCaptured
 	//-------------------------------------------------------------
 	public void Close()
 	{
-		container.RemoveFromContainer();
+		popup.Close();
 		if (background != null)
-			container.RemoveChild(background);
-		container.RemoveChild(labels["txt"]);
-		container.RemoveChild(buttons["btnok"]);
-		container.RemoveChild(buttons["btncancel"]);
-		Futile.touchManager.RemoveSingleTouchTarget(this);
+			popup.container.RemoveChild(background);
+		popup.container.RemoveChild(labels["txt"]);
+		popup.container.RemoveChild(buttons["btnok"]);
+		popup.container.RemoveChild(buttons["btncancel"]);
 	}
 
 	//-------------------------------------------------------------
@@ -140,17 +129,4 @@ public class StdMessageBox : MonoBehaviour, FSingleTouchableInterface, FCaptured
 		}
 		return result + line;
 	}
-
-	//-------------------------------------------------------------
-	public bool HandleSingleTouchBegan(FTouch touch)
-	{
-		return true;
-	}
-
-	public void HandleSingleTouchMoved(FTouch touch) { }
-	public void HandleSingleTouchEnded(FTouch touch) { }
-	public void HandleSingleTouchCanceled(FTouch touch) { }
-
-	//-------------------------------------------------------------
-	public int touchPriority { get { return overlay.depth; } }
 }
