@@ -179,4 +179,26 @@ public class CampaignTests
 			Assert.True(p.Shows("Multiplayer"));
 		}
 	}
+
+	//-------------------------------------------------------------
+	// With the developer switch Data.axiscampaign set, the Axis button shows behind its purchase, which billing refuses.
+	[Fact]
+	public void TheAxisCampaignStaysLockedWhenItsPurchaseFails()
+	{
+		string offer = "New: the Axis campaign! Command the other\\nside in 15 new missions. Unlock it now?";
+		using (GamePlayer p = new GamePlayer(Profile(), ("DOTNET_STARTUP_HOOKS", typeof(StartupHook).Assembly.Location), ("DEV_SWITCH", "axiscampaign")))
+		{
+			p.Tap("Campaign");
+			Assert.True(p.Shows("lockicon.png"));
+			p.Tap("Axis");
+			Assert.True(p.Shows(offer));
+			p.Tap("Unlock", 10);
+			Assert.True(p.Shows("Purchase Failed, Try again?"));
+			p.Tap("Cancel");
+			p.Tap("Axis");
+			Assert.True(p.Shows(offer));
+			Assert.False(p.Shows("Allied"));
+			Assert.DoesNotContain("\"ula\"", File.ReadAllText(Path.Combine(p.DataDir, "profile")));
+		}
+	}
 }

@@ -4,11 +4,11 @@ using System.Linq;
 using System.Text.Json;
 using Xunit;
 
-// Loaded into the player by the .NET runtime (DOTNET_STARTUP_HOOKS) before its Main: sets the developer
-// switch Data.mapeditor as a developer's local build has it, leaving src/Data.cs as it is.
+// Loaded into the player by the .NET runtime (DOTNET_STARTUP_HOOKS) before its Main: sets the developer switch
+// named by DEV_SWITCH (Data.mapeditor if unset) as a developer's local build has it, leaving src/Data.cs as it is.
 internal class StartupHook
 {
-	public static void Initialize() { Data.mapeditor = true; }
+	public static void Initialize() { typeof(Data).GetField(Environment.GetEnvironmentVariable("DEV_SWITCH") ?? "mapeditor").SetValue(null, true); }
 }
 
 public class EditorTests

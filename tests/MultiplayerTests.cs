@@ -4,8 +4,11 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Http;
 using System.Net.Sockets;
+using System.Text.Json;
 using System.Text.RegularExpressions;
+using System.Threading.Tasks;
 using Xunit;
 
 // Multiplayer through the player and the server stand-in (stubs/Server), started here on a free loopback port.
@@ -180,6 +183,27 @@ public class MultiplayerTests : IDisposable
 		{
 			Login(p, "erin", "right");
 			Assert.True(p.Shows("Error trying to login"));
+		}
+	}
+
+	//-------------------------------------------------------------
+	// frank already has 15 online games on the server, each uploaded as the game's updategame posts it.
+	[Fact]
+	public async Task CreateGameIsRefusedAtFifteenGames()
+	{
+		using (HttpClient http = new HttpClient())
+			for (int i = 0; i < 15; i++)
+			{
+				string game = "{\"gid\":\"g" + i + "\",\"gt\":4,\"map\":\"map1\",\"turns\":[],\"players\":[{\"id\":\"frank\",\"userid\":\"frank\",\"name\":\"frank\",\"team\":0},{\"id\":\"Unknown\",\"name\":\"Unknown\",\"team\":1}]}";
+				string body = JsonSerializer.Serialize(new { gameid = "g" + i, game, to = "" });
+				(await http.PostAsync(url.Item2 + "updategame", new StringContent(body))).EnsureSuccessStatusCode();
+			}
+		using (GamePlayer p = Start())
+		{
+			Login(p, "frank", "pw");
+			p.Tap("Create Game");
+			Assert.True(p.Shows("You cannot create more than 15 games"));
+			Assert.False(p.Shows("Online Match"));
 		}
 	}
 
