@@ -127,6 +127,56 @@ public class SkirmishTests
 	}
 
 	//-------------------------------------------------------------
+	static void Move(GamePlayer p, int x1, int y1, int x2, int y2)
+	{
+		TapTile(p, x1, y1);
+		TapTile(p, x2, y2);
+		TapTile(p, x2, y2, 30);
+	}
+
+	//-------------------------------------------------------------
+	// Player 1 then player 2 end their turns.
+	static void EndTurns(GamePlayer p)
+	{
+		p.Tap("End Turn", 10);
+		p.Tap("End Turn", 10);
+	}
+
+	//-------------------------------------------------------------
+	// Pass and play on smallmap (axis HQ at 8,4; axis units at 7,5 7,3 6,4), so player 2 only ends turns. The HQ
+	// has 20 capture points and a full soldier takes 10 a capture: the game goes on after the first, the second wins.
+	[Fact]
+	public void CapturingTheEnemyHeadQuartersTakesTwoTurnsAndWins()
+	{
+		string dir = Directory.CreateTempSubdirectory("game").FullName;
+		File.WriteAllText(Path.Combine(dir, "profile"), "{\"user\":\"localuser\",\"email\":\"\",\"fbid\":\"\",\"pw\":\"x\",\"alliedcamp\":{},\"tuto\":true}");
+		using (GamePlayer p = new GamePlayer(dir))
+		{
+			p.Tap("Multiplayer");
+			p.Tap("Create Game");
+			p.Tap("Pass and Play", 10);
+			p.Tap("btnSlideNormal.png"); // the last one listed is Next: smallmap
+			p.Tap("Select", 20);
+			// the soldier at 2,2 walks round the axis units, three tiles a turn
+			Move(p, 2, 2, 5, 2);
+			EndTurns(p);
+			Move(p, 5, 2, 8, 2);
+			EndTurns(p);
+			Move(p, 8, 2, 8, 4);
+			Assert.True(ShowsAt(p, "soldier-allied.png", 8, 4));
+			p.Tap("capturetarget.png", 10);
+			// the capture points label sits on the HQ's badge
+			Assert.Contains(p.Screen(), l => l.StartsWith("FDFontLabel \"10\" x=394 y=230 "));
+			Assert.False(p.Shows("Victory!"));
+			EndTurns(p);
+			TapTile(p, 8, 4);
+			p.Tap("capturetarget.png", 30);
+			Assert.True(p.Shows("Victory!"));
+			Assert.True(p.Shows("Turns taken: 7"));
+		}
+	}
+
+	//-------------------------------------------------------------
 	[Fact]
 	public void SurrenderFromThePauseMenuShowsDefeat()
 	{
