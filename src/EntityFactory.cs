@@ -11,14 +11,7 @@ public static class EntityFactory
 
 	//-------------------------------------------------------------
 	// Half a tile: 32 units scaled like the sprites.
-	public static Vector2 offset
-	{
-		get
-		{
-			float half = 32 * (Main.Instance != null ? Main.Instance.SpriteScale : 1);
-			return new Vector2(half, half);
-		}
-	}
+	public static Vector2 offset { get { return new Vector2(32, 32) * Main.Instance.SpriteScale; } }
 
 	//-------------------------------------------------------------
 	static GameObject NewObject(string name, Vector2 pos)
@@ -52,10 +45,8 @@ public static class EntityFactory
 	// Units and buildings are selected only by the player whose turn it is, outside replays.
 	static void Select(GameObject go)
 	{
-		FWPlayer player = Game.Instance.GetCurrentPlayer();
-		if (player == null || !player.IsLocalPlayer || Game.Instance.IsReplay || Game.Instance.IsOver)
-			return;
-		EventManager.Instance.SelectObject(go);
+		if (Main.Instance.Gamepage.IsLocalTurn())
+			EventManager.Instance.SelectObject(go);
 	}
 
 	//-------------------------------------------------------------

@@ -32,7 +32,7 @@ public class Game
 	public GameObject GameObj { get { return gameobj; } }
 	public Page Origin { get { return origin; } }
 	public int UnitNumber { get { return unitnumber; } set { unitnumber = value; } }
-	public int Turnindex { get { return gameinfos != null ? gameinfos.currentturn : 0; } }
+	public int Turnindex { get { return gameinfos.currentturn; } }
 	public bool IsReplay { get { return replay; } }
 	public bool IsAIPlaying { get; set; }
 	public bool MapEditor { get; set; }
@@ -44,7 +44,6 @@ public class Game
 	{
 		Game game = Instance;
 		Page previous = Main.Instance.PreviousPage;
-		game.Release();
 
 		GameInfo gi = new GameInfo();
 		gi.gameid = Guid.NewGuid().ToString("N");
@@ -66,13 +65,8 @@ public class Game
 		};
 
 		if (!game.Setup(gi))
-		{
-			game.Release();
 			return;
-		}
-		if (type == GameType.Campaign || type == GameType.Tutorial)
-			game.origin = Main.Instance.Campaignpage;
-		else if (custommap)
+		if (custommap)
 			game.origin = Main.Instance.Mainmenupage;
 		else if (type == GameType.Skirmish && previous == Main.Instance.Campaignpage)
 			game.origin = Main.Instance.Campaignpage;
@@ -104,14 +98,10 @@ public class Game
 	// Rebuilds the match from gi, then replays its turns over the next frames and calls onloaded.
 	public bool Load(GameInfo gi, Action onloaded)
 	{
-		Release();
 		try
 		{
 			if (!Setup(gi))
-			{
-				Release();
 				return false;
-			}
 		}
 		catch (Exception e)
 		{
@@ -119,20 +109,19 @@ public class Game
 			Release();
 			return false;
 		}
-		if (gi.gametype == GameType.Campaign || gi.gametype == GameType.Tutorial)
-			origin = Main.Instance.Campaignpage;
 		Main.Instance.StartCoroutine(Replay(onloaded, generation));
 		return true;
 	}
 
 	//-------------------------------------------------------------
-	// Players, map, units and buildings of gi; the turn log is left to the caller.
+	// Players, map, units and buildings of gi in place of the last game's; the turn log is left to the caller.
 	protected bool Setup(GameInfo gi)
 	{
+		Release();
 		gameinfos = gi;
 		MapEditor = false;
 		gameobj = new GameObject("Game");
-		origin = Main.Instance.Multiplayerpage;
+		origin = gi.gametype == GameType.Campaign || gi.gametype == GameType.Tutorial ? Main.Instance.Campaignpage : Main.Instance.Multiplayerpage;
 
 		Profile profile = Main.Instance.Profile;
 		int me = -1;
@@ -177,6 +166,7 @@ public class Game
 		if (map == null)
 		{
 			ConsoleLog.Log("Could not load map " + gi.mapname);
+			Release();
 			return false;
 		}
 		Main.Instance.Gamepage.SetMap(map);
@@ -204,7 +194,7 @@ public class Game
 				var bd = o as Dictionary<string, object>;
 				int id = bd.GetFieldValue("bid", 0);
 				TileSector sector = m.GetSector(id % m.MapWidth, id / m.MapWidth);
-				if (sector != null && sector.Building == null)
+				if (sector.Building == null)
 					CreateBuilding((BuildingType)bd.GetFieldValue("bt", (int)BuildingType.City), (Team)bd.GetFieldValue("t", 0), m, sector.MapX, sector.MapY);
 			}
 		}
@@ -271,7 +261,7 @@ public class Game
 	//-------------------------------------------------------------
 	public FWPlayer GetCurrentPlayer()
 	{
-		if (gameinfos == null || players.Count == 0)
+		if (players.Count == 0)
 			return null;
 		return players[gameinfos.currentplayer % players.Count];
 	}
@@ -389,9 +379,8 @@ public class Game
 		data.HasMoved = true;
 		data.HasAttacked = true;
 		data.SetUnactive();
-		FWPlayer owner = GetPlayer(team);
-		if (!live && owner != null)
-			owner.credits -= action.GetFieldValue("p", 0);
+		if (!live)
+			GetPlayer(team).credits -= action.GetFieldValue("p", 0);
 		if (OnUnitCreate != null)
 			OnUnitCreate(go);
 		return go;
@@ -422,15 +411,9 @@ public class Game
 				continue;
 			}
 			if (type == ActionType.ActionCapture)
-			{
 				GetBuildingById(action.GetFieldValue("bid", 0)).GetComponent<BuildingComponent>().ExecuteAction(action, scroll, immediate);
-				done = true;
-			}
 			else if (unit == null)
-			{
 				ConsoleLog.Log("PlayTurn: no unit " + action.GetFieldValue("uid", -1) + " for action " + type);
-				done = true;
-			}
 			else if (type == ActionType.ActionMoveUnit)
 			{
 				UnitMoveComponent move = unit.GetUnitMove();
@@ -539,13 +522,9 @@ public class Game
 	protected void StartTurn()
 	{
 		turn = new GameTurn(gameinfos.turns.Count);
-		gameinfos.currentturn = turn.turnindex;
 		FWPlayer player = GetCurrentPlayer();
 		if (player is RemotePlayer)
-		{
-			Main.Instance.Gamepage.ShowSandGlass();
 			return;
-		}
 		RepairBuildings();
 		foreach (GameObject go in units.ToArray())
 		{
@@ -570,7 +549,7 @@ public class Game
 	//-------------------------------------------------------------
 	protected void OnEndTurn()
 	{
-		if (gameinfos == null || ended || replay || turn == null || GetCurrentPlayer() is RemotePlayer)
+		if (ended || replay || turn == null)
 			return;
 		EventManager.Instance.SelectObject(null);
 		bool local = GetCurrentPlayer().IsLocalPlayer;
@@ -627,7 +606,7 @@ public class Game
 	// losing: the team that lost (surrender passes its own team).
 	public void EndGame(Team losing, bool unused)
 	{
-		if (gameinfos == null || ended)
+		if (ended)
 			return;
 		ended = true;
 		gameinfos.losingteam = losing;

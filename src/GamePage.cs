@@ -24,7 +24,7 @@ public class GamePage : InGamePage, FSingleTouchableInterface, FCapturedTouchabl
 	protected FContainer sandglass = new FContainer();
 	protected FDFontLabel sandglasslabel;
 	protected InGameMenu ingamemenu;
-	protected BuyMenu buymenu;
+	protected BuyMenu buymenu = new BuyMenu();
 	protected EndGameMenu endgamemenu;
 
 	protected MenuState menustate = MenuState.Position1;
@@ -97,22 +97,19 @@ public class GamePage : InGamePage, FSingleTouchableInterface, FCapturedTouchabl
 	{
 		map = newmap;
 		mapcontainer.RemoveAllChildren();
-		mapcontainer.scale = 1;
 		mapcontainer.AddChild(map);
-		ScrollMove(Vector2.zero);
 		menustate = MenuState.Position1;
 		scrolllock = Lockunitinfos = Lockterraininfos = false;
+		ResetScroll();
 		unitinfosstate = terraininfosstate = MenuState.Hidden;
 		PlacePanels();
-		if (buymenu != null)
-			buymenu.RemoveFromContainer();
+		buymenu.RemoveFromContainer();
 		if (endgamemenu != null)
 			endgamemenu.RemoveFromContainer();
-		endgamemenu = null;
 	}
 
 	//-------------------------------------------------------------
-	protected bool IsLocalTurn()
+	public bool IsLocalTurn()
 	{
 		FWPlayer player = Game.Instance.GetCurrentPlayer();
 		return player != null && player.IsLocalPlayer && !Game.Instance.IsReplay && !Game.Instance.IsOver;
@@ -263,7 +260,7 @@ public class GamePage : InGamePage, FSingleTouchableInterface, FCapturedTouchabl
 	//-------------------------------------------------------------
 	protected void OnTouchGround(int x, int y)
 	{
-		TileSector sector = map != null ? map.GetSector(x, y) : null;
+		TileSector sector = map.GetSector(x, y);
 		if (sector != null)
 			ShowTerrainInfos(sector);
 	}
@@ -273,7 +270,7 @@ public class GamePage : InGamePage, FSingleTouchableInterface, FCapturedTouchabl
 	protected void OnBack()
 	{
 		if (Game.Instance.Gameinfos == null || menustate == MenuState.Hidden || ingamemenu.Container.isVisible
-			|| (buymenu != null && buymenu.stage != null) || (endgamemenu != null && endgamemenu.stage != null))
+			|| buymenu.stage != null || (endgamemenu != null && endgamemenu.stage != null))
 			return;
 		ingamemenu.Show();
 	}
@@ -282,10 +279,8 @@ public class GamePage : InGamePage, FSingleTouchableInterface, FCapturedTouchabl
 	// Production buildings only: HeadQuarters and City build nothing.
 	public void ShowBuyMenu(TileSector sector, BuildingType type)
 	{
-		if (type >= BuildingType.NumBuildingTypes || Data.UnitsByBuilding[(int)type] == null)
+		if (Data.UnitsByBuilding[(int)type] == null)
 			return;
-		if (buymenu == null)
-			buymenu = new BuyMenu();
 		buymenu.Init(sector, type, () => EventManager.Instance.SelectObject(null));
 		buymenu.SetPosition(Futile.screen.halfWidth, Futile.screen.halfHeight);
 		AddChild(buymenu);
@@ -306,8 +301,7 @@ public class GamePage : InGamePage, FSingleTouchableInterface, FCapturedTouchabl
 	//-------------------------------------------------------------
 	public void ShowEndGame(GameInfo gameinfos, bool defeat)
 	{
-		if (buymenu != null)
-			buymenu.RemoveFromContainer();
+		buymenu.RemoveFromContainer();
 		endgamemenu = new EndGameMenu();
 		endgamemenu.Show(gameinfos, defeat, () => LeaveGame(true));
 		endgamemenu.SetPosition(Futile.screen.halfWidth, Futile.screen.halfHeight);
@@ -322,9 +316,6 @@ public class GamePage : InGamePage, FSingleTouchableInterface, FCapturedTouchabl
 		Page origin = game.Origin != null ? game.Origin : Main.Instance.Mainmenupage;
 		if (game.Gameinfos != null && game.Gameinfos.gametype == GameType.Tutorial)
 			Main.Instance.Campaignpage.QuitTutorial();
-		if (endgamemenu != null)
-			endgamemenu.RemoveFromContainer();
-		endgamemenu = null;
 		game.Release();
 		Main.Instance.GoToPage(origin, PageTransitionType.Immediate);
 	}
@@ -333,8 +324,6 @@ public class GamePage : InGamePage, FSingleTouchableInterface, FCapturedTouchabl
 	// Keeps the map on screen; a map smaller than the screen stays at the origin, where the tutorial expects it.
 	protected void ScrollMove(Vector2 pos)
 	{
-		if (map == null)
-			return;
 		float extrax = Mathf.Max(0, map.PixelWidth * mapcontainer.scale - Futile.screen.width);
 		float extray = Mathf.Max(0, map.PixelHeight * mapcontainer.scale - Futile.screen.height);
 		mapcontainer.x = Mathf.Floor(Mathf.Clamp(pos.x, -extrax, 0));
@@ -351,7 +340,7 @@ public class GamePage : InGamePage, FSingleTouchableInterface, FCapturedTouchabl
 	// Centres the tile on screen.
 	public void ScrollTo(int x, int y, bool animated = false)
 	{
-		if (scrolllock || map == null)
+		if (scrolllock)
 			return;
 		ScrollMove(new Vector2(Futile.screen.halfWidth - (x + 0.5f) * ScaledTile(), Futile.screen.halfHeight - (y + 0.5f) * ScaledTile()));
 	}
@@ -360,7 +349,7 @@ public class GamePage : InGamePage, FSingleTouchableInterface, FCapturedTouchabl
 	// Puts the tile at the bottom-left corner of the screen.
 	public void ScrollJumpTo(int x, int y)
 	{
-		if (scrolllock || map == null)
+		if (scrolllock)
 			return;
 		ScrollMove(new Vector2(-x * ScaledTile(), -y * ScaledTile()));
 	}
@@ -390,7 +379,7 @@ public class GamePage : InGamePage, FSingleTouchableInterface, FCapturedTouchabl
 	// Zooms about the centre of the screen.
 	protected void Zoom(float scale)
 	{
-		if (scrolllock || map == null)
+		if (scrolllock)
 			return;
 		Vector2 center = new Vector2(Futile.screen.halfWidth, Futile.screen.halfHeight);
 		Vector2 local = (center - mapcontainer.GetPosition()) * (1f / mapcontainer.scale);
@@ -401,8 +390,6 @@ public class GamePage : InGamePage, FSingleTouchableInterface, FCapturedTouchabl
 	//-------------------------------------------------------------
 	public TileSector GetMapSectorFromTouch(FTouch touch)
 	{
-		if (map == null)
-			return null;
 		return map.GetSector((int)Mathf.Floor((touch.position.x - mapcontainer.x) / ScaledTile()), (int)Mathf.Floor((touch.position.y - mapcontainer.y) / ScaledTile()));
 	}
 
@@ -410,7 +397,7 @@ public class GamePage : InGamePage, FSingleTouchableInterface, FCapturedTouchabl
 	// The map takes the touches nothing else took: a drag scrolls, a tap touches the ground.
 	public bool HandleSingleTouchBegan(FTouch touch)
 	{
-		if (map == null || Game.Instance.Gameinfos == null)
+		if (Game.Instance.Gameinfos == null)
 			return false;
 		touchstart = touch.position;
 		scrollstart = mapcontainer.GetPosition();
