@@ -110,27 +110,19 @@ public class iTween : MonoBehaviour
 		if (args.ContainsKey("onupdate"))
 		{
 			string name = (string)args["onupdate"];
-			if (kind == Kind.Value) Target("onupdatetarget").SendMessage(name, Ease(from.x, to.x, reverse ? 1 - t : t));
-			else Send(Target("onupdatetarget"), name, "onupdateparams");
+			if (kind == Kind.Value) gameObject.SendMessage(name, Ease(from.x, to.x, reverse ? 1 - t : t));
+			else gameObject.SendMessage(name);
 		}
 		if (!done || stopped) return;
 		if (loop == LoopType.none)
 		{
 			Finish();
-			if (args.ContainsKey("oncomplete")) Send(Target("oncompletetarget"), (string)args["oncomplete"], "oncompleteparams");
+			if (args.ContainsKey("oncomplete")) gameObject.SendMessage((string)args["oncomplete"]);
 			return;
 		}
 		elapsed = 0;
 		if (loop == LoopType.pingPong) reverse = !reverse;
 	}
-
-	void Send(GameObject target, string method, string paramsKey)
-	{
-		if (args.ContainsKey(paramsKey)) target.SendMessage(method, args[paramsKey]);
-		else target.SendMessage(method);
-	}
-
-	GameObject Target(string key) { return args.ContainsKey(key) ? (GameObject)args[key] : gameObject; }
 
 	void Apply(float t)
 	{

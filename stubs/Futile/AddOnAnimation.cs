@@ -5,8 +5,6 @@ using System.Collections.Generic;
 public class FAnimatedSprite : FSprite
 {
 	public Dictionary<string, FAnimation> animations = new Dictionary<string, FAnimation>();
-
-	public FAnimatedSprite() { }
 }
 
 public class FAnimation

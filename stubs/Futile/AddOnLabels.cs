@@ -1,5 +1,5 @@
 // Stand-in for the Futile add-ons FDFontLabel, FDynamicFont and FToucheableLabel (a label that is a touch target while on stage).
-using UnityEngine;
+using System;
 
 public class FDFontLabel : FLabel
 {
@@ -16,9 +16,7 @@ public static class FDynamicFont
 
 public class FToucheableLabel : FLabel, FSingleTouchableInterface
 {
-	public delegate void LabelSignalDelegate(FToucheableLabel label);
-	public event LabelSignalDelegate SignalPress;
-	public event LabelSignalDelegate SignalRelease;
+	public event Action<FToucheableLabel> SignalPress, SignalRelease;
 	public float expansionAmount = 10;
 	string _clickSoundName;
 
@@ -55,6 +53,4 @@ public class FToucheableLabel : FLabel, FSingleTouchableInterface
 		if (_clickSoundName != null) FSoundManager.PlaySound(_clickSoundName);
 		if (SignalRelease != null) SignalRelease(this);
 	}
-
-	public void HandleSingleTouchCanceled(FTouch touch) { }
 }

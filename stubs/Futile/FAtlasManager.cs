@@ -8,7 +8,6 @@ public class FAtlasElement
 	public string name;
 	public FAtlas atlas;
 	public Rect uvRect;
-	public Rect sourceRect;
 	public Vector2 sourceSize;
 	public Vector2 sourcePixelSize;
 }
@@ -32,7 +31,6 @@ public class FAtlas
 		foreach (KeyValuePair<string, Vector2> s in sizes)
 		{
 			FAtlasElement e = new FAtlasElement { name = s.Key, atlas = this, sourceSize = s.Value, sourcePixelSize = s.Value };
-			e.sourceRect = new Rect(0, 0, s.Value.x, s.Value.y);
 			e.uvRect = new Rect(left / textureSize.x, 0, s.Value.x / textureSize.x, s.Value.y / textureSize.y);
 			left += s.Value.x;
 			elements.Add(e);
@@ -47,7 +45,6 @@ public class FAtlasManager
 	readonly Dictionary<string, FAtlasElement> _placeholders = new Dictionary<string, FAtlasElement>();
 
 	public bool DoesContainAtlas(string name) { return Atlases.Exists(a => a.name == name); }
-	public bool DoesContainElementWithName(string name) { return name != null && _elementsByName.ContainsKey(name); }
 
 	// Null when no loaded atlas has the element.
 	public FAtlasElement GetElementWithName(string name)

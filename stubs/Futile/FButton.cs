@@ -7,9 +7,9 @@ public class FButton : FContainer, FSingleTouchableInterface
 	public event ButtonSignalDelegate SignalPress;
 	public event ButtonSignalDelegate SignalRelease;
 
-	protected FSprite _sprite;
-	protected FAtlasElement _upElement, _downElement;
-	protected bool _isTouchDown;
+	readonly FSprite _sprite;
+	FAtlasElement _upElement, _downElement;
+	bool _isTouchDown;
 	public string ClickSoundName;
 	public float expansionAmount = 10;
 

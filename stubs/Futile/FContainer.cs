@@ -4,10 +4,8 @@ using System.Linq;
 
 public class FContainer : FNode
 {
-	protected List<FNode> _childNodes = new List<FNode>();
+	List<FNode> _childNodes = new List<FNode>();
 	public bool shouldSortByZ;
-
-	public FContainer() { }
 
 	// Adding a node that is already a child only moves it to the top.
 	public void AddChild(FNode node) { AddChildAtIndex(node, int.MaxValue); }
@@ -38,7 +36,6 @@ public class FContainer : FNode
 	}
 
 	public FNode GetChildAt(int index) { return _childNodes[index]; }
-	public int GetChildCount() { return _childNodes.Count; }
 	internal List<FNode> children { get { return _childNodes; } }
 
 	public override void HandleAddedToStage()

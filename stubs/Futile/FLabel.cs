@@ -11,33 +11,22 @@ public class FTextParams
 
 public class FLabel : FFacetElementNode
 {
-	protected string _fontName;
-	protected string _text;
+	string _text;
 	protected float _fontSize = 32;
-	protected FTextParams _textParams;
-	protected Color _color = Color.white;
-	protected float _anchorX = 0.5f, _anchorY = 0.5f;
-	protected FLabelAlignment _alignment = FLabelAlignment.Center;
+	readonly FTextParams _textParams;
+	public Color color;
+	public float anchorX = 0.5f, anchorY = 0.5f;
 
 	public FLabel(string fontName, string text, FTextParams textParams = null)
 	{
-		_fontName = fontName;
 		_text = text ?? "";
 		_textParams = textParams ?? new FTextParams();
-		Init(FFacetType.Quad, 1);
 	}
 
 	public string text { get { return _text; } set { _text = value ?? ""; } }
-	public Color color { get { return _color; } set { _color = value; _isAlphaDirty = true; } }
-	public float anchorX { get { return _anchorX; } set { _anchorX = value; } }
-	public float anchorY { get { return _anchorY; } set { _anchorY = value; } }
 
 	// Setting the alignment moves the horizontal anchor (left 0, centre 0.5, right 1).
-	public FLabelAlignment alignment
-	{
-		get { return _alignment; }
-		set { _alignment = value; _anchorX = value == FLabelAlignment.Left ? 0 : value == FLabelAlignment.Right ? 1 : 0.5f; }
-	}
+	public FLabelAlignment alignment { set { anchorX = value == FLabelAlignment.Left ? 0 : value == FLabelAlignment.Right ? 1 : 0.5f; } }
 
 	// The text's local bounds, unscaled.
 	public Rect textRect
@@ -49,7 +38,7 @@ public class FLabel : FFacetElementNode
 			foreach (string l in lines) longest = Mathf.Max(longest, l.Length);
 			float w = 0.5f * _fontSize * longest + _textParams.kerningOffset * Mathf.Max(0, longest - 1);
 			float h = (_fontSize + _textParams.lineHeightOffset) * lines.Length;
-			return new Rect(-_anchorX * w, -_anchorY * h, w, h);
+			return new Rect(-anchorX * w, -anchorY * h, w, h);
 		}
 	}
 }

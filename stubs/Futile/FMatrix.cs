@@ -24,8 +24,6 @@ public class FMatrix
 		a = na; b = nb; c = nc; d = nd; tx = ntx; ty = nty;
 	}
 
-	public void CopyValues(FMatrix m) { a = m.a; b = m.b; c = m.c; d = m.d; tx = m.tx; ty = m.ty; }
-
 	public Vector2 Transform(Vector2 p) { return new Vector2(a * p.x + c * p.y + tx, b * p.x + d * p.y + ty); }
 
 	public Vector2 InverseTransform(Vector2 p)

@@ -3,25 +3,23 @@ using UnityEngine;
 
 public class FNode
 {
-	protected float _x, _y, _scaleX = 1, _scaleY = 1, _rotation, _alpha = 1, _sortZ;
-	protected bool _isVisible = true;
+	protected float _x, _y, _scaleX = 1, _scaleY = 1, _rotation, _alpha = 1;
 	protected bool _isMatrixDirty = true, _isAlphaDirty = true, _isOnStage;
 	protected float _concatenatedAlpha = 1;
-	protected FMatrix _matrix = new FMatrix(), _concatenatedMatrix = new FMatrix();
-	protected FContainer _container;
+	protected FMatrix _concatenatedMatrix = new FMatrix();
+	FContainer _container;
 	protected FStage _stage;
 	protected int _depth;
 	bool _isSingleTouchEnabled;
 
 	public float x { get { return _x; } set { _x = value; _isMatrixDirty = true; } }
 	public float y { get { return _y; } set { _y = value; _isMatrixDirty = true; } }
-	public float scaleX { get { return _scaleX; } set { _scaleX = value; _isMatrixDirty = true; } }
 	public float scaleY { get { return _scaleY; } set { _scaleY = value; _isMatrixDirty = true; } }
 	public float scale { get { return _scaleX; } set { _scaleX = _scaleY = value; _isMatrixDirty = true; } }
 	public float rotation { get { return _rotation; } set { _rotation = value; _isMatrixDirty = true; } }
 	public float alpha { get { return _alpha; } set { _alpha = Mathf.Clamp01(value); _isAlphaDirty = true; } }
-	public float sortZ { get { return _sortZ; } set { _sortZ = value; } }
-	public bool isVisible { get { return _isVisible; } set { _isVisible = value; } }
+	public float sortZ;
+	public bool isVisible = true;
 	public FContainer container { get { return _container; } }
 	public FStage stage { get { return _stage; } }
 	public int depth { get { return _depth; } }
@@ -32,10 +30,9 @@ public class FNode
 	public Vector2 GetPosition() { return new Vector2(_x, _y); }
 
 	public void RemoveFromContainer() { if (_container != null) _container.RemoveChild(this); }
-	public void MoveToFront() { if (_container != null) _container.AddChild(this); }
 	public void MoveToBack() { if (_container != null) _container.AddChildAtIndex(this, 0); }
 
-	public bool IsAncestryVisible() { return _isVisible && (_container == null || _container.IsAncestryVisible()); }
+	public bool IsAncestryVisible() { return isVisible && (_container == null || _container.IsAncestryVisible()); }
 
 	// Local to stage (= screen: the origin is the bottom-left corner) through every parent's scale, rotation and position.
 	public FMatrix GetFullMatrix()
@@ -45,10 +42,8 @@ public class FNode
 		if (_container != null) m.ConcatAndCopyValues(m, _container.GetFullMatrix());
 		return m;
 	}
-	public Vector2 LocalToStage(Vector2 p) { return GetFullMatrix().Transform(p); }
 	public Vector2 StageToLocal(Vector2 p) { return GetFullMatrix().InverseTransform(p); }
-	public Vector2 LocalToScreen(Vector2 p) { return LocalToStage(p); }
-	public Vector2 ScreenToLocal(Vector2 p) { return StageToLocal(p); }
+	public Vector2 LocalToScreen(Vector2 p) { return GetFullMatrix().Transform(p); }
 	public Vector2 GetLocalTouchPosition(FTouch touch) { return StageToLocal(touch.position); }
 
 	// Makes this node (an FSingleTouchableInterface) a single-touch target whenever it is on stage.
@@ -96,9 +91,8 @@ public class FNode
 		if (_isMatrixDirty || shouldForceDirty)
 		{
 			_isMatrixDirty = false;
-			_matrix.SetScaleThenRotate(_x, _y, _scaleX, _scaleY, _rotation);
-			if (_container != null) _concatenatedMatrix.ConcatAndCopyValues(_matrix, _container._concatenatedMatrix);
-			else _concatenatedMatrix.CopyValues(_matrix);
+			_concatenatedMatrix.SetScaleThenRotate(_x, _y, _scaleX, _scaleY, _rotation);
+			if (_container != null) _concatenatedMatrix.ConcatAndCopyValues(_concatenatedMatrix, _container._concatenatedMatrix);
 		}
 		if (_isAlphaDirty || shouldForceDirty)
 		{

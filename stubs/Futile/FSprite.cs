@@ -3,15 +3,12 @@ using UnityEngine;
 
 public class FSprite : FFacetElementNode
 {
-	protected Color _color = Color.white;
-	protected Color _alphaColor = Color.white;
-	protected Vector2[] _localVertices = new Vector2[4];
-	protected Rect _localRect, _textureRect;
-	protected float _anchorX = 0.5f, _anchorY = 0.5f;
-	protected bool _isMeshDirty;
+	Rect _textureRect;
+	float _anchorX = 0.5f, _anchorY = 0.5f;
+	public Color color;
 
 	// Non-standard: shown mirrored left-to-right.
-	public bool Mirror { get; set; }
+	public bool Mirror;
 
 	protected FSprite() { }
 
@@ -19,8 +16,7 @@ public class FSprite : FFacetElementNode
 
 	public FSprite(FAtlasElement element)
 	{
-		Init(FFacetType.Quad, element, 1);
-		_isAlphaDirty = true;
+		Init(null, element, 1);
 	}
 
 	public override void HandleElementChanged()
@@ -38,25 +34,10 @@ public class FSprite : FFacetElementNode
 
 	protected void SetLocalSize(float w, float h)
 	{
-		_localRect = _textureRect = new Rect(-_anchorX * w, -_anchorY * h, w, h);
-		_localVertices[0].Set(_textureRect.xMin, _textureRect.yMax);
-		_localVertices[1].Set(_textureRect.xMax, _textureRect.yMax);
-		_localVertices[2].Set(_textureRect.xMax, _textureRect.yMin);
-		_localVertices[3].Set(_textureRect.xMin, _textureRect.yMin);
-		_isMeshDirty = true;
+		_textureRect = new Rect(-_anchorX * w, -_anchorY * h, w, h);
 	}
 
-	public override void Redraw(bool shouldForceDirty, bool shouldUpdateDepth)
-	{
-		bool wasAlphaDirty = _isAlphaDirty;
-		UpdateDepthMatrixAlpha(shouldForceDirty, shouldUpdateDepth);
-		if (wasAlphaDirty || shouldForceDirty) _alphaColor = _color.CloneWithMultipliedAlpha(_concatenatedAlpha);
-	}
-
-	public virtual Rect textureRect { get { return _textureRect; } }
-	public virtual Rect localRect { get { return _localRect; } }
-
-	public virtual Color color { get { return _color; } set { _color = value; _isAlphaDirty = true; } }
+	public Rect textureRect { get { return _textureRect; } }
 
 	public virtual float width { get { return _scaleX * _textureRect.width; } set { _scaleX = _textureRect.width == 0 ? 0 : value / _textureRect.width; _isMatrixDirty = true; } }
 	public virtual float height { get { return _scaleY * _textureRect.height; } set { _scaleY = _textureRect.height == 0 ? 0 : value / _textureRect.height; _isMatrixDirty = true; } }
@@ -65,18 +46,15 @@ public class FSprite : FFacetElementNode
 	public virtual float anchorY { get { return _anchorY; } set { _anchorY = value; UpdateLocalVertices(); } }
 }
 
-// A sprite stretched to a given size whose borders (insets) keep their size.
+// A sprite stretched to a given size (the insets only matter when drawing).
 public class FSliceSprite : FSprite
 {
 	float _width, _height;
-	public float insetTop, insetRight, insetBottom, insetLeft;
 
 	public FSliceSprite(string elementName, float width, float height, float insetTop, float insetRight, float insetBottom, float insetLeft)
 	{
 		_width = width; _height = height;
-		this.insetTop = insetTop; this.insetRight = insetRight; this.insetBottom = insetBottom; this.insetLeft = insetLeft;
-		Init(FFacetType.Quad, Futile.atlasManager.GetElementOrPlaceholder(elementName), 9);
-		_isAlphaDirty = true;
+		Init(null, Futile.atlasManager.GetElementOrPlaceholder(elementName), 9);
 	}
 
 	public override void UpdateLocalVertices() { SetLocalSize(_width, _height); }

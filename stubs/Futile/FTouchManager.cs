@@ -14,7 +14,6 @@ public interface FSingleTouchableInterface
 	bool HandleSingleTouchBegan(FTouch touch);
 	void HandleSingleTouchMoved(FTouch touch);
 	void HandleSingleTouchEnded(FTouch touch);
-	void HandleSingleTouchCanceled(FTouch touch);
 }
 
 public interface FCapturedTouchableInterface
@@ -44,7 +43,7 @@ public class FTouchManager
 	public void RemoveMultiTouchTarget(FMultiTouchableInterface target) { _multiTargets.Remove(target); }
 
 	// One touch event (stage coordinates) for the next frame.
-	public void QueueTouch(Vector2 stagePos, TouchPhase phase) { _queue.Add(new FTouch { position = stagePos, phase = phase }); }
+	public void QueueTouch(Vector2 position, TouchPhase phase) { _queue.Add(new FTouch { position = position, phase = phase }); }
 
 	// A tap: Began then Ended at the point.
 	public void EmulateTouch(Vector2 p)
@@ -102,11 +101,9 @@ public class FTouchManager
 			return;
 		}
 		FSingleTouchableInterface c = _capturer;
-		if (c == null) return;
-		if (touch.phase != TouchPhase.Moved && touch.phase != TouchPhase.Stationary) _capturer = null;
-		if (!IsLive(c)) return;
+		if (touch.phase == TouchPhase.Ended) _capturer = null;
+		if (c == null || !IsLive(c)) return;
 		if (touch.phase == TouchPhase.Moved) c.HandleSingleTouchMoved(touch);
-		else if (touch.phase == TouchPhase.Ended) c.HandleSingleTouchEnded(touch);
-		else if (touch.phase == TouchPhase.Canceled) c.HandleSingleTouchCanceled(touch);
+		else c.HandleSingleTouchEnded(touch);
 	}
 }

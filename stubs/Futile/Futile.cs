@@ -6,17 +6,18 @@ using UnityEngine;
 public class FutileParams
 {
 	public Vector2 origin;
-	public Color backgroundColor = Color.black;
+	public Color backgroundColor;
 	public bool shouldLerpToNearestResolutionLevel;
-	internal readonly List<float[]> levels = new List<float[]>();
-	internal readonly List<string> suffixes = new List<string>();
+	internal float displayScale = 1;
+	internal string suffix;
 
 	public FutileParams(bool supportsLandscapeLeft, bool supportsLandscapeRight, bool supportsPortrait, bool supportsPortraitUpsideDown = false) { }
 
+	// The game adds one level, the screen's (960): the last one added is used.
 	public void AddResolutionLevel(float maxLength, float displayScale, float resourceScale, string resourceSuffix)
 	{
-		levels.Add(new[] { maxLength, displayScale, resourceScale });
-		suffixes.Add(resourceSuffix);
+		this.displayScale = displayScale;
+		suffix = resourceSuffix;
 	}
 }
 
@@ -30,7 +31,7 @@ public class Futile : MonoBehaviour
 	static int _checkedFrame = -1;
 
 	public static string resourceSuffix = "LD";
-	public static float displayScale = 1, displayScaleInverse = 1, resourceScale = 1;
+	public static float displayScaleInverse = 1;
 	public static bool shouldRemoveAtlasElementFileExtensions = true;
 	public bool shouldTrackNodesInRXProfiler;
 	public GameObject CameraHolder;
@@ -58,19 +59,10 @@ public class Futile : MonoBehaviour
 		_instance.CameraHolder.AddComponent<Camera>();
 	}
 
-	// Picks the first resolution level (they are added smallest first) covering the screen, else the last one, for the scales and the resource suffix.
 	public void Init(FutileParams p)
 	{
-		int best = p.levels.Count - 1;
-		for (int i = p.levels.Count - 1; i >= 0; i--)
-			if (p.levels[i][0] >= _screen.width) best = i;
-		if (best >= 0)
-		{
-			displayScale = p.levels[best][1];
-			displayScaleInverse = 1 / displayScale;
-			resourceScale = p.levels[best][2];
-			resourceSuffix = p.suffixes[best];
-		}
+		displayScaleInverse = 1 / p.displayScale;
+		resourceSuffix = p.suffix ?? resourceSuffix;
 		_screen.originX = p.origin.x;
 		_screen.originY = p.origin.y;
 		CameraHolder.GetComponent<Camera>().backgroundColor = p.backgroundColor;

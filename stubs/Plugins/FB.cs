@@ -1,8 +1,7 @@
 // Stands in for the Facebook SDK's FB: a plain stand-in that never signs in; every call answers at once.
+using System;
 using System.Collections.Generic;
 
-public delegate void InitDelegate();
-public delegate void HideUnityDelegate(bool isGameShown);
 public delegate void FacebookDelegate(FBResult result);
 
 public static class FB
@@ -11,7 +10,7 @@ public static class FB
 	public static string UserId { get { return ""; } }
 	public static string AccessToken { get { return ""; } }
 
-	public static void Init(InitDelegate onInitComplete, string appId, bool cookie, bool logging, bool status, bool xfbml, bool frictionlessRequests, HideUnityDelegate onHideUnity, string authResponse)
+	public static void Init(Action onInitComplete, string appId, bool cookie, bool logging, bool status, bool xfbml, bool frictionlessRequests, Action<bool> onHideUnity, string authResponse)
 	{
 		if (onInitComplete != null) onInitComplete();
 	}

@@ -1,4 +1,4 @@
-// Stands in for the Unibill billing plugin's Unibiller: it initialises, and every purchase answers failed (unpaid) unless a test calls TestAnswerPaid(true).
+// Stands in for the Unibill billing plugin's Unibiller: it initialises, and every purchase answers failed (unpaid).
 using System;
 using System.Collections.Generic;
 
@@ -12,15 +12,6 @@ namespace Unibill
 		public static event Action<PurchasableItem> onPurchaseFailed;
 		public static event Action<PurchaseEvent> onPurchaseCompleteEvent;
 
-		static bool answerPaid = false;
-		static Dictionary<string, int> purchaseCounts = new Dictionary<string, int>();
-
-		// For tests only: nothing in the game or the player calls it.
-		public static void TestAnswerPaid(bool paid)
-		{
-			answerPaid = paid;
-		}
-
 		public static void Initialise(List<ProductDefinition> products)
 		{
 			if (onBillerReady != null) onBillerReady(UnibillState.SUCCESS);
@@ -28,14 +19,7 @@ namespace Unibill
 
 		public static void initiatePurchase(string productId, string developerPayload)
 		{
-			PurchasableItem item = new PurchasableItem(productId);
-			if (!answerPaid)
-			{
-				if (onPurchaseFailed != null) onPurchaseFailed(item);
-				return;
-			}
-			purchaseCounts[productId] = GetPurchaseCount(item) + 1;
-			if (onPurchaseCompleteEvent != null) onPurchaseCompleteEvent(new PurchaseEvent(item, ""));
+			if (onPurchaseFailed != null) onPurchaseFailed(new PurchasableItem(productId));
 		}
 
 		public static void restoreTransactions()
@@ -45,8 +29,7 @@ namespace Unibill
 
 		public static int GetPurchaseCount(PurchasableItem item)
 		{
-			int count;
-			return purchaseCounts.TryGetValue(item.Id, out count) ? count : 0;
+			return 0;
 		}
 	}
 }

@@ -4,12 +4,12 @@ namespace UnityEngine
 	public class Camera : Behaviour
 	{
 		public Color backgroundColor;
-		public CameraClearFlags clearFlags = CameraClearFlags.Skybox;
+		public CameraClearFlags clearFlags;
 		public float depth;
-		public float nearClipPlane = 0.3f;
-		public float farClipPlane = 1000f;
+		public float nearClipPlane;
+		public float farClipPlane;
 		public bool orthographic;
-		public float orthographicSize = 5f;
-		public Rect rect = new Rect(0, 0, 1, 1);
+		public float orthographicSize;
+		public Rect rect;
 	}
 }

@@ -10,8 +10,6 @@ namespace UnityEngine
 		readonly Transform ownTransform;
 		bool active = true;
 
-		public GameObject() : this("New Game Object") { }
-
 		public GameObject(string name)
 		{
 			this.name = name;
@@ -22,10 +20,8 @@ namespace UnityEngine
 		}
 
 		public Transform transform { get { return ownTransform; } }
-		public GameObject gameObject { get { return this; } }
 		public AudioSource audio { get { return GetComponent<AudioSource>(); } }
 
-		public bool activeSelf { get { return active; } }
 		public bool activeInHierarchy
 		{
 			get
@@ -41,7 +37,7 @@ namespace UnityEngine
 		public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
 
 		// Adds what [RequireComponent] names first, runs the constructor, then Awake and OnEnable at once.
-		public Component AddComponent(Type type)
+		Component AddComponent(Type type)
 		{
 			foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true))
 				if (GetComponent(req.m_Type0) == null) AddComponent(req.m_Type0);

@@ -11,13 +11,11 @@ namespace UnityEngine
 
 		public static string inputString { get; private set; } = "";
 		public static bool anyKey { get { return keys.Count > 0; } }
-		public static bool anyKeyDown { get { return keys.Count > 0; } }
 
 		public static bool GetKeyDown(KeyCode key) { return keys.Contains(key); }
-		public static bool GetKey(KeyCode key) { return keys.Contains(key); }
 		public static float GetAxis(string axisName) { return 0f; }
 
-		// The key is down (GetKeyDown and GetKey true) during the next frame only.
+		// The key is down during the next frame only.
 		public static void PressKey(KeyCode key) { queuedKeys.Add(key); }
 
 		// The text is inputString during the next frame only.

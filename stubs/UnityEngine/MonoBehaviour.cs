@@ -26,7 +26,5 @@ namespace UnityEngine
 
 		// Stops every coroutine of this behaviour started by that name.
 		public void StopCoroutine(string methodName) { EngineLoop.StopCoroutines(this, methodName); }
-
-		public void StopAllCoroutines() { EngineLoop.StopCoroutines(this, null); }
 	}
 }

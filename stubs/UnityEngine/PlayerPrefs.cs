@@ -45,13 +45,6 @@ namespace UnityEngine
 			Save();
 		}
 
-		public static bool HasKey(string key) { return Values.ContainsKey(key); }
-
-		public static void DeleteKey(string key)
-		{
-			if (Values.Remove(key)) Save();
-		}
-
 		public static void SetInt(string key, int value) { Set(key, value.ToString(CultureInfo.InvariantCulture)); }
 
 		public static int GetInt(string key, int defaultValue = 0)

@@ -27,7 +27,6 @@ namespace UnityEngine
 				(float)(cx * cy * sz - sx * sy * cz),
 				(float)(cx * cy * cz + sx * sy * sz));
 		}
-		public static Quaternion Euler(float x, float y, float z) { return Euler(new Vector3(x, y, z)); }
 
 		public static Quaternion operator *(Quaternion a, Quaternion b)
 		{

@@ -3,9 +3,8 @@ namespace UnityEngine
 {
 	public static class Random
 	{
-		static System.Random generator = new System.Random();
+		static readonly System.Random generator = new System.Random();
 
-		public static int seed { set { generator = new System.Random(value); } }
 		public static float value { get { return (float)generator.NextDouble(); } }
 
 		public static int Range(int min, int max) { return max <= min ? min : generator.Next(min, max); }

@@ -15,8 +15,6 @@ namespace UnityEngine.SocialPlatforms
 	public interface ILocalUser
 	{
 		bool authenticated { get; }
-		string id { get; }
-		string userName { get; }
 		void Authenticate(Action<bool> callback);
 		void LoadFriends(Action<bool> callback);
 	}
@@ -25,8 +23,6 @@ namespace UnityEngine.SocialPlatforms
 	public class LocalUser : ILocalUser
 	{
 		public bool authenticated { get { return false; } }
-		public string id { get { return ""; } }
-		public string userName { get { return ""; } }
 		public void Authenticate(Action<bool> callback) { if (callback != null) callback(false); }
 		public void LoadFriends(Action<bool> callback) { if (callback != null) callback(false); }
 	}

@@ -47,10 +47,10 @@ namespace UnityEngine
 			}
 		}
 
-		public string url { get; private set; }
+		readonly string url;
 		public bool isDone { get { return request.IsCompleted; } }
 		public string error { get { return isDone ? failure : null; } }
-		public byte[] bytes { get { return isDone ? body : new byte[0]; } }
+		byte[] bytes { get { return isDone ? body : new byte[0]; } }
 		public string text { get { return Encoding.UTF8.GetString(bytes); } }
 		public Texture2D texture { get { return new Texture2D(); } }
 
