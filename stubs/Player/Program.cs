@@ -3,17 +3,20 @@
 // read from standard input, one command a line. After each command it prints the prompt line ">".
 using System;
 using System.Globalization;
+using System.Reflection;
 using UnityEngine;
 
 public static class Program
 {
+	// The scene as Unity keeps it: the GameObject "Main" and the names of the scripts it holds.
+	static readonly string[] scripts = { "Main", "IAP", "FacebookManager" };
+
 	//-------------------------------------------------------------
 	public static int Main(string[] args)
 	{
 		GameObject main = new GameObject("Main");
-		main.AddComponent<global::Main>();
-		main.AddComponent<IAP>();
-		main.AddComponent<FacebookManager>();
+		foreach (string script in scripts)
+			main.AddComponent(Assembly.Load("Assembly-CSharp").GetType(script, true));
 		EngineLoop.Step();
 		System.Console.WriteLine(">");
 
