@@ -9,17 +9,7 @@ public class CampaignTests
 	// A data folder whose profile holds this campaign progress ("tuto" done unless told otherwise).
 	static string Profile(string alliedcamp = "{}")
 	{
-		string dir = Directory.CreateTempSubdirectory("game").FullName;
-		File.WriteAllText(Path.Combine(dir, "profile"), "{\"user\":\"localuser\",\"alliedcamp\":" + alliedcamp + ",\"tuto\":true}");
-		return dir;
-	}
-
-	//-------------------------------------------------------------
-	// Taps the centre of map tile (x, y) of the game page (tiles of 48 at the origin).
-	static void TapTile(GamePlayer p, int x, int y, int frames = 5)
-	{
-		p.Send("tap " + (x * 48 + 24) + " " + (y * 48 + 24));
-		p.Send("wait " + frames);
+		return GamePlayer.DataWith("profile", "{\"user\":\"localuser\",\"alliedcamp\":" + alliedcamp + ",\"tuto\":true}");
 	}
 
 	//-------------------------------------------------------------
@@ -63,26 +53,26 @@ public class CampaignTests
 			Next(p, 2); Next(p, 3);
 			p.Tap("Select Me"); Step(p, 4);
 			Next(p, 5); Next(p, 6); Next(p, 7); Next(p, 8);
-			p.Tap("Move here"); TapTile(p, 5, 7); Step(p, 10);
+			p.Tap("Move here"); p.TapTile(5, 7); Step(p, 10);
 			Next(p, 11);
-			p.Tap("Select Me"); TapTile(p, 6, 4); TapTile(p, 6, 4); Step(p, 13);
-			TapTile(p, 7, 4); Step(p, 14);
+			p.Tap("Select Me"); p.TapTile(6, 4); p.TapTile(6, 4); Step(p, 13);
+			p.TapTile(7, 4); Step(p, 14);
 			Next(p, 15);
 			p.Tap("End Turn"); Step(p, 16);
 			Next(p, 17); Step(p, 18);
 			Next(p, 19);
-			TapTile(p, 5, 7); TapTile(p, 7, 6); TapTile(p, 7, 6); p.Send("wait 30");
-			TapTile(p, 7, 6); Step(p, 21);
-			TapTile(p, 7, 6); Step(p, 22);
+			p.TapTile(5, 7); p.TapTile(7, 6); p.TapTile(7, 6); p.Send("wait 30");
+			p.TapTile(7, 6); Step(p, 21);
+			p.TapTile(7, 6); Step(p, 22);
 			Next(p, 23);
-			TapTile(p, 2, 2); Step(p, 24);
+			p.TapTile(2, 2); Step(p, 24);
 			p.Tap("soldier-allied.png"); p.Tap("BUY"); Step(p, 25);
-			TapTile(p, 2, 8); Step(p, 26);
+			p.TapTile(2, 8); Step(p, 26);
 			p.Tap("apc-allied.png"); p.Tap("BUY"); Step(p, 27);
 			p.Tap("End Turn"); Step(p, 28);
 			Next(p, 29);
-			TapTile(p, 7, 6); Step(p, 30);
-			TapTile(p, 10, 6); TapTile(p, 10, 6); Step(p, 31);
+			p.TapTile(7, 6); Step(p, 30);
+			p.TapTile(10, 6); p.TapTile(10, 6); Step(p, 31);
 			Next(p, 32); Next(p, 33);
 			p.Send("wait 15");
 			Assert.DoesNotContain(p.Screen(), l => l.StartsWith("FToucheableLabel \"NEXT\""));
@@ -101,11 +91,11 @@ public class CampaignTests
 			p.Tap("target.png");
 			Assert.True(p.Shows("Baptism of Fire"));
 			p.Tap("Hard", 10);
-			TapTile(p, 10, 5); TapTile(p, 11, 5); TapTile(p, 11, 5, 30);
+			p.TapTile(10, 5); p.TapTile(11, 5); p.TapTile(11, 5, 30);
 			p.Tap("capturetarget.png");
 			p.Tap("End Turn");
 			UntilShown(p, "End Turn");
-			TapTile(p, 11, 5);
+			p.TapTile(11, 5);
 			p.Tap("capturetarget.png");
 			Assert.True(p.Shows("Victory!"));
 			p.Send("wait 80");
@@ -130,7 +120,7 @@ public class CampaignTests
 			p.Tap("Campaign");
 			p.Tap("target.png");
 			p.Tap("Normal", 10);
-			TapTile(p, 10, 5); TapTile(p, 11, 5); TapTile(p, 11, 5, 30);
+			p.TapTile(10, 5); p.TapTile(11, 5); p.TapTile(11, 5, 30);
 			p.Tap("End Turn");
 			UntilShown(p, "End Turn");
 		}

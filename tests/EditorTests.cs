@@ -35,14 +35,14 @@ public class EditorTests
 	{
 		p.Send("tap " + tool);
 		p.Send("wait 2");
-		foreach ((int x, int y) in tiles) p.Send("tap " + (x * 48 + 24) + " " + (y * 48 + 24));
+		foreach ((int x, int y) in tiles) p.TapTile(x, y, 0);
 	}
 
 	static void Pick(GamePlayer p, string entry, params (int x, int y)[] tiles)
 	{
 		p.Send("tap " + Picker);
 		p.Send("tap " + entry);
-		foreach ((int x, int y) in tiles) p.Send("tap " + (x * 48 + 24) + " " + (y * 48 + 24));
+		foreach ((int x, int y) in tiles) p.TapTile(x, y, 0);
 	}
 
 	static void MainMenu(GamePlayer p)

@@ -32,6 +32,15 @@ public class GamePlayer : IDisposable
 	}
 
 	//-------------------------------------------------------------
+	// A fresh data folder holding one prepared file (the profile, PlayerPrefs.json...).
+	public static string DataWith(string file, string text)
+	{
+		string dir = Directory.CreateTempSubdirectory("game").FullName;
+		File.WriteAllText(Path.Combine(dir, file), text);
+		return dir;
+	}
+
+	//-------------------------------------------------------------
 	List<string> ReadToPrompt()
 	{
 		List<string> lines = new List<string>();
@@ -62,6 +71,14 @@ public class GamePlayer : IDisposable
 		Assert.True(line != null, "not on screen: " + text);
 		Match m = Regex.Match(line, @"x=(\S+) y=(\S+)");
 		Send("tap " + m.Groups[1].Value + " " + m.Groups[2].Value);
+		Send("wait " + frames);
+	}
+
+	//-------------------------------------------------------------
+	// Taps the centre of map tile (x, y) of a map page (tiles of 48 at the origin).
+	public void TapTile(int x, int y, int frames = 5)
+	{
+		Send("tap " + (x * 48 + 24) + " " + (y * 48 + 24));
 		Send("wait " + frames);
 	}
 

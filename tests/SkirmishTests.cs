@@ -9,21 +9,13 @@ public class SkirmishTests
 	// Campaign then Skirmish then Select, on a profile whose tutorial is done (else Campaign starts it).
 	static GamePlayer StartSkirmish()
 	{
-		string dir = Directory.CreateTempSubdirectory("game").FullName;
-		File.WriteAllText(Path.Combine(dir, "profile"), "{\"user\":\"localuser\",\"email\":\"\",\"fbid\":\"\",\"alliedcamp\":{},\"tuto\":true}");
+		string dir = GamePlayer.DataWith("profile", "{\"user\":\"localuser\",\"email\":\"\",\"fbid\":\"\",\"alliedcamp\":{},\"tuto\":true}");
 		GamePlayer p = new GamePlayer(dir);
 		p.Tap("Campaign");
 		p.Tap("Skirmish");
 		p.Tap("Select");
 		Assert.True(p.Shows("headquarters-axis.png"));
 		return p;
-	}
-
-	//-------------------------------------------------------------
-	static void TapTile(GamePlayer p, int x, int y, int frames = 5)
-	{
-		p.Send("tap " + (x * 48 + 24) + " " + (y * 48 + 24));
-		p.Send("wait " + frames);
 	}
 
 	//-------------------------------------------------------------
@@ -45,15 +37,15 @@ public class SkirmishTests
 	{
 		using (GamePlayer p = StartSkirmish())
 		{
-			TapTile(p, 2, 4);
+			p.TapTile(2, 4);
 			Assert.True(p.Shows("highlighttile.png"));
 			// Four tiles is one more than a soldier's range: two taps there move nothing.
-			TapTile(p, 6, 4);
-			TapTile(p, 6, 4, 30);
+			p.TapTile(6, 4);
+			p.TapTile(6, 4, 30);
 			Assert.False(p.Logged("Move Unit"));
-			TapTile(p, 2, 4);
-			TapTile(p, 5, 4);
-			TapTile(p, 5, 4, 30);
+			p.TapTile(2, 4);
+			p.TapTile(5, 4);
+			p.TapTile(5, 4, 30);
 			Assert.True(p.Logged("Move Unit Soldier(0) from 2,4  to 5,4"));
 			Assert.True(ShowsAt(p, "soldier-allied.png", 5, 4));
 		}
@@ -88,16 +80,16 @@ public class SkirmishTests
 				.Where(m => m.Success).Select(m => (x: int.Parse(m.Groups[1].Value) / 48, y: int.Parse(m.Groups[2].Value) / 48)).OrderBy(t => t.x).ToList();
 			foreach (var t in soldiers)
 			{
-				TapTile(p, 2, 5);
-				TapTile(p, t.x - 1, t.y);
-				TapTile(p, t.x - 1, t.y, 60);
+				p.TapTile(2, 5);
+				p.TapTile(t.x - 1, t.y);
+				p.TapTile(t.x - 1, t.y, 60);
 				if (p.Logged("Move Unit LightTank(3)"))
 				{
 					Assert.True(ShowsAt(p, "target.png", t.x, t.y));
-					TapTile(p, t.x, t.y, 30);
+					p.TapTile(t.x, t.y, 30);
 					break;
 				}
-				TapTile(p, 2, 5);
+				p.TapTile(2, 5);
 			}
 			Assert.True(p.Logged("goto UnitFightPage"));
 			p.Send("wait 300");
@@ -114,9 +106,9 @@ public class SkirmishTests
 		using (GamePlayer p = StartSkirmish())
 		{
 			// The HeadQuarters builds nothing; the factory opens the buy menu.
-			TapTile(p, 1, 4);
+			p.TapTile(1, 4);
 			Assert.False(p.Shows("BUY"));
-			TapTile(p, 2, 7);
+			p.TapTile(2, 7);
 			Assert.True(p.Shows("BUY"));
 			p.Tap("lighttank-allied.png", 3);
 			p.Tap("BUY", 10);
@@ -129,9 +121,9 @@ public class SkirmishTests
 	//-------------------------------------------------------------
 	static void Move(GamePlayer p, int x1, int y1, int x2, int y2)
 	{
-		TapTile(p, x1, y1);
-		TapTile(p, x2, y2);
-		TapTile(p, x2, y2, 30);
+		p.TapTile(x1, y1);
+		p.TapTile(x2, y2);
+		p.TapTile(x2, y2, 30);
 	}
 
 	//-------------------------------------------------------------
@@ -148,8 +140,7 @@ public class SkirmishTests
 	[Fact]
 	public void CapturingTheEnemyHeadQuartersTakesTwoTurnsAndWins()
 	{
-		string dir = Directory.CreateTempSubdirectory("game").FullName;
-		File.WriteAllText(Path.Combine(dir, "profile"), "{\"user\":\"localuser\",\"email\":\"\",\"fbid\":\"\",\"pw\":\"x\",\"alliedcamp\":{},\"tuto\":true}");
+		string dir = GamePlayer.DataWith("profile", "{\"user\":\"localuser\",\"email\":\"\",\"fbid\":\"\",\"pw\":\"x\",\"alliedcamp\":{},\"tuto\":true}");
 		using (GamePlayer p = new GamePlayer(dir))
 		{
 			p.Tap("Multiplayer");
@@ -169,7 +160,7 @@ public class SkirmishTests
 			Assert.Contains(p.Screen(), l => l.StartsWith("FDFontLabel \"10\" x=394 y=230 "));
 			Assert.False(p.Shows("Victory!"));
 			EndTurns(p);
-			TapTile(p, 8, 4);
+			p.TapTile(8, 4);
 			p.Tap("capturetarget.png", 30);
 			Assert.True(p.Shows("Victory!"));
 			Assert.True(p.Shows("Turns taken: 7"));

@@ -15,8 +15,7 @@ public class SlipTests
 	// A player whose profile has the tutorial done, on the campaign page.
 	static GamePlayer OnCampaignPage()
 	{
-		string dir = Directory.CreateTempSubdirectory("game").FullName;
-		File.WriteAllText(Path.Combine(dir, "profile"), "{\"tuto\":true}");
+		string dir = GamePlayer.DataWith("profile", "{\"tuto\":true}");
 		GamePlayer p = new GamePlayer(dir);
 		p.Tap("Campaign");
 		return p;
@@ -87,8 +86,7 @@ public class SlipTests
 				string body = System.Text.Json.JsonSerializer.Serialize(new { gameid = "g1", game = game, to = "bob" });
 				(await http.PostAsync(url + "updategame", new StringContent(body))).EnsureSuccessStatusCode();
 
-				string dir = Directory.CreateTempSubdirectory("game").FullName;
-				File.WriteAllText(Path.Combine(dir, "profile"), "{\"user\":\"alice\",\"userid\":\"alice\",\"pw\":\"x\"}");
+				string dir = GamePlayer.DataWith("profile", "{\"user\":\"alice\",\"userid\":\"alice\",\"pw\":\"x\"}");
 				File.WriteAllText(Path.Combine(dir, "friendcache"), "{\"bob\":{\"fbid\":\"1234567890\",\"name\":\"Bob\"}}");
 				using (GamePlayer p = new GamePlayer(dir, ("GAME_SERVER_URL", url)))
 				{

@@ -10,8 +10,7 @@ public class UiTests
 	[Fact]
 	public void UpdateBoxComesThreeSecondsAfterStartIsModalAndCancelClosesIt()
 	{
-		string dir = Directory.CreateTempSubdirectory("game").FullName;
-		File.WriteAllText(Path.Combine(dir, "PlayerPrefs.json"), "{\"lastversion\":\"1.0.5\"}");
+		string dir = GamePlayer.DataWith("PlayerPrefs.json", "{\"lastversion\":\"1.0.5\"}");
 		using (GamePlayer p = new GamePlayer(dir))
 		{
 			p.Send("wait 85");
