@@ -1,4 +1,5 @@
 // Stand-in for UnityEngine.WWW: a real HTTP request (GET, or POST with a body) with a 5 s time-out; error is set when it fails or the status isn't 2xx.
+// Only this machine is reached: a host elsewhere (e.g. the remote settings sheet) fails at once, as it would with no network.
 using System;
 using System.Collections.Generic;
 using System.Net.Http;
@@ -29,6 +30,11 @@ namespace UnityEngine
 		{
 			try
 			{
+				if (!new Uri(url).IsLoopback)
+				{
+					failure = "No network outside this machine: " + url;
+					return;
+				}
 				HttpRequestMessage message = new HttpRequestMessage(postData == null ? HttpMethod.Get : HttpMethod.Post, url);
 				if (postData != null) message.Content = new ByteArrayContent(postData);
 				if (headers != null)
