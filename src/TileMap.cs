@@ -720,7 +720,7 @@ public class TileMap : FContainer
 
 						s.Sectortype = type;
 					}
-					// Ids from Desert through WastelandRoad go to the second layer; all others,
+					// Ids from Mountain through BridgeH go to the second layer; all others,
 					// including NumSectorIDs when untagged, replace the primary id.
 					if ((id >= SectorID.Mountain && id <= SectorID.BridgeH))
 					{
