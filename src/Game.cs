@@ -222,6 +222,8 @@ public class Game
 	//-------------------------------------------------------------
 	public void Release()
 	{
+		if (gameinfos != null && gameinfos.gametype == GameType.Tutorial)
+			Main.Instance.Campaignpage.QuitTutorial();
 		generation++;
 		EventManager.Instance.OnEndTurn -= OnEndTurn;
 		if (gameinfos != null)

@@ -314,8 +314,6 @@ public class GamePage : InGamePage, FSingleTouchableInterface, FCapturedTouchabl
 	{
 		Game game = Game.Instance;
 		Page origin = game.Origin != null ? game.Origin : Main.Instance.Mainmenupage;
-		if (game.Gameinfos != null && game.Gameinfos.gametype == GameType.Tutorial)
-			Main.Instance.Campaignpage.QuitTutorial();
 		game.Release();
 		Main.Instance.GoToPage(origin, PageTransitionType.Immediate);
 	}

@@ -111,6 +111,7 @@ public class TutorialPopup : FSingleTouchableInterface, FCapturedTouchableInterf
 			float height = data.GetFieldValue ("Height", 0) * Main.Instance.SpriteScale;
 			int unitid = data.GetFieldValue("UnitID",0);
 			btnnext.isVisible = true;
+			btnprev.isVisible = step < 20;
 
 			switch (step) {
 			default:

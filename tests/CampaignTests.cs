@@ -77,6 +77,11 @@ public class CampaignTests
 			p.Send("wait 15");
 			Assert.DoesNotContain(p.Screen(), l => l.StartsWith("FToucheableLabel \"NEXT\""));
 			Assert.Contains("\"tuto\":true", File.ReadAllText(Path.Combine(p.DataDir, "profile")));
+
+			// Restarting from the pause menu releases the finished run (its Axis-turn handler) and brings PREV back.
+			p.Tap("Menu", 10); p.Tap("Restart"); p.Tap("Ok", 10);
+			Assert.True(p.Logged("quittutorial"));
+			Assert.True(p.Shows("PREV"));
 		}
 	}
 
