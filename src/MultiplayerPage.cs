@@ -250,7 +250,7 @@ public class MultiplayerPage : MenuPage
 			if (!info.ContainsKey("id") || info["id"] == null)
 				continue;
 			var id = info["id"].ToString();
-			if (id != Main.Instance.Profile.Email && id != Main.Instance.Profile.Fbid && id != Main.Instance.Profile.GamecenterId)
+			if (id != Main.Instance.Profile.Email && id != Main.Instance.Profile.Fbid && id != Main.Instance.Profile.UserID && id != Main.Instance.Profile.GamecenterId)
 			{
 				friendid = id;
 				if (info.ContainsKey("name"))
@@ -426,7 +426,7 @@ public class MultiplayerPage : MenuPage
 					var onecall = DictionaryExtensions.GetFieldValue<bool>(p,"oc",false);
 					endgame &= onecall;
 					var tmpid = p["id"].ToString();
-					if (tmpid == Main.Instance.Profile.Email || tmpid == Main.Instance.Profile.Fbid || tmpid == Main.Instance.Profile.GamecenterId)
+					if (tmpid == Main.Instance.Profile.Email || tmpid == Main.Instance.Profile.Fbid || tmpid == Main.Instance.Profile.UserID || tmpid == Main.Instance.Profile.GamecenterId)
 					{
 						if (onecall)
 						{

@@ -208,6 +208,28 @@ public class MultiplayerTests : IDisposable
 	}
 
 	//-------------------------------------------------------------
+	// A finished online game shows its close cross once the server has handed it to both players: hank before, gina on login.
+	[Fact]
+	public async Task AFinishedOnlineGameCanBeDeletedOnceBothPlayersHaveIt()
+	{
+		using (HttpClient http = new HttpClient())
+		{
+			string game = "{\"gid\":\"over\",\"gt\":4,\"lt\":1,\"map\":\"map1\",\"turns\":[],\"players\":[{\"id\":\"gina\",\"userid\":\"gina\",\"name\":\"gina\",\"team\":0},{\"id\":\"hank\",\"userid\":\"hank\",\"name\":\"hank\",\"team\":1}]}";
+			(await http.PostAsync(url.Item2 + "updategame", new StringContent(JsonSerializer.Serialize(new { gameid = "over", game, to = "" })))).EnsureSuccessStatusCode();
+			(await http.PostAsync(url.Item2 + "getmessages", new StringContent("{\"uid\":\"hank\"}"))).EnsureSuccessStatusCode();
+		}
+		using (GamePlayer p = Start())
+		{
+			Login(p, "gina", "pw");
+			Assert.True(p.Shows("hank") && p.Shows("You Won!"));
+			Match cross = Regex.Match(p.Screen().Last(l => l.Contains("\"btnclose.png\"")), @"x=(\S+) y=(\S+)");
+			p.Send(FormattableString.Invariant($"tap {float.Parse(cross.Groups[1].Value, CultureInfo.InvariantCulture) - 10} {float.Parse(cross.Groups[2].Value, CultureInfo.InvariantCulture) - 10}"));
+			p.Send("wait 15");
+			Assert.False(p.Shows("hank"));
+		}
+	}
+
+	//-------------------------------------------------------------
 	static string Md5(string s)
 	{
 		return Convert.ToHexString(System.Security.Cryptography.MD5.HashData(System.Text.Encoding.UTF8.GetBytes(s))).ToLower();

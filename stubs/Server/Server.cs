@@ -109,7 +109,17 @@ public static class Server
 				string user = Str(p, "uid");
 				var list = new JsonArray();
 				foreach (var m in messages.Where(m => m.user == user))
+				{
+					// a finished game marks the player it reaches ("oc"): once all are marked, its row can be removed
+					JsonNode game = games.ContainsKey(m.gameid) ? JsonNode.Parse(games[m.gameid].game) : null;
+					if (game != null && game["lt"] != null && game["lt"].GetValue<int>() != 3)
+					{
+						foreach (var o in game["players"].AsArray().Where(o => o["userid"] != null && o["userid"].ToString() == user))
+							o["oc"] = true;
+						games[m.gameid] = (game.ToJsonString(), games[m.gameid].time);
+					}
 					list.Add(new JsonObject { ["type"] = "GameID", ["value"] = new JsonObject { ["gameid"] = m.gameid }.ToJsonString(), ["k"] = m.key });
+				}
 				return new JsonObject { ["messages"] = list };
 			}
 			case "erasemessages":
