@@ -4,11 +4,16 @@ using System.Linq;
 using System.Text.Json;
 using Xunit;
 
-// Loaded into the player by the .NET runtime (DOTNET_STARTUP_HOOKS) before its Main: sets the developer switch
-// named by DEV_SWITCH (Data.mapeditor if unset) as a developer's local build has it, leaving src/Data.cs as it is.
+// Loaded into the player by the .NET runtime (DOTNET_STARTUP_HOOKS) before its Main: sets one developer switch,
+// Data.axiscampaign when DEV_SWITCH says so, else Data.mapeditor, as a developer's local build has it, leaving
+// src/Data.cs as it is. No purchase or licence state is touched.
 internal class StartupHook
 {
-	public static void Initialize() { typeof(Data).GetField(Environment.GetEnvironmentVariable("DEV_SWITCH") ?? "mapeditor").SetValue(null, true); }
+	public static void Initialize()
+	{
+		if (Environment.GetEnvironmentVariable("DEV_SWITCH") == "axiscampaign") Data.axiscampaign = true;
+		else Data.mapeditor = true;
+	}
 }
 
 public class EditorTests
