@@ -24,18 +24,7 @@ public class FToucheableLabel : FLabel, FSingleTouchableInterface
 	{
 		_fontSize = size;
 		_clickSoundName = clickSoundName;
-	}
-
-	public override void HandleAddedToStage()
-	{
-		base.HandleAddedToStage();
-		Futile.touchManager.AddSingleTouchTarget(this);
-	}
-
-	public override void HandleRemovedFromStage()
-	{
-		Futile.touchManager.RemoveSingleTouchTarget(this);
-		base.HandleRemovedFromStage();
+		EnableSingleTouch();
 	}
 
 	public bool HandleSingleTouchBegan(FTouch touch)

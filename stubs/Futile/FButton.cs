@@ -20,6 +20,7 @@ public class FButton : FContainer, FSingleTouchableInterface
 		ClickSoundName = clickSoundName;
 		_sprite = new FSprite(_upElement);
 		AddChild(_sprite);
+		EnableSingleTouch();
 	}
 
 	public FSprite sprite { get { return _sprite; } }
@@ -37,18 +38,6 @@ public class FButton : FContainer, FSingleTouchableInterface
 
 	public void ClearSignalPress() { SignalPress = null; }
 	public void ClearSignalRelease() { SignalRelease = null; }
-
-	public override void HandleAddedToStage()
-	{
-		base.HandleAddedToStage();
-		Futile.touchManager.AddSingleTouchTarget(this);
-	}
-
-	public override void HandleRemovedFromStage()
-	{
-		Futile.touchManager.RemoveSingleTouchTarget(this);
-		base.HandleRemovedFromStage();
-	}
 
 	bool IsInside(FTouch touch, float expansion)
 	{
