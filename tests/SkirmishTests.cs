@@ -43,9 +43,7 @@ public class SkirmishTests
 			p.TapTile(6, 4);
 			p.TapTile(6, 4, 30);
 			Assert.False(p.Logged("Move Unit"));
-			p.TapTile(2, 4);
-			p.TapTile(5, 4);
-			p.TapTile(5, 4, 30);
+			Move(p, 2, 4, 5, 4);
 			Assert.True(p.Logged("Move Unit Soldier(0) from 2,4  to 5,4"));
 			Assert.True(ShowsAt(p, "soldier-allied.png", 5, 4));
 		}
