@@ -509,7 +509,7 @@ public class UnitMoveComponent : MonoBehaviorWithUnitData
 				{
 					hasmovable = false;
 				}
-				else
+				else if (!data.HasMoved)
 				{
 					hasmovable = true;
 				}
@@ -868,7 +868,6 @@ public class UnitMoveComponent : MonoBehaviorWithUnitData
 				targethealth.Heal(selfhealth.health + 9);
 				
 				OnMoveFinished += () => {
-					gameObject.SendMessage("OnDisable");
 					Game.Instance.UnitsList.Remove(gameObject);
 					GameObject.Destroy(gameObject);
 					};

@@ -166,6 +166,56 @@ public class SkirmishTests
 	}
 
 	//-------------------------------------------------------------
+	// A pass and play game on smallmap saved on player 1's second turn: player 1 bought an APC at 3,2, then the axis
+	// soldiers hit the allied soldiers at 2,2 (down to 40) and 2,4 (down to 50). No server answers the game list.
+	static GamePlayer SavedPassAndPlay()
+	{
+		long ts = System.DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+		string game = "{\"gid\":\"g1\",\"cp\":0,\"ct\":2,\"lt\":3,\"gt\":3,\"map\":\"smallmap\",\"turns\":["
+			+ "{\"tid\":0,\"actions\":[{\"type\":0,\"uid\":6,\"utm\":0,\"utp\":14,\"x\":3,\"y\":2}],\"ts\":" + ts + "},"
+			+ "{\"tid\":1,\"actions\":[{\"type\":2,\"uid\":4,\"did\":0,\"dist\":1,\"ad\":60,\"cd\":10},{\"type\":2,\"uid\":3,\"did\":1,\"dist\":1,\"ad\":50,\"cd\":10}],\"ts\":" + ts + "}],"
+			+ "\"players\":[{\"id\":\"Player1\",\"name\":\"PLAYER1\",\"team\":0},{\"id\":\"Player2\",\"name\":\"PLAYER2\",\"team\":1}],\"v\":\"1.0.0\"}";
+		GamePlayer p = new GamePlayer(GamePlayer.DataWith("profile", "{\"user\":\"localuser\",\"pw\":\"x\",\"tuto\":true,\"localgames\":{\"g1\":" + game + "}}"));
+		p.Tap("Multiplayer", 15);
+		p.Tap("Ok");
+		p.Tap("PLAYER1's turn", 60);
+		return p;
+	}
+
+	//-------------------------------------------------------------
+	// The soldier at 2,2 (4) joins the one at 2,4 (5): one soldier is left there, at full health.
+	[Fact]
+	public void MergingTwoDamagedSoldiersHealsTheOneThatStays()
+	{
+		using (GamePlayer p = SavedPassAndPlay())
+		{
+			Move(p, 2, 2, 2, 4);
+			Assert.False(ShowsAt(p, "soldier-allied.png", 2, 2));
+			Assert.True(ShowsAt(p, "soldier-allied.png", 2, 4));
+			Assert.Contains(p.Screen(), l => l.StartsWith("FDFontLabel \"10\" x=135.25 y=197 "));
+			Assert.False(p.Logged("Exception"));
+		}
+	}
+
+	//-------------------------------------------------------------
+	// A soldier that boarded the APC this turn has moved: the APC offers its drop only on the next turn.
+	[Fact]
+	public void ACarriedUnitIsDroppedOnlyOnTheTurnAfterItMoved()
+	{
+		using (GamePlayer p = SavedPassAndPlay())
+		{
+			Move(p, 2, 2, 3, 2);
+			p.TapTile(3, 2);
+			Assert.False(p.Shows("droptarget.png"));
+			p.TapTile(3, 2);
+			EndTurns(p);
+			p.TapTile(3, 2);
+			p.Tap("droptarget.png");
+			Assert.Equal(3, p.Screen().Count(l => l.StartsWith("FSprite \"highlighttile.png\"")));
+		}
+	}
+
+	//-------------------------------------------------------------
 	[Fact]
 	public void SurrenderFromThePauseMenuShowsDefeat()
 	{
