@@ -877,6 +877,11 @@ public class MultiplayerPage : MenuPage
 	public override void HandleRemovedFromStage()
 	{
 		EventManager.Instance.OnBack-=OnBtnBack;
+		if (loginpopup != null)
+		{
+			loginpopup.Close();
+			loginpopup = null;
+		}
 		base.HandleRemovedFromStage();
 	}
 	
