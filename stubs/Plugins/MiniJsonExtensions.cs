@@ -28,11 +28,19 @@ public static class MiniJsonExtensions
 		return System.Text.Encoding.UTF8.GetString(stream.ToArray());
 	}
 
+	// Text that isn't JSON gives null, as MiniJSON's parser answers.
 	static object Parse(string json)
 	{
-		using (JsonDocument doc = JsonDocument.Parse(json))
+		try
 		{
-			return Convert(doc.RootElement);
+			using (JsonDocument doc = JsonDocument.Parse(json))
+			{
+				return Convert(doc.RootElement);
+			}
+		}
+		catch (JsonException)
+		{
+			return null;
 		}
 	}
 
