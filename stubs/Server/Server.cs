@@ -12,8 +12,6 @@ public static class Server
 	static Dictionary<string, string> passwords = new Dictionary<string, string>();
 	// gameid -> the GameInfo JSON string and its last update time
 	static Dictionary<string, (string game, DateTime time)> games = new Dictionary<string, (string, DateTime)>();
-	// gameid -> the user who took its open seat through findgamerequest
-	static Dictionary<string, string> joined = new Dictionary<string, string>();
 	// "GameID" messages: key, user id, game id
 	static List<(int key, string user, string gameid)> messages = new List<(int, string, string)>();
 	static int nextkey = 1;
@@ -82,14 +80,19 @@ public static class Server
 				string user = Str(p, "player1");
 				foreach (var kv in games)
 				{
-					var players = JsonNode.Parse(kv.Value.game)["players"].AsArray();
-					bool open = players.Any(o => o["id"].ToString() == "Unknown");
+					JsonNode game = JsonNode.Parse(kv.Value.game);
+					var players = game["players"].AsArray();
+					JsonNode seat = players.FirstOrDefault(o => o["id"].ToString() == "Unknown");
 					bool mine = players.Any(o => o["userid"] != null && o["userid"].ToString() == user);
-					if (open && !mine && !joined.ContainsKey(kv.Key))
+					if (seat != null && !mine)
 					{
-						joined[kv.Key] = user;
+						// the caller takes the open seat as the game's players entries hold a user
+						seat["id"] = user;
+						seat["userid"] = user;
+						seat["name"] = Str(p, "player1name");
+						games[kv.Key] = (game.ToJsonString(), DateTime.UtcNow);
 						AddGameMessage(user, kv.Key);
-						return new JsonObject { ["gameid"] = kv.Key, ["game"] = kv.Value.game };
+						return new JsonObject { ["gameid"] = kv.Key, ["game"] = games[kv.Key].game };
 					}
 				}
 				return new JsonObject();
