@@ -103,7 +103,7 @@ public class MultiplayerTests : IDisposable
 	}
 
 	//-------------------------------------------------------------
-	// alice opens a game, bob joins it and plays his turn, alice finds it back on her turn.
+	// alice opens a game, bob joins it, comes back to it and plays his turn, alice finds it back on her turn.
 	[Fact]
 	public void AnOnlineTurnReachesTheOtherPlayerThroughTheServer()
 	{
@@ -122,6 +122,11 @@ public class MultiplayerTests : IDisposable
 			bob.Tap("Create Game");
 			bob.Tap("Online Match", 20);
 			Assert.True(bob.Logged("Game found!"));
+			// bob leaves before playing: the server already holds him in the open seat
+			bob.Tap("Menu", 20);
+			bob.Tap("Main Menu", 20);
+			Assert.True(bob.Shows("alice") && bob.Shows("YOUR TURN"));
+			bob.Tap("YOUR TURN", 30);
 			Assert.True(bob.Shows("bob") && bob.Shows("End Turn"));
 			bob.Tap("factory-axis.png");
 			bob.Tap("lighttank-axis.png");

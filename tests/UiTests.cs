@@ -43,4 +43,33 @@ public class UiTests
 		using (GamePlayer p = new GamePlayer(dir))
 			Assert.True(p.Shows("Campagne") && p.Shows(" FR"));
 	}
+
+	//-------------------------------------------------------------
+	// A user who never logged in meets the login popup on Multiplayer; Escape leaves the page and the popup with it.
+	[Fact]
+	public void EscapeFromTheMultiplayerPageTakesItsLoginPopupAlong()
+	{
+		using (GamePlayer p = new GamePlayer())
+		{
+			p.Tap("Multiplayer");
+			Assert.True(p.Shows("Password"));
+			p.Send("key Escape");
+			Assert.False(p.Shows("Password"));
+			p.Tap("Campaign");
+			Assert.True(p.Logged("goto CampaignPage"));
+		}
+	}
+
+	//-------------------------------------------------------------
+	// A profile file that isn't JSON is replaced by the default profile, whose tutorial isn't done.
+	[Fact]
+	public void ADamagedProfileGivesTheDefaultOne()
+	{
+		using (GamePlayer p = new GamePlayer(GamePlayer.DataWith("profile", "not json {")))
+		{
+			Assert.True(p.Logged("CreateDefaultProfile"));
+			p.Tap("Campaign");
+			Assert.True(p.Logged("Tutorial UpdateStep 1"));
+		}
+	}
 }
