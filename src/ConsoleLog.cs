@@ -21,6 +21,11 @@ public class ConsoleLog
 	}
 
 	//-------------------------------------------------------------
+	public string Lines {
+		get { return lines.ToString(); }
+	}
+
+	//-------------------------------------------------------------
 	public static void InitInstance()
 	{
 		if (instance == null)

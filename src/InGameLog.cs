@@ -1,6 +1,37 @@
 using UnityEngine;
 
-// On-screen log viewer added when the debug console is on; it shows nothing here, the log goes to standard output.
+// On-screen log viewer added when the debug console is on: the latest lines that ConsoleLog keeps, newest at the bottom left, in front of the stage while the component lives.
 public class InGameLog : MonoBehaviour
 {
+	protected FContainer container = new FContainer();
+	protected FDFontLabel[] labels = new FDFontLabel[8];
+
+	//-------------------------------------------------------------
+	void Start()
+	{
+		for (int i = 0; i < labels.Length; i++)
+		{
+			labels[i] = new FDFontLabel(Main.Instance.AlternateFont, string.Empty, 16);
+			labels[i].alignment = FLabelAlignment.Left;
+			labels[i].SetPosition(4, 10 + i * 18);
+			container.AddChild(labels[i]);
+		}
+	}
+
+	//-------------------------------------------------------------
+	void Update()
+	{
+		if (ConsoleLog.Instance == null)
+			return;
+		string[] lines = ConsoleLog.Instance.Lines.TrimEnd('\n').Split('\n');
+		for (int i = 0; i < labels.Length; i++)
+			labels[i].text = i < lines.Length ? lines[lines.Length - 1 - i] : string.Empty;
+		Futile.stage.AddChild(container);
+	}
+
+	//-------------------------------------------------------------
+	void OnDestroy()
+	{
+		container.RemoveFromContainer();
+	}
 }
