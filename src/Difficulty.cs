@@ -1,7 +1,9 @@
-// AI strength, ordered Easy < Normal < Hard; stored as an int ("dif") in GameInfo.
+/// <summary>
+/// AI strength, ordered Easy < Normal < Hard; stored as an int ("dif") in GameInfo.
+/// </summary>
 public enum Difficulty
 {
-	DifficultyEasy,
-	DifficultyNormal,
-	DifficultyHard,
+	DifficultyEasy = 0x0,
+	DifficultyNormal = 0x1,
+	DifficultyHard = 0x2,
 }

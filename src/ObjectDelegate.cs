@@ -1,2 +1,4 @@
-// Callback that receives one object (selected object, damaged or captured building, created unit).
+/// <summary>
+/// Callback that receives one object (selected object, damaged or captured building, created unit).
+/// </summary>
 public delegate void ObjectDelegate(object o);

@@ -1,6 +1,8 @@
-// Marker drawn over a sector a unit can attack or capture.
+/// <summary>
+/// Marker drawn over a sector a unit can attack or capture.
+/// </summary>
 public enum OverlayType
 {
-	Attack,
-	Capture,
+	Attack = 0x0,
+	Capture = 0x1,
 }

@@ -1,6 +1,8 @@
-// How Main.GoToPage brings in the next page.
+/// <summary>
+/// How Main.GoToPage brings in the next page.
+/// </summary>
 public enum PageTransitionType
 {
-	Immediate,
-	SlideX,
+	Immediate = 0x0,
+	SlideX = 0x1,
 }
