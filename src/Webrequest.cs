@@ -2,7 +2,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Security.Cryptography;
 using System.Text;
 using UnityEngine;
 
@@ -82,10 +81,6 @@ public class Webrequest : MonoBehaviour
 	//-------------------------------------------------------------
 	public static string md5(string s)
 	{
-		byte[] hash = MD5.HashData(Encoding.UTF8.GetBytes(s));
-		StringBuilder hex = new StringBuilder();
-		foreach (byte b in hash)
-			hex.Append(b.ToString("x2"));
-		return hex.ToString();
+		return s.md5();
 	}
 }
