@@ -32,14 +32,11 @@ public class OptionPopup : MonoBehaviour
 		};
 		popup.container.AddChild(btnfight);
 
-		StdButton btnok = new StdButton(Language.Get("Ok"));
-		btnok.SetPosition(cx, cy - 120 * Main.Instance.SpriteScale);
-		btnok.SignalRelease += b =>
+		popup.AddButton("Ok", 0, -120, () =>
 		{
 			if (OnOk != null)
 				OnOk();
-		};
-		popup.container.AddChild(btnok);
+		});
 	}
 
 	//-------------------------------------------------------------
