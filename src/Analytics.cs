@@ -1,6 +1,6 @@
+// Usage statistics: no service here, each event and screen is only logged.
 using System.Collections.Generic;
 
-// Usage statistics: no service here, each event and screen is only logged.
 public class Analytics
 {
 	protected static Analytics instance = new Analytics();

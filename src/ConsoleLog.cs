@@ -1,7 +1,7 @@
+// The game's logger: prints each line, and once InitInstance has run keeps what the engine logs so it can be sent to support.
 using System.Text;
 using UnityEngine;
 
-// The game's logger: prints each line, and once InitInstance has run keeps what the engine logs so it can be sent to support.
 public class ConsoleLog
 {
 	protected static ConsoleLog instance;

@@ -1,6 +1,6 @@
+// Enum lookups by name (the Num* value when the name is unknown) and unit/terrain kind tests.
 using System;
 
-// Enum lookups by name (the Num* value when the name is unknown) and unit/terrain kind tests.
 public static class Enums
 {
 	//-------------------------------------------------------------

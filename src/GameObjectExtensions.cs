@@ -1,6 +1,6 @@
+// GameObject helpers: child objects and the unit components.
 using UnityEngine;
 
-// GameObject helpers: child objects and the unit components.
 public static class GameObjectExtensions
 {
 	//-------------------------------------------------------------

@@ -1,4 +1,5 @@
 // The in-game page: the map (drag to scroll, zoom), the HUD (player, unit and terrain panels, End Turn, menu) and the in-game menus.
+using System.Collections.Generic;
 using UnityEngine;
 
 public class GamePage : InGamePage, FSingleTouchableInterface, FCapturedTouchableInterface
@@ -220,7 +221,7 @@ public class GamePage : InGamePage, FSingleTouchableInterface, FCapturedTouchabl
 	//-------------------------------------------------------------
 	protected void ShowTerrainInfos(TileSector sector)
 	{
-		var infos = Data.TerrainInfos[sector.Sectortype.ToString()] as System.Collections.Generic.Dictionary<string, object>;
+		var infos = Data.TerrainInfos[sector.Sectortype.ToString()] as Dictionary<string, object>;
 		terraininfo.txtType.text = Language.Get(sector.Sectortype.ToString());
 		int defense = infos.GetFieldValue("Defense", 0);
 		for (int i = 0; i < terraininfo.defenseicons.Count; i++)

@@ -1,6 +1,6 @@
+// On-screen log viewer added when the debug console is on: the latest lines that ConsoleLog keeps, newest at the bottom left, in front of the stage while the component lives.
 using UnityEngine;
 
-// On-screen log viewer added when the debug console is on: the latest lines that ConsoleLog keeps, newest at the bottom left, in front of the stage while the component lives.
 public class InGameLog : MonoBehaviour
 {
 	protected FContainer container = new FContainer();

@@ -1,8 +1,8 @@
+// Localised texts: JSON tables key -> text in Resources/Languages/<code>; the choice is kept in PlayerPrefs "language".
 using System;
 using System.Collections.Generic;
 using UnityEngine;
 
-// Localised texts: JSON tables key -> text in Resources/Languages/<code>; the choice is kept in PlayerPrefs "language".
 public static class Language
 {
 	static LanguageCode current;

@@ -1,6 +1,6 @@
+// List helpers: take the first element, shallow copy.
 using System.Collections.Generic;
 
-// List helpers: take the first element, shallow copy.
 public static class ListExtensions
 {
 	//-------------------------------------------------------------

@@ -1,9 +1,9 @@
+// String helpers used across the game.
 using System;
 using System.Globalization;
 using System.Security.Cryptography;
 using System.Text;
 
-// String helpers used across the game.
 public static class StringExtensions
 {
 	//-------------------------------------------------------------

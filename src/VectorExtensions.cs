@@ -1,6 +1,6 @@
+// Conversions between Vector2 and Vector3 (z = 0).
 using UnityEngine;
 
-// Conversions between Vector2 and Vector3 (z = 0).
 public static class VectorExtensions
 {
 	//-------------------------------------------------------------
