@@ -141,6 +141,6 @@ public static class FutileUnityExtensions
 }
 
 // Namespaces the scripts import but use nothing from.
-namespace FutilePackCore { static class Namespace { } }
-namespace FuturePortPackCore { static class Namespace { } }
-namespace FutileParticle { static class Namespace { } }
+namespace FutilePackCore { internal static class NamespaceMarker { } }
+namespace FuturePortPackCore { internal static class NamespaceMarker { } }
+namespace FutileParticle { internal static class NamespaceMarker { } }

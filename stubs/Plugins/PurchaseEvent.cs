@@ -5,11 +5,5 @@ namespace Unibill
 	{
 		public PurchasableItem PurchasedItem { get; private set; }
 		public string Receipt { get; private set; }
-
-		public PurchaseEvent(PurchasableItem item, string receipt)
-		{
-			PurchasedItem = item;
-			Receipt = receipt;
-		}
 	}
 }

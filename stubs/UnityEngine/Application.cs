@@ -24,7 +24,7 @@ namespace UnityEngine
 
 		public static void Quit() { EngineLoop.QuitRequested = true; }
 
-		// Every Debug.Log, LogWarning and LogError (and every exception the loop catches) goes to the callback as well.
+		// Every Debug.Log (and every exception the loop catches) goes to the callback as well.
 		public static void RegisterLogCallback(LogCallback handler) { logCallback = handler; }
 	}
 }

@@ -10,7 +10,6 @@ namespace UnityEngine
 		static bool inCallback;
 
 		public static void Log(object message) { Write(message, "", LogType.Log); }
-		public static void LogError(object message) { Write(message, "", LogType.Error); }
 
 		internal static void Write(object message, string stackTrace, LogType type)
 		{

@@ -64,7 +64,7 @@ namespace UnityEngine
 			return null;
 		}
 
-		public T[] GetComponents<T>()
+		internal T[] GetComponents<T>()
 		{
 			List<T> found = new List<T>();
 			foreach (Component c in components)

@@ -18,7 +18,7 @@ namespace UnityEngine
 			IEnumerator routine = Messages.Invoke(this, Messages.FindCoroutine(GetType(), methodName, hasArg, value), hasArg, value) as IEnumerator;
 			if (routine == null)
 			{
-				Debug.LogError("Coroutine '" + methodName + "' couldn't be started!");
+				Debug.Write("Coroutine '" + methodName + "' couldn't be started!", "", LogType.Error);
 				return null;
 			}
 			return EngineLoop.StartCoroutine(this, routine, methodName);

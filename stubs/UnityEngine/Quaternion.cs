@@ -12,7 +12,7 @@ namespace UnityEngine
 
 		public Quaternion(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
 
-		public static Quaternion identity { get { return new Quaternion(0, 0, 0, 1); } }
+		internal static Quaternion identity { get { return new Quaternion(0, 0, 0, 1); } }
 
 		// Rotation by Euler angles in degrees (Z, then X, then Y as Unity does).
 		public static Quaternion Euler(Vector3 e)

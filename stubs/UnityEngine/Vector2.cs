@@ -1,6 +1,4 @@
 // Stand-in for UnityEngine.Vector2: a 2D float vector.
-using System;
-
 namespace UnityEngine
 {
 	public struct Vector2
@@ -14,7 +12,6 @@ namespace UnityEngine
 		public static Vector2 one { get { return new Vector2(1, 1); } }
 
 		public float sqrMagnitude { get { return x * x + y * y; } }
-		public float magnitude { get { return (float)Math.Sqrt(x * x + y * y); } }
 
 		public void Set(float newX, float newY) { x = newX; y = newY; }
 		public void Scale(Vector2 s) { x *= s.x; y *= s.y; }

@@ -1,6 +1,4 @@
 // Stand-in for UnityEngine.Vector3: a 3D float vector.
-using System;
-
 namespace UnityEngine
 {
 	public struct Vector3
@@ -16,7 +14,6 @@ namespace UnityEngine
 		public static Vector3 one { get { return new Vector3(1, 1, 1); } }
 
 		public float sqrMagnitude { get { return x * x + y * y + z * z; } }
-		public float magnitude { get { return (float)Math.Sqrt(sqrMagnitude); } }
 
 
 		public static Vector3 operator +(Vector3 a, Vector3 b) { return new Vector3(a.x + b.x, a.y + b.y, a.z + b.z); }

@@ -1,7 +1,6 @@
 // Stand-in for UnityEngine.WWW: a real HTTP request (GET, or POST with a body) with a 5 s time-out; error is set when it fails or the status isn't 2xx.
 // Only this machine is reached: a host elsewhere (e.g. the remote settings sheet) fails at once, as it would with no network.
 using System;
-using System.Collections.Generic;
 using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
@@ -16,17 +15,15 @@ namespace UnityEngine
 		byte[] body = new byte[0];
 		string failure;
 
-		public WWW(string url) : this(url, null, null) { }
+		public WWW(string url) : this(url, null) { }
 
-		public WWW(string url, byte[] postData) : this(url, postData, null) { }
-
-		public WWW(string url, byte[] postData, Dictionary<string, string> headers)
+		public WWW(string url, byte[] postData)
 		{
 			this.url = url;
-			request = Task.Run(() => Send(postData, headers));
+			request = Task.Run(() => Send(postData));
 		}
 
-		async Task Send(byte[] postData, Dictionary<string, string> headers)
+		async Task Send(byte[] postData)
 		{
 			try
 			{
@@ -37,10 +34,6 @@ namespace UnityEngine
 				}
 				HttpRequestMessage message = new HttpRequestMessage(postData == null ? HttpMethod.Get : HttpMethod.Post, url);
 				if (postData != null) message.Content = new ByteArrayContent(postData);
-				if (headers != null)
-					foreach (KeyValuePair<string, string> h in headers)
-						if (!message.Headers.TryAddWithoutValidation(h.Key, h.Value) && message.Content != null)
-							message.Content.Headers.TryAddWithoutValidation(h.Key, h.Value);
 				using (HttpResponseMessage response = await client.SendAsync(message))
 				{
 					body = await response.Content.ReadAsByteArrayAsync();
@@ -54,9 +47,8 @@ namespace UnityEngine
 		}
 
 		readonly string url;
-		public bool isDone { get { return request.IsCompleted; } }
-		public string error { get { return isDone ? failure : null; } }
-		byte[] bytes { get { return isDone ? body : new byte[0]; } }
+		public string error { get { return request.IsCompleted ? failure : null; } }
+		byte[] bytes { get { return request.IsCompleted ? body : new byte[0]; } }
 		public string text { get { return Encoding.UTF8.GetString(bytes); } }
 		public Texture2D texture { get { return new Texture2D(); } }
 
