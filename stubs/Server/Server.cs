@@ -151,6 +151,7 @@ public static class Server
 				return new JsonObject();
 			}
 			case "getmaps":
+				// nothing in the game uploads a map, so the list of shared maps is always empty
 				return new JsonObject { ["maps"] = new JsonObject() };
 			case "verify":
 				return new JsonObject { ["error"] = "receipt refused" };
