@@ -435,7 +435,7 @@ public class Game
 					yield return null;
 				combat.OnAttackFinished -= finish;
 			}
-			else
+			else if (type == ActionType.ActionRepair)
 			{
 				unit.GetComponent<HealthComponent>().ExecuteAction(action, scroll);
 			}
