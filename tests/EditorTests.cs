@@ -4,14 +4,17 @@ using System.Linq;
 using System.Text.Json;
 using Xunit;
 
-// Loaded into the player by the .NET runtime (DOTNET_STARTUP_HOOKS) before its Main: sets one developer switch,
-// Data.axiscampaign when DEV_SWITCH says so, else Data.mapeditor, as a developer's local build has it, leaving
-// src/Data.cs as it is. No purchase or licence state is touched.
+// Loaded into the player by the .NET runtime (DOTNET_STARTUP_HOOKS) before its Main: sets the developer switches
+// that DEV_SWITCH names, as a developer's local build has them, leaving src/Data.cs as it is: Data.axiscampaign;
+// the debug console (Data.console and Data.consolelog on, Data.distribution off); else Data.mapeditor.
+// No purchase or licence state is touched.
 internal class StartupHook
 {
 	public static void Initialize()
 	{
-		if (Environment.GetEnvironmentVariable("DEV_SWITCH") == "axiscampaign") Data.axiscampaign = true;
+		string dev = Environment.GetEnvironmentVariable("DEV_SWITCH");
+		if (dev == "axiscampaign") Data.axiscampaign = true;
+		else if (dev == "console") { Data.console = Data.consolelog = true; Data.distribution = false; }
 		else Data.mapeditor = true;
 	}
 }

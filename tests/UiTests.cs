@@ -72,4 +72,86 @@ public class UiTests
 			Assert.True(p.Logged("Tutorial UpdateStep 1"));
 		}
 	}
+
+	//-------------------------------------------------------------
+	// The settings popup turns the fight animations off for this start and the next; the music icon mutes.
+	[Fact]
+	public void SettingsKeepTheFightAnimationsChoiceAndTheMusicIconMutes()
+	{
+		string dir;
+		using (GamePlayer p = new GamePlayer())
+		{
+			dir = p.DataDir;
+			p.Tap("settingsicon.png");
+			p.Tap("Fight animations: On");
+			p.Tap("Ok");
+			Assert.False(p.Shows("Fight animations: Off"));
+			Assert.False(p.Shows("crossicon.png"));
+			p.Tap("musicicon.png");
+			Assert.Contains(p.Screen(), l => l.StartsWith("FSprite \"crossicon.png\" x=912 y=48 "));
+		}
+		using (GamePlayer p = new GamePlayer(dir))
+		{
+			p.Tap("settingsicon.png");
+			Assert.True(p.Shows("Fight animations: Off"));
+		}
+	}
+
+	//-------------------------------------------------------------
+	[Fact]
+	public void CreditsOfferAMailToSupportAndGoBack()
+	{
+		using (GamePlayer p = new GamePlayer())
+		{
+			p.Tap("Credits");
+			Assert.True(p.Shows("Send Feedback"));
+			p.Tap("mailicon.png");
+			Assert.True(p.Logged("OpenURL mailto:"));
+			p.Tap("Back");
+			Assert.True(p.Shows("Campaign"));
+		}
+	}
+
+	//-------------------------------------------------------------
+	// The focused button is drawn 1.1 times larger; Y presses it.
+	[Fact]
+	public void KeysMoveTheFocusDownTheMenuAndOpenTheFocusedPage()
+	{
+		using (GamePlayer p = new GamePlayer())
+		{
+			Assert.Contains(p.Screen(), l => l.StartsWith("FDFontLabel \"Campaign\" x=480 y=410 w=105.6 "));
+			p.Send("key DownArrow");
+			Assert.Contains(p.Screen(), l => l.StartsWith("FDFontLabel \"Multiplayer\" x=480 y=348.4 w=145.2 "));
+			p.Send("key DownArrow");
+			Assert.Contains(p.Screen(), l => l.StartsWith("FDFontLabel \"Credits\" x=480 y=286.8 w=92.4 "));
+			p.Send("key Y");
+			p.Send("wait 5");
+			Assert.True(p.Shows("Send Feedback"));
+			p.Send("key Escape");
+			p.Send("wait 5");
+			Assert.True(p.Shows("Campaign"));
+		}
+	}
+
+	//-------------------------------------------------------------
+	// With the console switches set as a local build has them: Q shows its rows, Get Coins adds 50000 credits (the
+	// HUD shows credits / 10) in a skirmish, and the in-game log shows the latest logged lines.
+	[Fact]
+	public void TheDebugConsoleGivesCoinsAndTheLogShowsOnScreen()
+	{
+		string dir = GamePlayer.DataWith("profile", "{\"user\":\"localuser\",\"tuto\":true}");
+		using (GamePlayer p = new GamePlayer(dir, ("DOTNET_STARTUP_HOOKS", typeof(StartupHook).Assembly.Location), ("DEV_SWITCH", "console")))
+		{
+			p.Tap("Campaign");
+			p.Tap("Skirmish");
+			p.Tap("Select", 20);
+			Assert.True(p.Shows("1000"));
+			p.Send("key Q");
+			Assert.True(p.Shows("3  Get Coins"));
+			p.Tap("3  Get Coins");
+			Assert.True(p.Shows("6000"));
+			Assert.False(p.Shows("3  Get Coins"));
+			Assert.True(p.Shows("Log: Console ON"));
+		}
+	}
 }
