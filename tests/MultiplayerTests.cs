@@ -235,6 +235,29 @@ public class MultiplayerTests : IDisposable
 	}
 
 	//-------------------------------------------------------------
+	// A user whose id is all digits (a Facebook id) has a game on his turn, but neither Facebook nor Game Center is
+	// signed in: the list asks to connect, Ok tries the login, which is cancelled, and the page stays.
+	[Fact]
+	public async Task FacebookGamesAskForAConnectionThatIsCancelled()
+	{
+		using (HttpClient http = new HttpClient())
+		{
+			string game = "{\"gid\":\"fb\",\"cp\":0,\"gt\":4,\"map\":\"map1\",\"turns\":[],\"players\":[{\"id\":\"1234567890\",\"userid\":\"1234567890\",\"name\":\"Me\",\"team\":0},{\"id\":\"bob\",\"userid\":\"bob\",\"name\":\"bob\",\"team\":1}]}";
+			(await http.PostAsync(url.Item2 + "updategame", new StringContent(JsonSerializer.Serialize(new { gameid = "fb", game, to = "" })))).EnsureSuccessStatusCode();
+		}
+		using (GamePlayer p = Start(GamePlayer.DataWith("profile", "{\"user\":\"1234567890\",\"userid\":\"1234567890\",\"fbid\":\"\",\"pw\":\"x\"}")))
+		{
+			p.Tap("Multiplayer", 15);
+			Assert.Contains(p.Screen(), l => l.Contains("You have facebook games but you are"));
+			p.Tap("Ok", 10);
+			Assert.True(p.Logged("Facebook Error : cancelled"));
+			Assert.True(p.Shows("bob") && p.Shows("YOUR TURN"));
+			Assert.False(p.Shows("Leaderboards"));
+			Assert.Contains("\"fbid\":\"\"", File.ReadAllText(Path.Combine(p.DataDir, "profile")));
+		}
+	}
+
+	//-------------------------------------------------------------
 	static string Md5(string s)
 	{
 		return Convert.ToHexString(System.Security.Cryptography.MD5.HashData(System.Text.Encoding.UTF8.GetBytes(s))).ToLower();
