@@ -98,11 +98,15 @@ public class CampaignTests
 			p.Tap("Hard", 10);
 			p.TapTile(10, 5); p.TapTile(11, 5); p.TapTile(11, 5, 30);
 			p.Tap("capturetarget.png");
+			// a full squad takes 10 of the headquarters' 20 capture points (the label on its badge): the game goes on
+			Assert.Contains(p.Screen(), l => l.StartsWith("FDFontLabel \"10\" x=538 y=278 "));
+			Assert.False(p.Shows("Victory!"));
 			p.Tap("End Turn");
 			UntilShown(p, "End Turn");
 			p.TapTile(11, 5);
 			p.Tap("capturetarget.png");
 			Assert.True(p.Shows("Victory!"));
+			Assert.True(p.Shows("Turns taken: 3"));
 			p.Send("wait 80");
 			p.Tap("Ok", 10);
 			string[] screen = p.Screen().ToArray();

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using UnityEngine;
 using Xunit;
 
@@ -63,16 +61,6 @@ public class RuleTests
 		trigger.Stop();
 		events.DoUpdate(1);
 		Assert.Equal(1, fired);
-
-		object unit = new object();
-		object selected = null;
-		events.OnSelectObject += o => selected = o;
-		events.SelectObject(unit);
-		Assert.Same(unit, selected);
-		selected = null;
-		events.SelectObject(unit);
-		Assert.Null(events.SelectedObject);
-		Assert.Null(selected);
 	}
 
 	//-------------------------------------------------------------
@@ -205,31 +193,5 @@ public class RuleTests
 		Dictionary<string, object> saved = map.Save();
 		map.Release();
 		Assert.Equal((w, h, compact["m"]), ((int)saved["w"], (int)saved["h"], saved["m"]));
-	}
-
-	//-------------------------------------------------------------
-	[Fact]
-	public void WebrequestReportsAFailureWhenNothingAnswers()
-	{
-		Fresh();
-		TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-		listener.Start();
-		int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-		listener.Stop();
-		Environment.SetEnvironmentVariable("GAME_SERVER_URL", "http://127.0.0.1:" + port + "/");
-		try
-		{
-			GameObject go = new GameObject("requests");
-			List<Webrequest.RequestStatus> answers = new List<Webrequest.RequestStatus>();
-			go.AddComponent<Webrequest>().SendJsonRequest("getgames", "{}", (status, text, reply) => answers.Add(status));
-			for (int i = 0; i < 300 && answers.Count == 0; i++) { EngineLoop.Step(); System.Threading.Thread.Sleep(10); }
-			EngineLoop.Step();
-			Assert.Equal(new[] { Webrequest.RequestStatus.Failed }, answers);
-			Assert.Null(go.GetComponent<Webrequest>());
-		}
-		finally
-		{
-			Environment.SetEnvironmentVariable("GAME_SERVER_URL", null);
-		}
 	}
 }

@@ -133,39 +133,6 @@ public class SkirmishTests
 	}
 
 	//-------------------------------------------------------------
-	// Pass and play on smallmap (axis HQ at 8,4; axis units at 7,5 7,3 6,4), so player 2 only ends turns. The HQ
-	// has 20 capture points and a full soldier takes 10 a capture: the game goes on after the first, the second wins.
-	[Fact]
-	public void CapturingTheEnemyHeadQuartersTakesTwoTurnsAndWins()
-	{
-		string dir = GamePlayer.DataWith("profile", "{\"user\":\"localuser\",\"email\":\"\",\"fbid\":\"\",\"pw\":\"x\",\"alliedcamp\":{},\"tuto\":true}");
-		using (GamePlayer p = new GamePlayer(dir))
-		{
-			p.Tap("Multiplayer");
-			p.Tap("Create Game");
-			p.Tap("Pass and Play", 10);
-			p.Tap("btnSlideNormal.png"); // the last one listed is Next: smallmap
-			p.Tap("Select", 20);
-			// the soldier at 2,2 walks round the axis units, three tiles a turn
-			Move(p, 2, 2, 5, 2);
-			EndTurns(p);
-			Move(p, 5, 2, 8, 2);
-			EndTurns(p);
-			Move(p, 8, 2, 8, 4);
-			Assert.True(ShowsAt(p, "soldier-allied.png", 8, 4));
-			p.Tap("capturetarget.png", 10);
-			// the capture points label sits on the HQ's badge
-			Assert.Contains(p.Screen(), l => l.StartsWith("FDFontLabel \"10\" x=394 y=230 "));
-			Assert.False(p.Shows("Victory!"));
-			EndTurns(p);
-			p.TapTile(8, 4);
-			p.Tap("capturetarget.png", 30);
-			Assert.True(p.Shows("Victory!"));
-			Assert.True(p.Shows("Turns taken: 7"));
-		}
-	}
-
-	//-------------------------------------------------------------
 	// A pass and play game on smallmap saved on player 1's second turn: player 1 bought an APC at 3,2, then the axis
 	// soldiers hit the allied soldiers at 2,2 (down to 40) and 2,4 (down to 50). No server answers the game list.
 	static GamePlayer SavedPassAndPlay()

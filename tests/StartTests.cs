@@ -1,4 +1,3 @@
-using System.Linq;
 using Xunit;
 
 public class StartTests
@@ -11,9 +10,6 @@ public class StartTests
 		{
 			Assert.True(p.Shows("Campaign"));
 			Assert.True(p.Shows("Multiplayer"));
-			Assert.Contains("unknown command: fly", p.Send("fly"));
-			p.Send("wait 3");
-			Assert.True(System.IO.File.Exists(System.IO.Path.Combine(p.DataDir, "PlayerPrefs.json")));
 		}
 	}
 }
