@@ -1,5 +1,5 @@
 /// <summary>
-/// AI strength, ordered Easy < Normal < Hard; stored as an int ("dif") in GameInfo.
+/// AI strength, in rising order from Easy to Hard; stored as an int ("dif") in GameInfo.
 /// </summary>
 public enum Difficulty
 {
