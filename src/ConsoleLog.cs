@@ -21,8 +21,8 @@ public class ConsoleLog
 	}
 
 	//-------------------------------------------------------------
-	public string Lines {
-		get { return lines.ToString(); }
+	public StringBuilder Lines {
+		get { return lines; }
 	}
 
 	//-------------------------------------------------------------

@@ -5,6 +5,7 @@ public class InGameLog : MonoBehaviour
 {
 	protected FContainer container = new FContainer();
 	protected FDFontLabel[] labels = new FDFontLabel[8];
+	protected int shown;
 
 	//-------------------------------------------------------------
 	void Start()
@@ -23,10 +24,14 @@ public class InGameLog : MonoBehaviour
 	{
 		if (ConsoleLog.Instance == null)
 			return;
-		string[] lines = ConsoleLog.Instance.Lines.TrimEnd('\n').Split('\n');
+		Futile.stage.AddChild(container);
+		// The labels are filled again only when something was logged since the last frame.
+		if (ConsoleLog.Instance.Lines.Length == shown)
+			return;
+		shown = ConsoleLog.Instance.Lines.Length;
+		string[] lines = ConsoleLog.Instance.Lines.ToString().TrimEnd('\n').Split('\n');
 		for (int i = 0; i < labels.Length; i++)
 			labels[i].text = i < lines.Length ? lines[lines.Length - 1 - i] : string.Empty;
-		Futile.stage.AddChild(container);
 	}
 
 	//-------------------------------------------------------------
