@@ -12,7 +12,7 @@ public static class DictionaryExtensions{
 				return (T)dic[field];
 			}
 			catch (Exception e){
-				ConsoleLog.Log("Error trying to cast "+dic[field].GetType().ToString()+" into type "+typeof(T).ToString() + " : "+e.Message);
+				ConsoleLog.Log("Error trying to cast "+(dic[field] == null ? "null" : dic[field].GetType().ToString())+" into type "+typeof(T).ToString() + " : "+e.Message);
 			}
 		}
 		return (default(T));
@@ -27,7 +27,7 @@ public static class DictionaryExtensions{
 				return (T)dic[field];
 			}
 			catch (Exception e){
-				ConsoleLog.Log("Error trying to cast "+dic[field].GetType().ToString()+" into type "+typeof(T).ToString() + " : "+e.Message);
+				ConsoleLog.Log("Error trying to cast "+(dic[field] == null ? "null" : dic[field].GetType().ToString())+" into type "+typeof(T).ToString() + " : "+e.Message);
 			}
 		}
 		return defaultvalue;
@@ -47,7 +47,7 @@ public static class DictionaryExtensions{
 				return Convert.ToInt32(dic[field]);
 			}
 			catch (Exception e){
-				ConsoleLog.Log("Error trying to cast "+dic[field].GetType().ToString()+" into type "+typeof(int).ToString() + " : "+e.Message + " : " + dic[field].ToString());
+				ConsoleLog.Log("Error trying to cast "+(dic[field] == null ? "null" : dic[field].GetType().ToString())+" into type "+typeof(int).ToString() + " : "+e.Message + " : " + dic[field]);
 			}
 		}
 		return defaultvalue;

@@ -171,6 +171,10 @@ public class RuleTests
 
 		GameInfo bare = GameInfo.Deserialize(new Dictionary<string, object> { { "turns", new List<object> { turn.Serialize(), turn.Serialize() } } });
 		Assert.Equal((Team.NumTeams, 2, Difficulty.DifficultyHard), (bare.losingteam, bare.currentturn, bare.difficulty));
+
+		// A field stored as null reads as the default, through the int and the generic overloads.
+		GameInfo nulls = GameInfo.Deserialize(new Dictionary<string, object> { { "turns", new List<object>() }, { "cp", null }, { "cmap", null } });
+		Assert.Equal((0, false), (nulls.currentplayer, nulls.custommap));
 	}
 
 	//-------------------------------------------------------------
