@@ -15,6 +15,7 @@ public class Profile
 {
 	protected Dictionary<string, object> profile = new Dictionary<string, object>();
 	protected List<Dictionary<string,object>> messagestosend = new List<Dictionary<string,object>>();
+	protected int messagessent = 0;
 	protected List<Dictionary<string, object>> messagesreceived = new List<Dictionary<string, object>>();
 	protected List<object> messagestodelete = new List<object>();
 	protected Dictionary<string, object> friends = new Dictionary<string, object>();
@@ -65,7 +66,7 @@ public class Profile
 	}
 	public string GamecenterId
 	{
-		get { if (profile.ContainsKey("gcid") && profile["gcid"] != null) { } return string.Empty; }
+		get { if (profile.ContainsKey("gcid") && profile["gcid"] != null) { return profile["gcid"].ToString(); } return string.Empty; }
 		set { string gcplayerid = value; profile["gcid"] = gcplayerid; }
 	}
 	public Dictionary<string, object> LocalGames
@@ -362,9 +363,9 @@ public class Profile
 				sw.Write(json);
 				sw.Close();
 			}
-			catch (Exception)
+			catch (Exception diskerror)
 			{
-				ConsoleLog.Log("Error trying to save your profile : " + e.Message);
+				ConsoleLog.Log("Error trying to save your profile : " + diskerror.Message);
 			}
 		}
 	}
@@ -435,6 +436,7 @@ public class Profile
 			var dico = new Dictionary<string, object>();
 			dico["values"] = messagestosend;
 			ConsoleLog.Log("sendmessage " + MiniJsonExtensions.toJson(dico));
+			messagessent = messagestosend.Count;
 			Main.Instance.SendJsonRequest("sendmessage", dico, SendMessageResponse);
 		}
 		SendGameToDelete();
@@ -484,7 +486,7 @@ public class Profile
 	{
 		if (s == Webrequest.RequestStatus.RequestSucceeded)
 		{
-			messagestosend.Clear();
+			messagestosend.RemoveRange(0, messagessent);
 		}
 	}
 

@@ -101,12 +101,13 @@ public class UiTests
 	[Fact]
 	public void CreditsOfferAMailToSupportAndGoBack()
 	{
-		using (GamePlayer p = new GamePlayer())
+		using (GamePlayer p = new GamePlayer(GamePlayer.DataWith("profile", "{\"gcid\":\"gc42\"}")))
 		{
 			p.Tap("Credits");
 			Assert.True(p.Shows("Send Feedback"));
 			p.Tap("mailicon.png");
-			Assert.True(p.Logged("OpenURL mailto:"));
+			// The body names the profile's Game Center id.
+			Assert.Contains(p.Output, l => l.StartsWith("OpenURL mailto:") && l.Contains("gc42"));
 			p.Tap("Back");
 			Assert.True(p.Shows("Campaign"));
 		}
