@@ -169,13 +169,13 @@ public class BuildingComponent : MonoBehaviour
     }
 
     /// <summary>
-    /// Repair does nothing at full health. The sum is not capped, so health can go above 20.
+    /// Repair does nothing at full health. The sum is capped at 20.
     /// </summary>
     public void Repair(int repair)
     {
         if (health >= 20)
             return;
-        health = Mathf.Max(0, health + repair);
+        health = Mathf.Clamp(health + repair, 0, 20);
         RefreshHealth();
         ConsoleLog.Log(this.GetType().ToString() + health.ToString(" Repairing to {0}"));
 

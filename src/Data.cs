@@ -141,7 +141,7 @@ public class Data
 				Dictionary<string, object> zaboule = new Dictionary<string, object>();
 				// CSV Separator
 				string[] words = tsv ? line.Split(separatorstsv) : line.Split(separators);
-				if (words.Length > 0)
+				if (words.Length >= fields.Length)
 				{
 					for (int j = 1; j < fields.Length; j++)
 					{
@@ -174,6 +174,8 @@ public class Data
 				Dictionary<string, object> zaboule = new Dictionary<string, object>();
 				// CSV Separator
 				string[] words = tsv ? line.Split(separatorstsv) : line.Split(separators);
+				if (words.Length < fields.Length)
+					continue;
 				for (int j = 0; j < fields.Length; j++)
 				{
 					int intval;

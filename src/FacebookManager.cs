@@ -76,8 +76,8 @@ public class FacebookManager:MonoBehaviour
 			if(result.Error!=null)
 			{
 				ConsoleLog.Log("Facebook Error : "+result.Error);
+				return;
 			}
-			return;
 		}
 		
 		if(!FB.IsLoggedIn) return;

@@ -139,7 +139,7 @@ public class TileMap : FContainer
 			{
 				// Other named layers are treated as terrain and placed only when they carry a data
 				// array.
-				if (tilelayer["data"] != null)
+				if (tilelayer.ContainsKey("data") && tilelayer["data"] != null)
 				{
 					List<object> tilesdata = tilelayer["data"] as List<object>;
 					LoadLayer(tilesdata, width, tilesetsinfo);
