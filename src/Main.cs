@@ -297,11 +297,6 @@ public class Main : MonoBehaviour, FMultiTouchableInterface {
 
 		Splashbg = new FSprite("splashscreen");
 		Splashbg.SetPosition(Futile.screen.halfWidth, Futile.screen.halfHeight);
-		
-		versionlabel = new FDFontLabel(Instance.AlternateFont, BundleVersionBindings.BundleVersion.ToString(), 15.0f * Instance.FontScale);
-		versionlabel.anchorX= 0.0f;
-		versionlabel.anchorY= 0.0f;
-		Futile.stage.AddChild(versionlabel);
 
 
 		ishd = Futile.resourceSuffix == "HD";
@@ -339,6 +334,11 @@ public class Main : MonoBehaviour, FMultiTouchableInterface {
 		}
 
 		ConsoleLog.Log("Font Scale is " + fontscale);
+		
+		versionlabel = new FDFontLabel(Instance.AlternateFont, BundleVersionBindings.BundleVersion.ToString(), 15.0f * Instance.FontScale);
+		versionlabel.anchorX= 0.0f;
+		versionlabel.anchorY= 0.0f;
+		Futile.stage.AddChild(versionlabel);
 
 		{
 			if (Data.consolelog)
@@ -961,6 +961,6 @@ public class Main : MonoBehaviour, FMultiTouchableInterface {
 		EventManager.Instance.DoUpdate(TimeScale * deltatime);
 		
 		if (Paused == false)
-			EventManager.Instance.DoStepLogic(Time.timeScale * deltatime);
+			EventManager.Instance.DoStepLogic(deltatime);
 	}
 }
