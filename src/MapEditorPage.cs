@@ -1090,18 +1090,21 @@ public class MapEditorPage : InGamePage, FSingleTouchableInterface, FMultiToucha
                         // square and loaded into it.
                         var udata = unit.GetComponent<UnitMoveComponent>();
                         GameObject u = EntityFactory.CreateUnit(CarriedUnitType, unitnumber++, CurrentTeam, currentmap, s.MapX, s.MapY, AIUnitBehavior.BehaviorAggressive);
+                        GameObject.Destroy(u.GetComponent<ToucheableUnitComponent>());
                         udata.LoadChildUnit(u);
                     }
                     if (CarriedUnitType2 != UnitType.NumTypes)
                     {
                         var udata = unit.GetComponent<UnitMoveComponent>();
                         GameObject u = EntityFactory.CreateUnit(CarriedUnitType2, unitnumber++, CurrentTeam, currentmap, s.MapX, s.MapY, AIUnitBehavior.BehaviorAggressive);
+                        GameObject.Destroy(u.GetComponent<ToucheableUnitComponent>());
                         udata.LoadChildUnit(u);
                     }
                     // Set again after the passengers are created, so the carrier stays the
                     // square's occupant.
                     s.Unit = unit;
-                    // Drops one unit still listed on this square before the new carrier is added.
+                    // Drops one unit still listed on this square before the new carrier and its
+                    // passengers are added.
                     // The loop stops right after Remove, so the list is not changed while it is
                     // being enumerated.
                     foreach (var u in unitslist)
@@ -1117,6 +1120,7 @@ public class MapEditorPage : InGamePage, FSingleTouchableInterface, FMultiToucha
                         }
                     }
                     unitslist.Add(unit);
+                    unitslist.AddRange(unit.GetUnitData().CarriedUnits);
                 }
                 break;
             case eTool.BuildingTool:
