@@ -877,7 +877,7 @@ public class MapEditorPage : InGamePage, FSingleTouchableInterface, FMultiToucha
                         s.Unit = null;
                     }
                     
-                    if (s.Sectortype != SectorType.Sea || s.Sectortype != SectorType.River)
+                    if (s.Sectortype != SectorType.Sea && s.Sectortype != SectorType.River)
                     {
                         List<TileSector> openlist = new List<TileSector>();
                         openlist.Add(s);
