@@ -68,6 +68,13 @@ public class FSpriteComponent : MonoBehaviour, ISpriteContainer
             parent.RemoveChild(container);
     }
 
+    public void OnEnable()
+    {
+        container.AddChildAtIndex(sprite, 0);
+        if (parent != null)
+            parent.AddChild(container);
+    }
+
     public void StartScaleAnim()
     {
         // The base y is saved so that StopScaleAnim can restore it after the bob.
