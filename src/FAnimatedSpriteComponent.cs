@@ -126,6 +126,14 @@ public class FAnimatedSpriteComponent : MonoBehaviour, ISpriteContainer
         parent.RemoveChild(container);
     }
 
+    public void OnEnable()
+    {
+        if (sprite != null)
+            container.AddChildAtIndex(sprite, 0);
+        if (parent != null)
+            parent.AddChild(container);
+    }
+
     void Update()
     {
         container.SetPosition(gameObject.transform.position.x, gameObject.transform.position.y + gameObject.transform.position.z);
