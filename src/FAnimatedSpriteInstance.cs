@@ -15,6 +15,7 @@ public class FAnimatedSpriteInstance:FSprite
 	private float time;
 	private bool playing,animated=true,loopanim=true;
 	private List<FrameEvent> animevents=new List<FrameEvent>(),executedevents=new List<FrameEvent>();
+	private FrameEvent endevent;
 	public List<FrameEvent> AnimEvents{
 		get{return animevents;}
 		set{animevents=value;}
@@ -164,7 +165,7 @@ public class FAnimatedSpriteInstance:FSprite
 
 	/// <summary>
 	/// Restarts from frame 0. endanimaction is queued as a one-shot event on the last frame, so it
-	/// runs once even when looping.
+	/// runs once even when looping; an end action of the previous animation that has not run yet is dropped.
 	/// </summary>
 	public void PlayAnim(string animname,bool loop=true,System.Action endanimaction=null)
 	{
@@ -182,9 +183,11 @@ public class FAnimatedSpriteInstance:FSprite
 			
 			element=currentAnim.frames[frameIndex].element;
 			
+			animevents.Remove(endevent);
 			if(endanimaction!=null)
 			{
-				animevents.Add(new FrameEvent{frame=currentAnim.frames.Count-1,action=endanimaction});
+				endevent=new FrameEvent{frame=currentAnim.frames.Count-1,action=endanimaction};
+				animevents.Add(endevent);
 			}
 		}
 		else
