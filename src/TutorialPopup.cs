@@ -345,9 +345,8 @@ public class TutorialPopup : FSingleTouchableInterface, FCapturedTouchableInterf
 				stepobjects.Add(invisible8);
 				GameObject firstunit = Game.Instance.GetUnitById (0);
 				UnitMoveComponent firstunitmove = firstunit.GetUnitMove ();
-				// This subscription is never cleared, so each later move of unit 0 creates another
-				// touch target. Those targets are destroyed with stepobjects when the step
-				// changes.
+				// Like step 12, the handler clears all move-finished subscribers on the unit, so only
+				// this move creates the touch target and later moves of unit 0 do not.
 				firstunitmove.OnMoveFinished += () => {
 					UnityEngine.Object.Destroy(invisible8);
 					GameObject invisible9 = EntityFactory.CreateInvisibleObject (Futile.stage, pos);
@@ -367,6 +366,7 @@ public class TutorialPopup : FSingleTouchableInterface, FCapturedTouchableInterf
 						targetcmpt.ExecuteAction (item, false, false);
 					};
 					stepobjects.Add(invisible9);
+					firstunitmove.ClearMoveFinishedEvent();
 				};
 				targetcmpt.OnDamage += (o) => {
 					targetcmpt.ClearDamageEvent();
