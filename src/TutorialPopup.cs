@@ -563,8 +563,9 @@ public class TutorialPopup : FSingleTouchableInterface, FCapturedTouchableInterf
 		EventManager.Instance.OnStartTurn -= NextStep;
 		EventManager.Instance.OnStartTurn -= EndAITurn;
 		// The final bubble and its step objects are torn down by moving to a step beyond the last.
-		// tutoopen is already false, so queued callbacks ignore this.
+		// UpdateStep sets tutoopen again, so it is cleared once more for queued callbacks to ignore.
 		UpdateStep (Data.TutorialText.Count + 1);
+		tutoopen = false;
 		Close ();
 		// EndAITurn is removed a second time because UpdateStep above could subscribe it again if
 		// the last step were 18.
