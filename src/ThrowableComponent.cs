@@ -30,6 +30,7 @@ public class ThrowableComponent : MonoBehaviour  {
 		current_time = 0;
 		current_height = 0;
 
+        EventManager.Instance.StepLogic -= ThrowUpdate;
         EventManager.Instance.StepLogic += ThrowUpdate;
 	}
 
