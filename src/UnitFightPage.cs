@@ -283,6 +283,7 @@ public class UnitFightPage : InGamePage
 			fSpriteComponent.ChangeSprite(spriteid + ".png");
 			fSpriteComponent.Parent = spritescontainer;
 			fSpriteComponent.Mirror = mirror;
+			fSpriteComponent.Sprite.scale = scale;
 			if (i == num3)
 			{
 				num9 = num + num7;
