@@ -74,7 +74,7 @@ public class ScoreTextComponent : MonoBehaviour, ISpriteContainer  {
 	}
 	
 	private void Update() {
-        // Unlike Start, this ignores z, so the label tracks only x and y while it floats up.
-        container.SetPosition(gameObject.transform.position.x, gameObject.transform.position.y);
+        // Like Start, z is folded into the on-screen y while the label floats up.
+        container.SetPosition(gameObject.transform.position.x, gameObject.transform.position.y + gameObject.transform.position.z);
 	}
 }
