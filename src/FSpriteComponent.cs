@@ -89,7 +89,9 @@ public class FSpriteComponent : MonoBehaviour, ISpriteContainer
     {
         // Stops every iTween on this GameObject, including any rotate animation.
         iTween.Stop(gameObject);
-        container.scale = 1;
+        sprite.scale = 1;
+        if (shadowsprite != null)
+            shadowsprite.scale = 1;
         sprite.y = height;
     }
 
