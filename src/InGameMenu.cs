@@ -398,9 +398,9 @@ public class InGameMenu : MonoBehaviour, FSingleTouchableInterface, FCapturedTou
             cursortimer = scrolldelay;
             FSoundManager.PlaySound("Click");
             FocusOff(focuslist[focusindex]);
-            // Right moves focus backwards, wrapping from the first item to the last, e.g. with
-            // three items index 0 becomes 2.
-            focusindex = (focusindex - 1 < 0 ? focuslist.Count - 1 : focusindex - 1) % focuslist.Count;
+            // Right moves focus forwards, wrapping from the last item to the first, e.g. index 2
+            // becomes 0.
+            focusindex = (focusindex + 1) % focuslist.Count;
             FocusOn(focuslist[focusindex]);
         }
         else if ((x < -0.8f && cursortimer <= 0.0f) 
@@ -410,9 +410,9 @@ public class InGameMenu : MonoBehaviour, FSingleTouchableInterface, FCapturedTou
             cursortimer = scrolldelay;
             FSoundManager.PlaySound("Click");
             FocusOff(focuslist[focusindex]);
-            // Left moves focus forwards, wrapping from the last item to the first, e.g. index 2
-            // becomes 0.
-            focusindex = (focusindex + 1) % focuslist.Count;
+            // Left moves focus backwards, wrapping from the first item to the last, e.g. with
+            // three items index 0 becomes 2.
+            focusindex = (focusindex - 1 < 0 ? focuslist.Count - 1 : focusindex - 1) % focuslist.Count;
             FocusOn(focuslist[focusindex]);
         }
 

@@ -72,9 +72,7 @@ public class FocustListContainer : FContainer
 				pg = scrolldelay;
 				FSoundManager.PlaySound("Click");
 				FocusOff(focuslist[focusindex]);
-				// Wraps backwards, e.g. with 3 items index 0 goes to 2; the modulo leaves any
-				// in-range index unchanged.
-				focusindex = (focusindex - 1 < 0 ? focuslist.Count - 1 : focusindex - 1) % focuslist.Count;
+				focusindex = (focusindex + 1) % focuslist.Count;
 				FocusOn(focuslist[focusindex]);
 
 		}
@@ -85,7 +83,9 @@ public class FocustListContainer : FContainer
 				pg = scrolldelay;
 				FSoundManager.PlaySound("Click");
 				FocusOff(focuslist[focusindex]);
-				focusindex = (focusindex + 1) % focuslist.Count;
+				// Wraps backwards, e.g. with 3 items index 0 goes to 2; the modulo leaves any
+				// in-range index unchanged.
+				focusindex = (focusindex - 1 < 0 ? focuslist.Count - 1 : focusindex - 1) % focuslist.Count;
 				FocusOn(focuslist[focusindex]);
 
 		}

@@ -114,12 +114,16 @@ public class UiTests
 	}
 
 	//-------------------------------------------------------------
-	// The focused button is drawn 1.1 times larger; Y presses it.
+	// The focused button is drawn 1.1 times larger; Right and Down move to the next one, Left back; Y presses it.
 	[Fact]
 	public void KeysMoveTheFocusDownTheMenuAndOpenTheFocusedPage()
 	{
 		using (GamePlayer p = new GamePlayer())
 		{
+			Assert.Contains(p.Screen(), l => l.StartsWith("FDFontLabel \"Campaign\" x=480 y=410 w=105.6 "));
+			p.Send("key RightArrow");
+			Assert.Contains(p.Screen(), l => l.StartsWith("FDFontLabel \"Multiplayer\" x=480 y=348.4 w=145.2 "));
+			p.Send("key LeftArrow");
 			Assert.Contains(p.Screen(), l => l.StartsWith("FDFontLabel \"Campaign\" x=480 y=410 w=105.6 "));
 			p.Send("key DownArrow");
 			Assert.Contains(p.Screen(), l => l.StartsWith("FDFontLabel \"Multiplayer\" x=480 y=348.4 w=145.2 "));
