@@ -118,8 +118,7 @@ public class ClassifiedFile : FocustListContainer, FSingleTouchableInterface, FC
         focuslist.Clear();
         focuslist.Add(continuebtn);
         focuslist.Add(restartbtn);
-        // The focus index is not reset here, so it must already be 0 or 1 when this runs, or the
-        // lookup goes out of range.
+        focusindex = 0;
         FocusOn(focuslist[focusindex]);
     }
 

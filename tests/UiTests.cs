@@ -139,6 +139,26 @@ public class UiTests
 	}
 
 	//-------------------------------------------------------------
+	// A briefing left with the focus on its third button (Easy); the next one, of a mission saved mid-game, has two.
+	[Fact]
+	public void ABriefingLeftOnEasyLetsASavedMissionOpenOnContinue()
+	{
+		string save = "{\"gid\":\"m2\",\"cp\":0,\"ct\":1,\"lt\":3,\"gt\":0,\"map\":\"allies_mission_02\",\"turns\":[],\"dif\":1}";
+		string camp = "{\"allies_mission_01\":true,\"allies_mission_01stars\":3,\"allies_mission_02save\":" + save + "}";
+		using (GamePlayer p = new GamePlayer(GamePlayer.DataWith("profile", "{\"user\":\"localuser\",\"alliedcamp\":" + camp + ",\"tuto\":true}")))
+		{
+			p.Tap("Campaign");
+			p.Tap("missionchecked.png");
+			p.Send("key DownArrow");
+			p.Send("key DownArrow");
+			Assert.Contains(p.Screen(), l => l.StartsWith("FDFontLabel \"Easy\" x=480 y=320 w=52.8 "));
+			p.Send("key Escape");
+			p.Tap("target.png");
+			Assert.Contains(p.Screen(), l => l.StartsWith("FDFontLabel \"Continue\" x=480 y=245 w=105.6 "));
+		}
+	}
+
+	//-------------------------------------------------------------
 	// With the console switches set as a local build has them: Q shows its rows, Get Coins adds 50000 credits (the
 	// HUD shows credits / 10) in a skirmish, and the in-game log shows the latest logged lines.
 	[Fact]
