@@ -279,6 +279,8 @@ public class InGameMenu : MonoBehaviour, FSingleTouchableInterface, FCapturedTou
         dohide();
 
         Futile.touchManager.RemoveSingleTouchTarget(this);
+        EventManager.Instance.OnBack -= Continue;
+        EventManager.Instance.Update -= OnUpdateInputs;
     }
 
     protected void OnSurrender(FButton b)

@@ -159,6 +159,32 @@ public class UiTests
 	}
 
 	//-------------------------------------------------------------
+	// The pause menu left for the main menu takes no more keys or Back, so it reopens with Continue focused.
+	[Fact]
+	public void ThePauseMenuLeftForTheMainMenuNoLongerTakesKeys()
+	{
+		using (GamePlayer p = new GamePlayer(GamePlayer.DataWith("profile", "{\"user\":\"localuser\",\"alliedcamp\":{},\"tuto\":true}")))
+		{
+			p.Tap("Campaign");
+			p.Tap("Skirmish");
+			p.Tap("Select", 20);
+			p.Tap("Menu", 20);
+			p.Tap("Main Menu", 10);
+			p.Send("key DownArrow");
+			p.Send("key Escape");
+			p.Send("wait 30");
+			Assert.False(p.Logged("dohide continue"));
+			p.Tap("Campaign");
+			p.Tap("Skirmish");
+			p.Tap("Select", 20);
+			p.Tap("Menu", 20);
+			Assert.Contains(p.Screen(), l => l.StartsWith("FDFontLabel \"Continue\" x=480 y=381.6 w=105.6 "));
+			p.Send("key RightArrow");
+			Assert.Contains(p.Screen(), l => l.StartsWith("FDFontLabel \"Surrender\" x=480 y=320 w=118.8 "));
+		}
+	}
+
+	//-------------------------------------------------------------
 	// With the console switches set as a local build has them: Q shows its rows, Get Coins adds 50000 credits (the
 	// HUD shows credits / 10) in a skirmish, and the in-game log shows the latest logged lines.
 	[Fact]
