@@ -187,6 +187,7 @@ public class FScrollableContainer : FContainer,FSingleTouchableInterface,FCaptur
 		if(touchRegion.Contains(touch.position))
 		{
 			touchpos=touch.position;
+			scroll.y=incontainer.y;
 			dragging=false;
 			Vector2 local=incontainer.StageToLocal(touch.position);
 			for(int i=0;i<items.Count;i++)
@@ -210,8 +211,8 @@ public class FScrollableContainer : FContainer,FSingleTouchableInterface,FCaptur
 
 		float limit=Mathf.Max(height-touchRegion.Height,0);
 
-		// Offset is the position saved at the end of the last drag plus this drag's delta, clamped
-		// to the range. Dragging also stops any ScrollTo easing.
+		// Offset is the position saved when this touch began plus this drag's delta, clamped to
+		// the range. Dragging also stops any ScrollTo easing.
 		incontainer.y=Mathf.Clamp(scroll.y+delta.y,0,limit);
 		EventManager.Instance.Update-=scrollupdate;
 		// A 12-pixel move turns a tap into a drag. The pressed item then gets ontouchcancel and

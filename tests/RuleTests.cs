@@ -118,6 +118,16 @@ public class RuleTests
 		Touch(400, 180, TouchPhase.Began);
 		Touch(400, 180, TouchPhase.Ended);
 		Assert.Equal(new[] { "up0", "cancel2", "cancel5", "up4" }, events);
+
+		// ScrollTo eases the list to offset 40; a drag of 20 then goes on from there, to 60.
+		list.ScrollTo(list.Items[0]);
+		for (int i = 0; i < 60; i++) EventManager.Instance.DoUpdate(Time.deltaTime);
+		Touch(50, 180, TouchPhase.Began);
+		Touch(50, 200, TouchPhase.Moved);
+		Touch(50, 200, TouchPhase.Ended);
+		Touch(50, 150, TouchPhase.Began);
+		Touch(50, 150, TouchPhase.Ended);
+		Assert.Equal(new[] { "up0", "cancel2", "cancel5", "up4", "cancel1", "up2" }, events);
 	}
 
 	//-------------------------------------------------------------
