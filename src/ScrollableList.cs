@@ -189,6 +189,7 @@ public class FScrollableContainer : FContainer,FSingleTouchableInterface,FCaptur
 			touchpos=touch.position;
 			scroll.y=incontainer.y;
 			dragging=false;
+			toucheditem=null;
 			Vector2 local=incontainer.StageToLocal(touch.position);
 			for(int i=0;i<items.Count;i++)
 			{
