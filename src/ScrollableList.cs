@@ -263,6 +263,8 @@ public class FScrollableContainer : FContainer,FSingleTouchableInterface,FCaptur
 	public void HandleSingleTouchCanceled(FTouch touch)
 	{
 		ConsoleLog.Log("HandleSingleTouchCanceled");
+		if(toucheditem!=null && toucheditem.ontouchcancel!=null) toucheditem.ontouchcancel();
+		toucheditem=null;
 	}
 	
 	public override int touchPriority {
