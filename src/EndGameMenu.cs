@@ -264,6 +264,7 @@ public class EndGameMenu : FContainer, FSingleTouchableInterface, FCapturedTouch
 			{//Show Challenge Button				
 				btnok.x = -150 * Main.Instance.SpriteScale;
                 btnGamecenter.isVisible = true;
+                focuslist.Add(btnGamecenter);
 			}
 			else 
 			{
@@ -272,8 +273,8 @@ public class EndGameMenu : FContainer, FSingleTouchableInterface, FCapturedTouch
 		});
 
 		// The focus list is rebuilt when Show is called, but btnGamecenter was just hidden above
-		// and is only shown by the delayed callback. So at this point the check below is false and
-		// only btnok goes into the list.
+		// and is only shown by the delayed callback, which adds it to the list. So at this point
+		// the check below is false and only btnok goes into the list.
 		focuslist.Clear();
 		focuslist.Add(btnok);
         if (btnGamecenter.isVisible)
