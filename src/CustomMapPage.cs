@@ -194,8 +194,8 @@ public class CustomMapPage : Page
 
 		Dictionary<string,object> dico = new Dictionary<string, object>();
 
-		// The request is asynchronous; the loop below builds items from maps already stored, so
-		// maps fetched here appear only on the next refresh.
+		// The request is asynchronous; the loop below builds items from maps already stored, and
+		// the list is rebuilt once the fetched maps are stored.
 		Main.Instance.SendJsonRequest("getmaps",dico,delegate(Webrequest.RequestStatus s, string response, object o) {
 			if(s == Webrequest.RequestStatus.RequestSucceeded)
 			{
@@ -215,6 +215,12 @@ public class CustomMapPage : Page
 
 				// Saved after every success, whether or not the response held a maps entry.
 				CustomMaps.Instance.Save();
+
+				listmaps.Clear();
+				foreach(KeyValuePair<string, object> kv in CustomMaps.Instance.Maps)
+				{
+					CreateMapItem(kv.Key);
+				}
 			}
 		});
 
