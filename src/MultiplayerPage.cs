@@ -212,6 +212,7 @@ public class MultiplayerPage : MenuPage
 	protected void SortGames()
 	{
 		bool foundFbGame = false;
+		int top = 0;
 		for(int i=0; i<scrolllistgames.Items.Count; i++)
 		{
 			var g = scrolllistgames.Items[i] as GameItem;
@@ -220,7 +221,7 @@ public class MultiplayerPage : MenuPage
 			var info = gi.GetCurrentPlayerInfos();
 			var pid = info["id"].ToString();
 			if (pid == Main.Instance.Profile.Email || pid == Main.Instance.Profile.Fbid) {
-				scrolllistgames.Swap(i, 0);
+				scrolllistgames.Swap(i, top++);
 			}
 			if (pid.IsFbId())
 			{
