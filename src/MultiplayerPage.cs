@@ -632,6 +632,8 @@ public class MultiplayerPage : MenuPage
 					var dictionary = d as Dictionary<string,object>;
 					var games = dictionary["games"] as List<object>;
 					scrolllistgames.ResetScroll();
+					foreach(GameItem item in scrolllistgames.Items)
+						focuslist.Remove(item.bg);
 					scrolllistgames.Clear();
                      				RefreshLocalGames();
 					if (dictionary.ContainsKey("datetime"))
