@@ -129,7 +129,7 @@ public class PlayerAIBehavior : MonoBehaviour
             UnitMoveComponent movecomp = go.GetComponent<UnitMoveComponent>();
             UnitDataComponent datacomp = go.GetComponent<UnitDataComponent>();
             UnitCombatComponent combatcomp = go.GetComponent<UnitCombatComponent>();
-            if (datacomp.IsTransporter || datacomp.IsTransported)
+            if (datacomp.IsTransported)
                 continue;
             // Move data is reset before each unit so CheckForAttacks, which works from the unit's
             // current sector, does not see the previous unit's results.

@@ -183,6 +183,47 @@ public class SkirmishTests
 	}
 
 	//-------------------------------------------------------------
+	// A skirmish against the AI on hard, saved on player 1's turn, on the custom map "test" drawn in rows from the top
+	// ('.' plain, 'M' mountain, '~' sea), with these units and one list of actions for each past turn.
+	// Custom maps are read only with the map editor's switch, which the startup hook sets.
+	static GamePlayer SavedCustomSkirmish(string[] rows, string units, params string[] turns)
+	{
+		int w = rows[0].Length, h = rows.Length;
+		byte[] m = new byte[w * h * 3];
+		for (int i = 0; i < w * h; i++)
+		{
+			char c = rows[h - 1 - i / w][i % w];
+			m[i * 3] = (byte)new[] { 0, 4, 6 }[".M~".IndexOf(c)];
+			m[i * 3 + 1] = (byte)(c == '~' ? 19 : 0);
+			m[i * 3 + 2] = 66;
+		}
+		string map = "{\"w\":" + w + ",\"h\":" + h + ",\"m\":\"" + System.Convert.ToBase64String(m) + "\",\"b\":[],\"u\":[" + units + "],\"name\":\"test\"}";
+		string game = "{\"gid\":\"g1\",\"cp\":0,\"lt\":3,\"gt\":2,\"cmap\":true,\"dif\":2,\"map\":\"test\",\"turns\":["
+			+ string.Join(",", turns.Select((a, i) => "{\"tid\":" + i + ",\"actions\":[" + a + "]}")) + "],"
+			+ "\"players\":[{\"id\":\"Player1\",\"name\":\"PLAYER1\",\"team\":0},{\"id\":\"PlayerAI\",\"name\":\"CPU\",\"team\":1}],\"v\":\"1.0.0\"}";
+		string dir = GamePlayer.DataWith("custommaps", "{\"test\":" + map + "}");
+		File.WriteAllText(Path.Combine(dir, "profile"), "{\"user\":\"localuser\",\"pw\":\"x\",\"tuto\":true,\"localgames\":{\"g1\":" + game + "}}");
+		GamePlayer p = new GamePlayer(dir, ("DOTNET_STARTUP_HOOKS", typeof(StartupHook).Assembly.Location));
+		p.Tap("Multiplayer", 15);
+		p.Tap("Ok");
+		p.Tap("PLAYER1's turn", 90);
+		return p;
+	}
+
+	//-------------------------------------------------------------
+	// The AI drives its APC, carrying a soldier, toward the allied soldier.
+	[Fact]
+	public void TheAIMovesItsLoadedTransporter()
+	{
+		using (GamePlayer p = SavedCustomSkirmish(new[] { "........", "........", "........" },
+			"{\"id\":0,\"t\":0,\"ut\":0,\"x\":1,\"y\":1},{\"id\":1,\"t\":1,\"ut\":14,\"x\":5,\"y\":1},{\"id\":2,\"t\":1,\"ut\":0,\"x\":5,\"y\":1,\"cid\":1}"))
+		{
+			EndTurn(p);
+			Assert.True(p.Logged("Move Unit APC(1) from 5,1  to 2,1"));
+		}
+	}
+
+	//-------------------------------------------------------------
 	[Fact]
 	public void SurrenderFromThePauseMenuShowsDefeat()
 	{
