@@ -82,8 +82,8 @@ public class PlayerAIBehavior : MonoBehaviour
         set { player = value; }
     }
     /// <summary>
-    /// Stops the running steps and the end-turn timer, and detaches from turn events, so this
-    /// opponent no longer acts.
+    /// Stops the running steps, flee included, their queued callbacks and the end-turn timer, and
+    /// detaches from turn events, so this opponent no longer acts.
     /// </summary>
     public void Release()
     {
@@ -91,11 +91,14 @@ public class PlayerAIBehavior : MonoBehaviour
         StopCoroutine("AIBuy");
         StopCoroutine("PlayTurn");
         StopCoroutine("StepAI");
+        StopCoroutine("StepAIFlee");
+        StopCoroutine("PlayTurnFlee");
         trigger.Stop();
         EventManager.Instance.OnStartTurn -= OnStartTurn;
         foreach (Invoker invok in invokers)
             invok.Cancel();
         invokers.Clear();
+        nextframeactions.Clear();
     }
     /// <summary>
     /// Runs when the unit occupying our headquarters dies. It unhooks itself so the handler fires
@@ -124,6 +127,7 @@ public class PlayerAIBehavior : MonoBehaviour
         });
         unitstomove.Clear();
         enemies.Clear();
+        invokers.Clear();
         foreach (GameObject go in Game.Instance.UnitsList.ToArray())
         {
             UnitMoveComponent movecomp = go.GetComponent<UnitMoveComponent>();
@@ -358,17 +362,17 @@ public class PlayerAIBehavior : MonoBehaviour
 
     private void StartAICoroutine()
     {
-        EventManager.Instance.InvokeNextFrame(() =>
+        invokers.Add(EventManager.Instance.InvokeNextFrame(() =>
         {
             StartCoroutine("StepAI");
-        });
+        }));
     }
     private void StartFleeCoroutine()
     {
-        EventManager.Instance.InvokeNextFrame(() =>
+        invokers.Add(EventManager.Instance.InvokeNextFrame(() =>
         {
             StartCoroutine("StepAIFlee");
-        });
+        }));
     }
 
     /// <summary>
@@ -1089,7 +1093,7 @@ public class PlayerAIBehavior : MonoBehaviour
     {
         // Deferred one frame so turn-start handling elsewhere runs before this opponent begins.
         if (playerteam == Player.team)
-            EventManager.Instance.InvokeNextFrame(StartTurn);
+            invokers.Add(EventManager.Instance.InvokeNextFrame(StartTurn));
     }
     void Update()
     {

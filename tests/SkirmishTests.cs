@@ -224,6 +224,23 @@ public class SkirmishTests
 	}
 
 	//-------------------------------------------------------------
+	// The AI's 30 soldiers are set to stay: its turn steps through them one a frame or two, and a surrender meanwhile ends it.
+	[Fact]
+	public void SurrenderDuringTheAITurnStopsTheAI()
+	{
+		string soldiers = string.Join(",", Enumerable.Range(0, 30).Select(i => "{\"id\":" + i + ",\"t\":1,\"ut\":0,\"x\":" + i % 10 + ",\"y\":" + i / 10 + ",\"b\":0}"));
+		using (GamePlayer p = SavedCustomSkirmish(new[] { "..........", "..........", "..........", ".........." }, soldiers))
+		{
+			p.Tap("End Turn", 1);
+			p.Tap("Menu");
+			p.Tap("Surrender");
+			p.Tap("Ok", 300);
+			Assert.True(p.Shows("Defeat..."));
+			Assert.DoesNotContain(p.Output.SkipWhile(l => l != "OnSurrender"), l => l.StartsWith("Begin StepAI"));
+		}
+	}
+
+	//-------------------------------------------------------------
 	[Fact]
 	public void SurrenderFromThePauseMenuShowsDefeat()
 	{
