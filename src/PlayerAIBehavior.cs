@@ -34,6 +34,7 @@ public class PlayerAIBehavior : MonoBehaviour
     /// </summary>
     protected List<GameObject> unitstomove = new List<GameObject>();
     protected List<GameObject> enemies = new List<GameObject>();
+    protected HashSet<GameObject> watchedenemies = new HashSet<GameObject>();
     protected List<Invoker> invokers = new List<Invoker>();
     /// <summary>
     /// Callbacks queued during a step and run on the next Update. Starting the next coroutine from
@@ -759,13 +760,17 @@ public class PlayerAIBehavior : MonoBehaviour
                 Game.Instance.AddAction(action);
             }
 
-            // Keeps the enemies list from holding the defender once it dies or is destroyed.
-            defenderHealth.OnDie += (object o) =>
+            // Keeps the enemies list from holding the defender once it dies or is destroyed. The
+            // handlers are added once per defender, however often it is attacked.
+            if (watchedenemies.Add(defender))
             {
-                GameObject go = o as GameObject;
-                enemies.Remove(go);
-            };
-            defenderondestroy.OnDestroyEvent += () => { enemies.Remove(defender); };
+                defenderHealth.OnDie += (object o) =>
+                {
+                    GameObject go = o as GameObject;
+                    enemies.Remove(go);
+                };
+                defenderondestroy.OnDestroyEvent += () => { enemies.Remove(defender); };
+            }
             int counterDamage = 0;
             // Damage is precomputed here and stored in the action, so playback reuses these exact
             // numbers.
