@@ -115,10 +115,11 @@ public class UnitMoveComponent : MonoBehaviorWithUnitData
 					continue;
 				}
 				
-				istransporter = data.IsTransporter;
+				// Only a friendly unit can be boarded or merged with; a hidden enemy offers neither.
+				istransporter = data.IsTransporter && data.Team == UnitData.Team;
 				// Two units of the same type that are both below 100 health can be merged, so a
 				// friendly unit on the tile is reachable instead of blocking.
-				iscapturetarget = data.UnitType == UnitData.UnitType && selfhealth.health < 100 && targethealth.health < 100;
+				iscapturetarget = data.Team == UnitData.Team && data.UnitType == UnitData.UnitType && selfhealth.health < 100 && targethealth.health < 100;
 			}
 			
 			var terraininfo = Data.TerrainInfos[sector.Sectortype.ToString()] as Dictionary<string, object>;

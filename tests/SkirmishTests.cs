@@ -211,6 +211,22 @@ public class SkirmishTests
 	}
 
 	//-------------------------------------------------------------
+	// The axis sub (1, hurt with the allied sub 0) slipped unseen to 3,1; then an allied sub (2) was bought at 2,1, next to it.
+	[Fact]
+	public void AHiddenSubmarineIsNoJoinTargetAndStopsAMoveOnAFreeTile()
+	{
+		string[] sea = { ".~~~~~.", ".~~~~~.", ".~~~~~." };
+		using (GamePlayer p = SavedCustomSkirmish(sea, "{\"id\":0,\"t\":0,\"ut\":13,\"x\":1,\"y\":1},{\"id\":1,\"t\":1,\"ut\":13,\"x\":4,\"y\":1,\"b\":0}",
+			"{\"type\":2,\"uid\":0,\"did\":1,\"dist\":1,\"ad\":50,\"cd\":50}", "{\"type\":1,\"uid\":1,\"fromx\":4,\"fromy\":1,\"tox\":3,\"toy\":1}",
+			"{\"type\":0,\"uid\":2,\"utm\":0,\"utp\":13,\"x\":2,\"y\":1}", ""))
+		{
+			p.TapTile(1, 1);
+			Assert.True(p.Shows("highlighttile.png"));
+			Assert.False(p.Shows("jointarget.png"));
+		}
+	}
+
+	//-------------------------------------------------------------
 	// The AI drives its APC, carrying a soldier, toward the allied soldier.
 	[Fact]
 	public void TheAIMovesItsLoadedTransporter()
