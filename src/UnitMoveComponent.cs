@@ -101,6 +101,7 @@ public class UnitMoveComponent : MonoBehaviorWithUnitData
 			TileSector parent = element.Item2;
 			int range = element.Item3;
 			var istransporter = false;
+			var carryonlyinfantry = false;
 			var iscapturetarget = false;
 			
 			if (sector.Unit != null)
@@ -117,6 +118,7 @@ public class UnitMoveComponent : MonoBehaviorWithUnitData
 				
 				// Only a friendly unit can be boarded or merged with; a hidden enemy offers neither.
 				istransporter = data.IsTransporter && data.Team == UnitData.Team;
+				carryonlyinfantry = data.CarryOnlyInfantry;
 				// Two units of the same type that are both below 100 health can be merged, so a
 				// friendly unit on the tile is reachable instead of blocking.
 				iscapturetarget = data.Team == UnitData.Team && data.UnitType == UnitData.UnitType && selfhealth.health < 100 && targethealth.health < 100;
@@ -125,7 +127,7 @@ public class UnitMoveComponent : MonoBehaviorWithUnitData
 			var terraininfo = Data.TerrainInfos[sector.Sectortype.ToString()] as Dictionary<string, object>;
 			int cost = terraininfo.GetFieldValue(UnitData.MoveClass + "Cost", 0);
 			
-			bool istransportertarget = istransporter && (UnitData.CarryOnlyInfantry && UnitData.IsInfantry || !UnitData.CarryOnlyInfantry);
+			bool istransportertarget = istransporter && (carryonlyinfantry && UnitData.IsInfantry || !carryonlyinfantry);
 			
 			// A cost of 0 marks terrain this move class cannot enter. A transporter the unit may
 			// board is still entered, even on such terrain.

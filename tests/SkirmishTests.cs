@@ -227,6 +227,19 @@ public class SkirmishTests
 	}
 
 	//-------------------------------------------------------------
+	// A transport aircraft carries only infantry: a tank can't cross the mountains by one standing on them.
+	[Fact]
+	public void ATankDoesNotCrossMountainsByATransportAircraft()
+	{
+		using (GamePlayer p = SavedCustomSkirmish(new[] { "..M....", "..M....", "..M...." }, "{\"id\":0,\"t\":0,\"ut\":2,\"x\":1,\"y\":1},{\"id\":1,\"t\":0,\"ut\":9,\"x\":2,\"y\":1}"))
+		{
+			p.TapTile(1, 1);
+			Assert.True(ShowsAt(p, "highlighttile.png", 0, 1));
+			Assert.False(ShowsAt(p, "highlighttile.png", 3, 1));
+		}
+	}
+
+	//-------------------------------------------------------------
 	// The AI drives its APC, carrying a soldier, toward the allied soldier.
 	[Fact]
 	public void TheAIMovesItsLoadedTransporter()
