@@ -673,7 +673,7 @@ public class UnitMoveComponent : MonoBehaviorWithUnitData
 			
 			try
 			{
-				// The path is cut at the first enemy unit. targetsector ends on the last tile
+				// The path is cut at the first enemy unit. targetsector ends on the last free tile
 				// before it, so a hidden enemy ends the move early.
 				for (int i = 0; i < path.Count; i++)
 				{
@@ -681,6 +681,9 @@ public class UnitMoveComponent : MonoBehaviorWithUnitData
 					if (thenode.Unit != null && thenode.Unit.GetUnitData().Team != UnitData.Team)
 					{
 						path.RemoveRange(i, path.Count - i);
+						while (path.Count > 1 && path[path.Count - 1].Unit != null)
+							path.RemoveAt(path.Count - 1);
+						this.targetsector = path[path.Count - 1];
 						break;
 					}
 					this.targetsector = thenode;

@@ -223,6 +223,11 @@ public class SkirmishTests
 			p.TapTile(1, 1);
 			Assert.True(p.Shows("highlighttile.png"));
 			Assert.False(p.Shows("jointarget.png"));
+			// The way to 4,1 runs into the hidden sub and the tile before it is taken: sub 0 stays, and moves on the next turn.
+			p.TapTile(4, 1);
+			p.TapTile(4, 1, 60);
+			Assert.True(ShowsAt(p, "submarine-allied.png", 1, 1));
+			Assert.True(ShowsAt(p, "submarine-allied.png", 2, 1));
 		}
 	}
 
