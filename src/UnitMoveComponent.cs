@@ -569,14 +569,13 @@ public class UnitMoveComponent : MonoBehaviorWithUnitData
 
 		Game.Instance.AddAction(action);
 		
+		moving = true;
 		ExecuteAction(action);
 		
 		TileMap.Instance.SectorTraversal(s =>
 		{
 			s.UnHighlight();
 		});
-		
-		moving = true;
 	}
 	
 	public void ExecuteAction(Dictionary<string, object> playeraction, bool scroll = false, bool immediate = false)

@@ -228,6 +228,9 @@ public class SkirmishTests
 			p.TapTile(4, 1, 60);
 			Assert.True(ShowsAt(p, "submarine-allied.png", 1, 1));
 			Assert.True(ShowsAt(p, "submarine-allied.png", 2, 1));
+			EndTurn(p);
+			Move(p, 1, 1, 1, 2);
+			Assert.True(p.Logged("Move Unit Submarine(0) from 1,1  to 1,2"));
 		}
 	}
 
