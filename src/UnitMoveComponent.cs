@@ -493,9 +493,8 @@ public class UnitMoveComponent : MonoBehaviorWithUnitData
 		}
 		if (localplayer && UnitData.IsTransporter && !UnitData.HasAttacked && UnitData.CarriedUnits.Count > 0)
 		{
-			// Only the last carried unit decides hasmovable: each pass overwrites it. index counts
-			// units that cannot move, so after a skipped unit the drop button may pick one that
-			// cannot move either.
+			// The first carried unit that can still move ends the loop, so index is its place in the
+			// list. hasmovable stays false only when none of them can move.
 			bool hasmovable = true;
 			int index = 0;
 			for (int k = 0; k < UnitData.CarriedUnits.Count; k++)
@@ -520,6 +519,10 @@ public class UnitMoveComponent : MonoBehaviorWithUnitData
 				if (!hasmovable)
 				{
 					index++;
+				}
+				else
+				{
+					break;
 				}
 			}
 			if (hasmovable && !Game.Instance.IsReplay)
