@@ -66,6 +66,9 @@ public static class EntityFactory
 		TileSector sector = map.GetSector(x, y);
 		GameObject go = NewObject(type.ToString(), sector.GetPosition());
 
+		// The sprite goes first: Start runs in the order components are added, so the sprite's Start has shown it before
+		// UnitDataComponent's Start hides a carried unit or another player's submarine.
+		AddSprite(go, map.UnitsLayer, type.ToString().ToLower() + "-" + team.ToString().ToLower() + ".png");
 		UnitDataComponent data = go.AddComponent<UnitDataComponent>();
 		data.unitID = id;
 		data.Team = team;
@@ -78,7 +81,6 @@ public static class EntityFactory
 		data.TransportCapacity = infos.GetFieldValue("TransportCapacity", 0);
 		data.MoveClass = (UnitMoveClass)Enum.Parse(typeof(UnitMoveClass), Convert.ToString(infos.GetFieldValue<object>("MoveClass", "Infantry")));
 
-		AddSprite(go, map.UnitsLayer, type.ToString().ToLower() + "-" + team.ToString().ToLower() + ".png");
 		go.AddComponent<HealthComponent>();
 		go.AddComponent<UnitMoveComponent>().CurrentSector = sector;
 		go.AddComponent<UnitCombatComponent>();

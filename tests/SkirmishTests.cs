@@ -248,13 +248,14 @@ public class SkirmishTests
 	}
 
 	//-------------------------------------------------------------
-	// The AI drives its APC, carrying a soldier, toward the allied soldier.
+	// The AI drives its APC, carrying a soldier that the map placed out of sight, toward the allied soldier.
 	[Fact]
 	public void TheAIMovesItsLoadedTransporter()
 	{
 		using (GamePlayer p = SavedCustomSkirmish(new[] { "........", "........", "........" },
 			"{\"id\":0,\"t\":0,\"ut\":0,\"x\":1,\"y\":1},{\"id\":1,\"t\":1,\"ut\":14,\"x\":5,\"y\":1},{\"id\":2,\"t\":1,\"ut\":0,\"x\":5,\"y\":1,\"cid\":1}"))
 		{
+			Assert.False(p.Shows("soldier-axis.png"));
 			EndTurn(p);
 			Assert.True(p.Logged("Move Unit APC(1) from 5,1  to 2,1"));
 		}
