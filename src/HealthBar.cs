@@ -151,7 +151,7 @@ public class HealthBar : FContainer
         for (int i = 1; i <= 5; i++)
         {
             FSprite df = defenseicons[i-1];
-            if(i < terrainDefense)
+            if(i <= terrainDefense)
                 df.ChangeElement("shieldicon-full.png");
             else
                 df.ChangeElement("shieldicon-empty.png");

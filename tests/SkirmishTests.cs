@@ -262,6 +262,20 @@ public class SkirmishTests
 	}
 
 	//-------------------------------------------------------------
+	// Each fighter's bar lights one shield more than its tile's Defense, as the damage counts it: 2 on plain, 5 on a mountain.
+	[Fact]
+	public void TheFightBarsShowTheDefenceEachTileGives()
+	{
+		using (GamePlayer p = SavedCustomSkirmish(new[] { "..M.....", "..M.....", "..M....." }, "{\"id\":0,\"t\":0,\"ut\":0,\"x\":1,\"y\":1},{\"id\":1,\"t\":1,\"ut\":0,\"x\":2,\"y\":1}"))
+		{
+			p.TapTile(1, 1);
+			p.TapTile(2, 1, 30);
+			Assert.True(p.Logged("goto UnitFightPage"));
+			Assert.Equal(7, p.Screen().Count(l => l.Contains("\"shieldicon-full.png\"")));
+		}
+	}
+
+	//-------------------------------------------------------------
 	// The AI's 30 soldiers are set to stay: its turn steps through them one a frame or two, and a surrender meanwhile ends it.
 	[Fact]
 	public void SurrenderDuringTheAITurnStopsTheAI()
