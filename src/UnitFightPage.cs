@@ -67,24 +67,24 @@ public class UnitFightPage : InGamePage
 	/// Indexed by (int)UnitType. The constructor fills entries 0 to 15, so every unit type used in
 	/// a fight must cast to a value below 16.
 	/// </summary>
-	protected Vector2Shufflebag[] muzzleflashoffsets = new Vector2Shufflebag[16];
+	protected Vector2Shufflebag[] muzzleflashoffsets = new Vector2Shufflebag[(int)UnitType.NumTypes];
 
-	protected Vector2Shufflebag[] muzzleflashoffsetsmirror = new Vector2Shufflebag[16];
+	protected Vector2Shufflebag[] muzzleflashoffsetsmirror = new Vector2Shufflebag[(int)UnitType.NumTypes];
 
 	protected Action actionOnClose;
 
 	public UnitFightPage()
 	{
-		FSprite fSprite = new FSprite("bgblack.png");
-		fSprite.anchorY = 0f;
+		FSprite attackerseam = new FSprite("bgblack.png");
+		attackerseam.anchorY = 0f;
 		// Thin black strip, 2% of the screen width, that hides the seam between the two halves. It
 		// is 8 px taller than the screen and set at y = -4, so it covers both edges.
-		fSprite.width = Futile.screen.width * 0.02f;
-		fSprite.height = Futile.screen.height + 8f;
-		FSprite fSprite2 = new FSprite("bgblack.png");
-		fSprite2.anchorY = 0f;
-		fSprite2.width = Futile.screen.width * 0.02f;
-		fSprite2.height = Futile.screen.height + 8f;
+		attackerseam.width = Futile.screen.width * 0.02f;
+		attackerseam.height = Futile.screen.height + 8f;
+		FSprite defenderseam = new FSprite("bgblack.png");
+		defenderseam.anchorY = 0f;
+		defenderseam.width = Futile.screen.width * 0.02f;
+		defenderseam.height = Futile.screen.height + 8f;
 		this.btnSkipReplay = new HalfScreenStdButton(Language.Get("Skip Replay"));
 		this.btnSkipReplay.SignalRelease += new FButton.ButtonSignalDelegate(this.OnSkipReplay);
 		this.btnSkipReplay.SetPosition(Futile.screen.halfWidth / 2f + this.btnSkipReplay.GetWidth() / 2f, this.btnSkipReplay.GetHeight() / 2f);
@@ -95,9 +95,9 @@ public class UnitFightPage : InGamePage
 		};
 		// Placed directly to the right of Skip Replay, on the same baseline.
 		this.btnSkip.SetPosition(Futile.screen.halfWidth / 2f + this.btnSkip.GetWidth() + this.btnSkipReplay.GetWidth() / 2f, this.btnSkipReplay.GetHeight() / 2f);
-		GameObject gameObject = new GameObject("SecondCamera");
-		gameObject.transform.parent = this.gameObject.transform;
-		this.camera = gameObject.AddComponent<Camera>();
+		GameObject cameraobject = new GameObject("SecondCamera");
+		cameraobject.transform.parent = this.gameObject.transform;
+		this.camera = cameraobject.AddComponent<Camera>();
 		this.camera.name = "Camera2";
 		this.camera.clearFlags = CameraClearFlags.SolidColor;
 		// A negative near plane keeps sprites at small positive z visible to the orthographic
@@ -112,9 +112,9 @@ public class UnitFightPage : InGamePage
 		// Same ortho size and origin maths as the main Futile camera, plus the defender offset. A
 		// point at (offset + x, y) therefore appears on the right half where (x, y) would appear
 		// on the left.
-		this.camera.orthographicSize = (float)Futile.screen.pixelHeight / 2f * Futile.displayScaleInverse;
-		float x = (Futile.screen.originX - 0.5f) * -(float)Futile.screen.pixelWidth * Futile.displayScaleInverse + this.offset;
-		float y = (Futile.screen.originY - 0.5f) * -(float)Futile.screen.pixelHeight * Futile.displayScaleInverse;
+		this.camera.orthographicSize = Futile.screen.pixelHeight / 2f * Futile.displayScaleInverse;
+		float x = (Futile.screen.originX - 0.5f) * -Futile.screen.pixelWidth * Futile.displayScaleInverse + this.offset;
+		float y = (Futile.screen.originY - 0.5f) * -Futile.screen.pixelHeight * Futile.displayScaleInverse;
 		this.camera.transform.position = new Vector3(x, y, -10f);
 		// Enabled only while the page is on stage.
 		this.camera.enabled = false;
@@ -155,19 +155,19 @@ public class UnitFightPage : InGamePage
 		// Lets the sortZ set in CreateSprites decide which unit overlaps which.
 		this.attackerspritescontainer.shouldSortByZ = true;
 		this.defenderspritescontainer.shouldSortByZ = true;
-		for (int i = 0; i < 16; i++)
+		for (int i = 0; i < (int)UnitType.NumTypes; i++)
 		{
 			UnitType unitType = (UnitType)i;
-			Dictionary<string, object> dictionary = Data.UnitDatas[unitType.ToString()] as Dictionary<string, object>;
+			Dictionary<string, object> unitdata = Data.UnitDatas[unitType.ToString()] as Dictionary<string, object>;
 			this.muzzleflashoffsets[i] = new Vector2Shufflebag();
 			this.muzzleflashoffsetsmirror[i] = new Vector2Shufflebag();
 			// Two candidate offsets per unit type and side. Each muzzle flash draws the next one
 			// from the bag, so shots alternate between two barrel positions. A missing field
 			// defaults to 0.
-			this.muzzleflashoffsets[i].Add(new Vector2((float)dictionary.GetFieldValue("muzzleflashoffsetX", 0), (float)dictionary.GetFieldValue("muzzleflashoffsetY", 0)), 1u);
-			this.muzzleflashoffsetsmirror[i].Add(new Vector2((float)dictionary.GetFieldValue("muzzleflashoffsetmirrorX", 0), (float)dictionary.GetFieldValue("muzzleflashoffsetmirrorY", 0)), 1u);
-			this.muzzleflashoffsets[i].Add(new Vector2((float)dictionary.GetFieldValue("muzzleflashoffset2X", 0), (float)dictionary.GetFieldValue("muzzleflashoffset2Y", 0)), 1u);
-			this.muzzleflashoffsetsmirror[i].Add(new Vector2((float)dictionary.GetFieldValue("muzzleflashoffsetmirror2X", 0), (float)dictionary.GetFieldValue("muzzleflashoffsetmirror2Y", 0)), 1u);
+			this.muzzleflashoffsets[i].Add(new Vector2(unitdata.GetFieldValue("muzzleflashoffsetX", 0), unitdata.GetFieldValue("muzzleflashoffsetY", 0)), 1u);
+			this.muzzleflashoffsetsmirror[i].Add(new Vector2(unitdata.GetFieldValue("muzzleflashoffsetmirrorX", 0), unitdata.GetFieldValue("muzzleflashoffsetmirrorY", 0)), 1u);
+			this.muzzleflashoffsets[i].Add(new Vector2(unitdata.GetFieldValue("muzzleflashoffset2X", 0), unitdata.GetFieldValue("muzzleflashoffset2Y", 0)), 1u);
+			this.muzzleflashoffsetsmirror[i].Add(new Vector2(unitdata.GetFieldValue("muzzleflashoffsetmirror2X", 0), unitdata.GetFieldValue("muzzleflashoffsetmirror2Y", 0)), 1u);
 		}
 		this.attackerHealthBar = new HealthBar(true);
 		this.attackerHealthBar.x = Futile.screen.halfWidth / 2f;
@@ -178,10 +178,10 @@ public class UnitFightPage : InGamePage
 		this.defenderHealthBar.x = this.dbackground.x - this.defenderHealthBar.Width;
 		this.defenderHealthBar.y = Futile.screen.height - this.defenderHealthBar.Height;
 		base.AddChild(this.defenderHealthBar);
-		fSprite.SetPosition(Futile.screen.halfWidth * 1.5f, -4f);
-		base.AddChild(fSprite);
-		fSprite2.SetPosition(this.dbackground.x - Futile.screen.halfWidth, -4f);
-		base.AddChild(fSprite2);
+		attackerseam.SetPosition(Futile.screen.halfWidth * 1.5f, -4f);
+		base.AddChild(attackerseam);
+		defenderseam.SetPosition(this.dbackground.x - Futile.screen.halfWidth, -4f);
+		base.AddChild(defenderseam);
 		base.AddChild(this.btnSkip);
 		base.AddChild(this.btnSkipReplay);
 		base.focuslist.Add(this.btnSkip);
@@ -201,17 +201,17 @@ public class UnitFightPage : InGamePage
 		this.fxcontainer.RemoveAllChildren();
 		this.attackerspritescontainer.RemoveAllChildren();
 		this.defenderspritescontainer.RemoveAllChildren();
-		foreach (GameObject gameObject in this.attackergameobjects)
+		foreach (GameObject unit in this.attackergameobjects)
 		{
 			// Tweens are stopped before Destroy, so iTween does not keep driving an object that is
 			// being removed.
-			iTween.Stop(gameObject);
-			UnityEngine.Object.Destroy(gameObject);
+			iTween.Stop(unit);
+			UnityEngine.Object.Destroy(unit);
 		}
-		foreach (GameObject gameObject2 in this.defendergameobjects)
+		foreach (GameObject unit in this.defendergameobjects)
 		{
-			iTween.Stop(gameObject2);
-			UnityEngine.Object.Destroy(gameObject2);
+			iTween.Stop(unit);
+			UnityEngine.Object.Destroy(unit);
 		}
 		this.attackergameobjects.Clear();
 		this.defendergameobjects.Clear();
@@ -243,76 +243,76 @@ public class UnitFightPage : InGamePage
 	}
 
 	/// <summary>
-	/// Lays out up to 10 unit sprites diagonally in rows. Each sprite steps by (num5, num6) from
-	/// the previous one. At indices num3 and num4 a new row starts, shifted right by num7 and
+	/// Lays out up to 10 unit sprites diagonally in rows. Each sprite steps by (stepx, stepy) from
+	/// the previous one. At indices secondrow and thirdrow a new row starts, shifted right by rowshiftx and
 	/// raised.
 	/// </summary>
 	protected void CreateSprites(UnitDataComponent unitdata, string spriteid, int number, List<GameObject> gameobjects, FContainer spritescontainer, float scale, bool mirror)
 	{
 		// Never more than 10 sprites, whatever the health.
 		number = Mathf.Clamp(number, 0, 10);
-		float num = 325f;
-		float num2 = 300f;
-		int num3 = 3;
-		int num4 = 8;
-		float num5 = -35f;
-		float num6 = -100f;
-		float num7 = 150f;
-		float num8 = -100f;
-		float num9 = num;
-		float num10 = num2;
+		float rowx = 325f;
+		float rowy = 300f;
+		int secondrow = 3;
+		int thirdrow = 8;
+		float stepx = -35f;
+		float stepy = -100f;
+		float rowshiftx = 150f;
+		float rowshifty = -100f;
+		float x = rowx;
+		float y = rowy;
 		if (Data.usetenunitsincombat)
 		{
-			num = 325f;
-			num2 = 300f;
-			num3 = 5;
-			num5 = -20f;
-			num6 = -60f;
-			num7 = 150f;
-			num8 = -100f;
-			num9 = num;
-			num10 = num2;
+			rowx = 325f;
+			rowy = 300f;
+			secondrow = 5;
+			stepx = -20f;
+			stepy = -60f;
+			rowshiftx = 150f;
+			rowshifty = -100f;
+			x = rowx;
+			y = rowy;
 			// Ten-unit mode uses more sprites per row, tighter spacing and half-size sprites.
 			scale *= 0.5f;
 		}
 		for (int i = 0; i < number; i++)
 		{
-			GameObject gameObject = unitfightgo.CreateChild(spriteid + i.ToString());
-			FSpriteComponent fSpriteComponent = gameObject.AddComponent<FSpriteComponent>();
-			gameObject.AddComponent<OnDestroyComponent>();
-			fSpriteComponent.ChangeSprite(spriteid + ".png");
-			fSpriteComponent.Parent = spritescontainer;
-			fSpriteComponent.Mirror = mirror;
-			fSpriteComponent.Sprite.scale = scale;
-			if (i == num3)
+			GameObject unit = unitfightgo.CreateChild(spriteid + i.ToString());
+			FSpriteComponent spritecomponent = unit.AddComponent<FSpriteComponent>();
+			unit.AddComponent<OnDestroyComponent>();
+			spritecomponent.ChangeSprite(spriteid + ".png");
+			spritecomponent.Parent = spritescontainer;
+			spritecomponent.Mirror = mirror;
+			spritecomponent.Sprite.scale = scale;
+			if (i == secondrow)
 			{
-				num9 = num + num7;
+				x = rowx + rowshiftx;
 				// Second row: x moves 150 further from the edge and y restarts higher. Default
 				// values: 300 + (-100) - (-100)/2 = 250.
-				num10 = num2 + num8 - num6 / 2f;
+				y = rowy + rowshifty - stepy / 2f;
 			}
-			if (i == num4)
+			if (i == thirdrow)
 			{
-				num9 = num + 2f * num7;
-				num10 = num2 + num8 - num6;
+				x = rowx + 2f * rowshiftx;
+				y = rowy + rowshifty - stepy;
 			}
 			// Lower sprites (smaller y) get a larger sortZ, so front rows overlap back rows.
-			fSpriteComponent.Container.sortZ = -num10;
+			spritecomponent.Container.sortZ = -y;
 			// Mirrored sprites are measured from the right edge of the defender background, in the
 			// offset world. Positions are in design units times SpriteScale.
-			gameObject.transform.position = new Vector2(mirror ? (this.offset + Futile.screen.width - Futile.screen.halfWidth / 2f - num9 * Main.Instance.SpriteScale) : (num9 * Main.Instance.SpriteScale), num10 * Main.Instance.SpriteScale);
-			num9 += num5;
-			num10 += num6;
+			unit.transform.position = new Vector2(mirror ? (this.offset + Futile.screen.width - Futile.screen.halfWidth / 2f - x * Main.Instance.SpriteScale) : (x * Main.Instance.SpriteScale), y * Main.Instance.SpriteScale);
+			x += stepx;
+			y += stepy;
 			if (unitdata.IsPlane)
 			{
 				// Planes bob 10 units up and down forever. A 0.1 s delay per index keeps them out
 				// of phase.
-				iTween.MoveTo(gameObject, iTween.Hash(new object[]
+				iTween.MoveTo(unit, iTween.Hash(new object[]
 				{
 					"position",
-					gameObject.transform.position + new Vector3(0f, 10f, 0f),
+					unit.transform.position + new Vector3(0f, 10f, 0f),
 					"delay",
-					(float)i * 0.1f,
+					i * 0.1f,
 					"easetype",
 					iTween.EaseType.easeInOutSine,
 					"looptype",
@@ -322,7 +322,7 @@ public class UnitFightPage : InGamePage
 			else if (unitdata.IsBoat && unitdata.UnitType != UnitType.Submarine)
 			{
 				// Surface ships rock. A submarine stays still.
-				gameObject.SendMessage("StartRotateAnim", (float)i * 0.1f);
+				unit.SendMessage("StartRotateAnim", i * 0.1f);
 			}
 			if (Data.singlefightsanim)
 			{
@@ -330,14 +330,14 @@ public class UnitFightPage : InGamePage
 				{
 					// Single-fight mode shows only the first sprite. FireSoundsAndAnimations skips
 					// the hidden ones.
-					fSpriteComponent.Sprite.isVisible = false;
+					spritecomponent.Sprite.isVisible = false;
 				}
 				else
 				{
-					fSpriteComponent.Sprite.isVisible = true;
+					spritecomponent.Sprite.isVisible = true;
 				}
 			}
-			gameobjects.Add(gameObject);
+			gameobjects.Add(unit);
 		}
 		// Sorted by descending x. DestroyUnitSprite removes from the end, so the sprite with the
 		// smallest x is lost first.
@@ -350,12 +350,12 @@ public class UnitFightPage : InGamePage
 	/// </summary>
 	protected void DestroyUnitSprite(UnitDataComponent attacker, FContainer container, List<GameObject> list, AudioSource audiosource)
 	{
-		int num = list.Count - 1;
-		GameObject gameObject = list[num];
-		iTween.Stop(gameObject);
+		int last = list.Count - 1;
+		GameObject unit = list[last];
+		iTween.Stop(unit);
 		// (128, 32) moves the blast from the sprite's origin toward its body.
-		this.CreateExplosion(attacker, audiosource, gameObject.transform.position + new Vector3(128f, 32f));
-		iTween.PunchPosition(gameObject, iTween.Hash(new object[]
+		this.CreateExplosion(attacker, audiosource, unit.transform.position + new Vector3(128f, 32f));
+		iTween.PunchPosition(unit, iTween.Hash(new object[]
 		{
 			"time",
 			0.25f,
@@ -364,7 +364,7 @@ public class UnitFightPage : InGamePage
 			"oncomplete",
 			"Destroy"
 		}));
-		list.RemoveAt(num);
+		list.RemoveAt(last);
 	}
 
 	protected void CreateExplosion(UnitDataComponent attacker, AudioSource audiosource, Vector2 pos)
@@ -384,7 +384,7 @@ public class UnitFightPage : InGamePage
 			for (int k = 0; k < 4; k++)
 			{
 				// Kept in invokers so Close can cancel the hits that are still pending.
-				this.invokers.Add(EventManager.Instance.InvokeInTime(0.2f * (float)k, delegate
+				this.invokers.Add(EventManager.Instance.InvokeInTime(0.2f * k, delegate
 				{
 					Vector2 pos2 = pos + new Vector2(RXRandom.Range(-50f * Main.Instance.SpriteScale, 50f * Main.Instance.SpriteScale), RXRandom.Range(-50f * Main.Instance.SpriteScale, 50f * Main.Instance.SpriteScale));
 					EntityFactory.CreateParticles(fxcontainer, "CFXM_GroundHit" + resourceSuffix, pos2);
@@ -408,12 +408,12 @@ public class UnitFightPage : InGamePage
 	{
 		ConsoleLog.Log("InitFight");
 		this.actionOnClose = actiononclose;
-		HealthComponent component = attacker.GetComponent<HealthComponent>();
-		HealthComponent component2 = defender.GetComponent<HealthComponent>();
+		HealthComponent attackerhealth = attacker.GetComponent<HealthComponent>();
+		HealthComponent defenderhealth = defender.GetComponent<HealthComponent>();
 		UnitDataComponent attackerdata = attacker.GetComponent<UnitDataComponent>();
 		UnitDataComponent defenderdata = defender.GetComponent<UnitDataComponent>();
-		UnitMoveComponent component3 = attacker.GetComponent<UnitMoveComponent>();
-		UnitMoveComponent component4 = defender.GetComponent<UnitMoveComponent>();
+		UnitMoveComponent attackermove = attacker.GetComponent<UnitMoveComponent>();
+		UnitMoveComponent defendermove = defender.GetComponent<UnitMoveComponent>();
 		if (Data.singlefightsanim)
 		{
 			this.abackground.isVisible = false;
@@ -451,7 +451,7 @@ public class UnitFightPage : InGamePage
 		{
 			this.dbackground.ChangeElement("seabackground");
 		}
-		string text = string.Concat(new string[]
+		string attackerspriteid = string.Concat(new string[]
 		{
 			attackerdata.UnitType.ToString().ToLower(),
 			"-",
@@ -462,13 +462,13 @@ public class UnitFightPage : InGamePage
 		{
 			// Sprite count rounds health up. Ten-unit mode uses 10 hp per sprite (health 25 gives
 			// 3). The other mode uses 20 hp per sprite (health 25 gives 2).
-			this.CreateSprites(attackerdata, text, (component.health + 9) / 10, this.attackergameobjects, this.attackerspritescontainer, 1f, false);
+			this.CreateSprites(attackerdata, attackerspriteid, (attackerhealth.health + 9) / 10, this.attackergameobjects, this.attackerspritescontainer, 1f, false);
 		}
 		else
 		{
-			this.CreateSprites(attackerdata, text, (component.health + 19) / 20, this.attackergameobjects, this.attackerspritescontainer, 1f, false);
+			this.CreateSprites(attackerdata, attackerspriteid, (attackerhealth.health + 19) / 20, this.attackergameobjects, this.attackerspritescontainer, 1f, false);
 		}
-		string text2 = string.Concat(new string[]
+		string defenderspriteid = string.Concat(new string[]
 		{
 			defenderdata.UnitType.ToString().ToLower(),
 			"-",
@@ -477,37 +477,37 @@ public class UnitFightPage : InGamePage
 		});
 		if (Data.usetenunitsincombat)
 		{
-			this.CreateSprites(defenderdata, text2, (component2.health + 9) / 10, this.defendergameobjects, this.defenderspritescontainer, 1f, true);
+			this.CreateSprites(defenderdata, defenderspriteid, (defenderhealth.health + 9) / 10, this.defendergameobjects, this.defenderspritescontainer, 1f, true);
 		}
 		else
 		{
-			this.CreateSprites(defenderdata, text2, (component2.health + 19) / 20, this.defendergameobjects, this.defenderspritescontainer, 1f, true);
+			this.CreateSprites(defenderdata, defenderspriteid, (defenderhealth.health + 19) / 20, this.defendergameobjects, this.defenderspritescontainer, 1f, true);
 		}
 		// Bar values are always health / 10 rounded up, whatever the sprite mode. Health 47 shows
 		// 5.
-		int num = (component.health + 9) / 10;
-		int num2 = (component2.health + 9) / 10;
+		int attackerbar = (attackerhealth.health + 9) / 10;
+		int defenderbar = (defenderhealth.health + 9) / 10;
 		Vector2 center = new Vector2(Futile.screen.halfWidth, Futile.screen.halfHeight);
-		float num3 = this.FireSoundsAndAnimations(0f, this.attackergameobjects, this.attackergameobjects.Count, attackerdata, this.attackeraudiosource, true);
+		float timer = this.FireSoundsAndAnimations(0f, this.attackergameobjects, this.attackergameobjects.Count, attackerdata, this.attackeraudiosource, true);
 		// Defender bar value after damage. Health 47 with 20 damage gives (27 + 9) / 10 = 3, so
-		// num5 = 5 - 3 = 2 ticks.
-		int num4 = ((int)(component2.health - defenderdamage) + 9) / 10;
-		int num5 = num2 - num4;
+		// defenderticks = 5 - 3 = 2 ticks.
+		int defenderbarafter = ((int)(defenderhealth.health - defenderdamage) + 9) / 10;
+		int defenderticks = defenderbar - defenderbarafter;
 		int j = 0;
 		int k;
 		// One tick every 0.5 s. Even ticks remove a sprite and odd ticks only show an explosion,
 		// so two bar points cost one sprite. j counts the sprites that will be gone before the
 		// defender fires back.
-		for (k = 1; k <= num5; k++)
+		for (k = 1; k <= defenderticks; k++)
 		{
-			int health = num2 - k;
+			int health = defenderbar - k;
 			bool dsprite = k % 2 == 0;
 			if (dsprite)
 			{
 				j++;
 			}
-			num3 += 0.5f;
-			this.invokers.Add(EventManager.Instance.InvokeInTime(num3, delegate
+			timer += 0.5f;
+			this.invokers.Add(EventManager.Instance.InvokeInTime(timer, delegate
 			{
 				this.defenderHealthBar.UpdateHealth(health);
 				if (dsprite)
@@ -518,7 +518,7 @@ public class UnitFightPage : InGamePage
 				{
 					// Random blast inside the defender half: offset ± 200 horizontally, ± 400
 					// vertically around the screen centre.
-					this.CreateExplosion(attackerdata, this.defenderaudiosource, center + new Vector2(RXRandom.Range(this.offset - 200f, this.offset + 200f), (float)RXRandom.Range(-400, 400)));
+					this.CreateExplosion(attackerdata, this.defenderaudiosource, center + new Vector2(RXRandom.Range(this.offset - 200f, this.offset + 200f), RXRandom.Range(-400, 400)));
 				}
 			}));
 			// Stops once the bar reaches 0, even if more damage was reported.
@@ -527,20 +527,20 @@ public class UnitFightPage : InGamePage
 				break;
 			}
 		}
-		int num6 = ((int)(component.health - attackerdamage) + 9) / 10;
-		int num7 = num - num6;
+		int attackerbarafter = ((int)(attackerhealth.health - attackerdamage) + 9) / 10;
+		int attackerticks = attackerbar - attackerbarafter;
 		// The defender fires back only when the attacker loses at least one bar point. Only the
 		// sprites still alive after the j removals take part.
-		if (num7 > 0)
+		if (attackerticks > 0)
 		{
-			num3 = this.FireSoundsAndAnimations(num3, this.defendergameobjects, this.defendergameobjects.Count - j, defenderdata, this.defenderaudiosource, false);
+			timer = this.FireSoundsAndAnimations(timer, this.defendergameobjects, this.defendergameobjects.Count - j, defenderdata, this.defenderaudiosource, false);
 		}
-		for (int i = 1; i <= num7; i++)
+		for (int i = 1; i <= attackerticks; i++)
 		{
-			int health = num - i;
+			int health = attackerbar - i;
 			bool dsprite = i % 2 == 0;
-			num3 += 0.5f;
-			this.invokers.Add(EventManager.Instance.InvokeInTime(num3, delegate
+			timer += 0.5f;
+			this.invokers.Add(EventManager.Instance.InvokeInTime(timer, delegate
 			{
 				this.attackerHealthBar.UpdateHealth(health);
 				if (dsprite)
@@ -549,7 +549,7 @@ public class UnitFightPage : InGamePage
 				}
 				else
 				{
-					this.CreateExplosion(defenderdata, this.attackeraudiosource, center + new Vector2((float)RXRandom.Range(-200, 200), (float)RXRandom.Range(-400, 400)));
+					this.CreateExplosion(defenderdata, this.attackeraudiosource, center + new Vector2(RXRandom.Range(-200, 200), RXRandom.Range(-400, 400)));
 				}
 			}));
 			if (health == 0)
@@ -557,23 +557,23 @@ public class UnitFightPage : InGamePage
 				break;
 			}
 		}
-		this.trigger.Start(num3 + 1f);
-		Dictionary<string, object> dictionary = Data.TerrainInfos[component3.CurrentSector.Sectortype.ToString()] as Dictionary<string, object>;
+		this.trigger.Start(timer + 1f);
+		Dictionary<string, object> attackerterrain = Data.TerrainInfos[attackermove.CurrentSector.Sectortype.ToString()] as Dictionary<string, object>;
 		// Terrain defence shown on the bar is the sector's Defense value + 1. Planes always show 0
 		// because they are not on the ground.
-		int num8 = dictionary.GetFieldValue("Defense", 0) + 1;
+		int attackerdefense = attackerterrain.GetFieldValue("Defense", 0) + 1;
 		if (attackerdata.IsPlane)
 		{
-			num8 = 0;
+			attackerdefense = 0;
 		}
-		this.attackerHealthBar.Update(Game.Instance.GetPlayer(attackerdata.Team).name, num, num8, attackerdata.Team);
-		Dictionary<string, object> dictionary2 = Data.TerrainInfos[component4.CurrentSector.Sectortype.ToString()] as Dictionary<string, object>;
-		int num9 = dictionary2.GetFieldValue("Defense", 0) + 1;
+		this.attackerHealthBar.Update(Game.Instance.GetPlayer(attackerdata.Team).name, attackerbar, attackerdefense, attackerdata.Team);
+		Dictionary<string, object> defenderterrain = Data.TerrainInfos[defendermove.CurrentSector.Sectortype.ToString()] as Dictionary<string, object>;
+		int defenderdefense = defenderterrain.GetFieldValue("Defense", 0) + 1;
 		if (defenderdata.IsPlane)
 		{
-			num9 = 0;
+			defenderdefense = 0;
 		}
-		this.defenderHealthBar.Update(Game.Instance.GetPlayer(defenderdata.Team).name, num2, num9, defenderdata.Team);
+		this.defenderHealthBar.Update(Game.Instance.GetPlayer(defenderdata.Team).name, defenderbar, defenderdefense, defenderdata.Team);
 	}
 
 	/// <summary>
@@ -611,10 +611,10 @@ public class UnitFightPage : InGamePage
 						}));
 						// Attacker flashes point right (+90°) and defender flashes point left
 						// (-90°), using the matching mirrored offset set.
-						Vector2 vector = (!attacker) ? this.muzzleflashoffsetsmirror[(int)attackerdata.UnitType].Next() : this.muzzleflashoffsets[(int)attackerdata.UnitType].Next();
-						vector.Scale(new Vector2(Main.Instance.SpriteScale, Main.Instance.SpriteScale));
-						GameObject gameObject = EntityFactory.CreateParticles(this, "FX Comic MuzzleFlash Pistol BANG" + resourceSuffix, gameobjects[index].transform.position.ToVector2() + vector);
-						gameObject.transform.rotation = Quaternion.Euler(new Vector3(-90f, 0f, (float)((!attacker) ? -90 : 90)));
+						Vector2 flashoffset = (!attacker) ? this.muzzleflashoffsetsmirror[(int)attackerdata.UnitType].Next() : this.muzzleflashoffsets[(int)attackerdata.UnitType].Next();
+						flashoffset.Scale(new Vector2(Main.Instance.SpriteScale, Main.Instance.SpriteScale));
+						GameObject flash = EntityFactory.CreateParticles(this, "FX Comic MuzzleFlash Pistol BANG" + resourceSuffix, gameobjects[index].transform.position.ToVector2() + flashoffset);
+						flash.transform.rotation = Quaternion.Euler(new Vector3(-90f, 0f, attacker ? 90f : -90f));
 						break;
 					}
 					case UnitType.RocketLauncher:
@@ -629,18 +629,18 @@ public class UnitFightPage : InGamePage
 							"amount",
 							new Vector3(15f, 0f, 0f)
 						}));
-						Vector2 vector2 = (!attacker) ? this.muzzleflashoffsetsmirror[(int)attackerdata.UnitType].Next() : this.muzzleflashoffsets[(int)attackerdata.UnitType].Next();
-						vector2.Scale(new Vector2(Main.Instance.SpriteScale, Main.Instance.SpriteScale));
-						GameObject gameObject2 = EntityFactory.CreateParticles(this, "FX Comic MuzzleFlash WOOSH" + resourceSuffix, gameobjects[index].transform.position.ToVector2() + vector2);
+						Vector2 flashoffset = (!attacker) ? this.muzzleflashoffsetsmirror[(int)attackerdata.UnitType].Next() : this.muzzleflashoffsets[(int)attackerdata.UnitType].Next();
+						flashoffset.Scale(new Vector2(Main.Instance.SpriteScale, Main.Instance.SpriteScale));
+						GameObject flash = EntityFactory.CreateParticles(this, "FX Comic MuzzleFlash WOOSH" + resourceSuffix, gameobjects[index].transform.position.ToVector2() + flashoffset);
 						if (attackerdata.UnitType == UnitType.RocketLauncher)
 						{
 							// Rocket launchers fire at 110° instead of 90°, so the exhaust leans
 							// upward.
-							gameObject2.transform.rotation = Quaternion.Euler(new Vector3(-90f, 0f, (float)((!attacker) ? -110 : 110)));
+							flash.transform.rotation = Quaternion.Euler(new Vector3(-90f, 0f, attacker ? 110f : -110f));
 						}
 						else
 						{
-							gameObject2.transform.rotation = Quaternion.Euler(new Vector3(-90f, 0f, (float)((!attacker) ? -90 : 90)));
+							flash.transform.rotation = Quaternion.Euler(new Vector3(-90f, 0f, attacker ? 90f : -90f));
 						}
 						break;
 					}
@@ -658,15 +658,15 @@ public class UnitFightPage : InGamePage
 								new Vector3(15f, 0f, 0f)
 							}));
 						}
-						Vector2 vector3 = (!attacker) ? this.muzzleflashoffsetsmirror[(int)attackerdata.UnitType].Next() : this.muzzleflashoffsets[(int)attackerdata.UnitType].Next();
+						Vector2 flashoffset = (!attacker) ? this.muzzleflashoffsetsmirror[(int)attackerdata.UnitType].Next() : this.muzzleflashoffsets[(int)attackerdata.UnitType].Next();
 						// Two offsets for two bursts. This flash scales its offset inside
 						// CreateMuzzleflashFX.
-						Vector2 pos = (!attacker) ? this.muzzleflashoffsetsmirror[(int)attackerdata.UnitType].Next() : this.muzzleflashoffsets[(int)attackerdata.UnitType].Next();
-						this.CreateMuzzleflashFX(gameobjects, index, "FX Comic MuzzleFlash Machine Gun BANG", attacker, vector3);
+						Vector2 secondflashoffset = (!attacker) ? this.muzzleflashoffsetsmirror[(int)attackerdata.UnitType].Next() : this.muzzleflashoffsets[(int)attackerdata.UnitType].Next();
+						this.CreateMuzzleflashFX(gameobjects, index, "FX Comic MuzzleFlash Machine Gun BANG", attacker, flashoffset);
 						// Second burst 0.2 s after the first, so the gun fires twice.
 						this.invokers.Add(EventManager.Instance.InvokeInTime(0.2f, delegate
 						{
-							this.CreateMuzzleflashFX(gameobjects, index, "FX Comic MuzzleFlash Machine Gun BANG", attacker, pos);
+							this.CreateMuzzleflashFX(gameobjects, index, "FX Comic MuzzleFlash Machine Gun BANG", attacker, secondflashoffset);
 						}));
 						break;
 					}
@@ -681,40 +681,40 @@ public class UnitFightPage : InGamePage
 							"amount",
 							new Vector3(15f, 0f, 0f)
 						}));
-						Vector2 vector4 = (!attacker) ? this.muzzleflashoffsetsmirror[(int)attackerdata.UnitType].Next() : this.muzzleflashoffsets[(int)attackerdata.UnitType].Next();
-						vector4.Scale(new Vector2(Main.Instance.SpriteScale, Main.Instance.SpriteScale));
-						GameObject gameObject3 = EntityFactory.CreateParticles(this, "FX Comic MuzzleFlash Machine Gun BANG" + resourceSuffix, gameobjects[index].transform.position.ToVector2() + vector4);
-						gameObject3.transform.rotation = Quaternion.Euler(new Vector3(-90f, 0f, attacker ? 90f : -90f));
+						Vector2 flashoffset = (!attacker) ? this.muzzleflashoffsetsmirror[(int)attackerdata.UnitType].Next() : this.muzzleflashoffsets[(int)attackerdata.UnitType].Next();
+						flashoffset.Scale(new Vector2(Main.Instance.SpriteScale, Main.Instance.SpriteScale));
+						GameObject flash = EntityFactory.CreateParticles(this, "FX Comic MuzzleFlash Machine Gun BANG" + resourceSuffix, gameobjects[index].transform.position.ToVector2() + flashoffset);
+						flash.transform.rotation = Quaternion.Euler(new Vector3(-90f, 0f, attacker ? 90f : -90f));
 						break;
 					}
 					case UnitType.Bomber:
 					{
 						audiosource.PlayOneShot(FSoundManager.GetAudioClip("bombdrop"), FSoundManager.volume);
-						Vector3 vector5 = gameobjects[index].transform.position + new Vector3(50f, -10f, 0f);
-						GameObject gameObject4 = gameobjects[index].CreateChild("bomb");
-						gameObject4.transform.position = vector5;
-						gameObject4.AddComponent<OnDestroyComponent>();
-						FSpriteComponent fSpriteComponent = gameObject4.AddComponent<FSpriteComponent>();
-						fSpriteComponent.spriteID = "bomb.png";
+						Vector3 bombstart = gameobjects[index].transform.position + new Vector3(50f, -10f, 0f);
+						GameObject bomb = gameobjects[index].CreateChild("bomb");
+						bomb.transform.position = bombstart;
+						bomb.AddComponent<OnDestroyComponent>();
+						FSpriteComponent bombsprite = bomb.AddComponent<FSpriteComponent>();
+						bombsprite.spriteID = "bomb.png";
 						// Added to the side's bomb container and moved to the back, so the bomb is
 						// drawn behind the units.
-						fSpriteComponent.Parent = ((!attacker) ? this.defenderbombscontainer : this.attackerbombscontainer);
-						fSpriteComponent.Sprite.anchorX = 0.2f;
-						fSpriteComponent.Sprite.anchorY = 0.5f;
-						fSpriteComponent.Container.MoveToBack();
-						fSpriteComponent.ChangeSprite("bomb.png");
+						bombsprite.Parent = ((!attacker) ? this.defenderbombscontainer : this.attackerbombscontainer);
+						bombsprite.Sprite.anchorX = 0.2f;
+						bombsprite.Sprite.anchorY = 0.5f;
+						bombsprite.Container.MoveToBack();
+						bombsprite.ChangeSprite("bomb.png");
 						// Falls 300 units and destroys itself on arrival. No time is given, so
 						// iTween's default duration applies.
-						iTween.MoveTo(gameObject4, iTween.Hash(new object[]
+						iTween.MoveTo(bomb, iTween.Hash(new object[]
 						{
 							"position",
-							vector5 + new Vector3(0f, -300f, 0f),
+							bombstart + new Vector3(0f, -300f, 0f),
 							"easetype",
 							iTween.EaseType.easeInSine,
 							"oncomplete",
 							"Destroy"
 						}));
-						iTween.RotateTo(gameObject4, iTween.Hash(new object[]
+						iTween.RotateTo(bomb, iTween.Hash(new object[]
 						{
 							"rotation",
 							new Vector3(0f, 90f, 0f),
@@ -728,6 +728,7 @@ public class UnitFightPage : InGamePage
 						break;
 					}
 					case UnitType.BattleShip:
+					{
 						// Lower pitch makes the same explosion sound heavier. The next
 						// CreateExplosion or FireSoundsAndAnimations call resets it.
 						audiosource.pitch = 0.5f;
@@ -739,31 +740,32 @@ public class UnitFightPage : InGamePage
 							"amount",
 							new Vector3(15f, 0f, 0f)
 						}));
-						Vector2 vector6 = (!attacker) ? this.muzzleflashoffsetsmirror[(int)attackerdata.UnitType].Next() : this.muzzleflashoffsets[(int)attackerdata.UnitType].Next();
-						vector6.Scale(new Vector2(Main.Instance.SpriteScale, Main.Instance.SpriteScale));
-						GameObject gameObject5 = EntityFactory.CreateParticles(this, "FX Comic MuzzleFlash Pistol POW" + resourceSuffix, gameobjects[index].transform.position.ToVector2() + vector6);
-						gameObject5.transform.rotation = Quaternion.Euler(new Vector3(-90f, 0f, attacker ? 90f : -90f));
+						Vector2 flashoffset = (!attacker) ? this.muzzleflashoffsetsmirror[(int)attackerdata.UnitType].Next() : this.muzzleflashoffsets[(int)attackerdata.UnitType].Next();
+						flashoffset.Scale(new Vector2(Main.Instance.SpriteScale, Main.Instance.SpriteScale));
+						GameObject flash = EntityFactory.CreateParticles(this, "FX Comic MuzzleFlash Pistol POW" + resourceSuffix, gameobjects[index].transform.position.ToVector2() + flashoffset);
+						flash.transform.rotation = Quaternion.Euler(new Vector3(-90f, 0f, attacker ? 90f : -90f));
 						break;
+					}
 					case UnitType.Submarine:
 					{
 						audiosource.PlayOneShot(FSoundManager.GetAudioClip("waves_01"), FSoundManager.volume);
-						Vector3 vector7 = gameobjects[index].transform.position + new Vector3(50f, 35f, 0f);
-						GameObject gameObject6 = gameobjects[index].CreateChild("bomb");
-						gameObject6.transform.position = vector7;
-						gameObject6.AddComponent<OnDestroyComponent>();
-						FSpriteComponent fSpriteComponent2 = gameObject6.AddComponent<FSpriteComponent>();
-						fSpriteComponent2.spriteID = "bomb.png";
-						fSpriteComponent2.Parent = ((!attacker) ? this.defenderbombscontainer : this.attackerbombscontainer);
-						fSpriteComponent2.Container.MoveToBack();
-						fSpriteComponent2.ChangeSprite("bomb.png");
+						Vector3 torpedostart = gameobjects[index].transform.position + new Vector3(50f, 35f, 0f);
+						GameObject torpedo = gameobjects[index].CreateChild("bomb");
+						torpedo.transform.position = torpedostart;
+						torpedo.AddComponent<OnDestroyComponent>();
+						FSpriteComponent torpedosprite = torpedo.AddComponent<FSpriteComponent>();
+						torpedosprite.spriteID = "bomb.png";
+						torpedosprite.Parent = ((!attacker) ? this.defenderbombscontainer : this.attackerbombscontainer);
+						torpedosprite.Container.MoveToBack();
+						torpedosprite.ChangeSprite("bomb.png");
 						// The torpedo runs 500 units toward the enemy. That is to the right for
 						// the attacker and to the left for the mirrored defender.
 						if (attacker)
 						{
-							iTween.MoveTo(gameObject6, iTween.Hash(new object[]
+							iTween.MoveTo(torpedo, iTween.Hash(new object[]
 							{
 								"position",
-								vector7 + new Vector3(500f, 0f, 0f),
+								torpedostart + new Vector3(500f, 0f, 0f),
 								"easetype",
 								iTween.EaseType.easeInSine,
 								"oncomplete",
@@ -772,10 +774,10 @@ public class UnitFightPage : InGamePage
 						}
 						else
 						{
-							iTween.MoveTo(gameObject6, iTween.Hash(new object[]
+							iTween.MoveTo(torpedo, iTween.Hash(new object[]
 							{
 								"position",
-								vector7 + new Vector3(-500f, 0f, 0f),
+								torpedostart + new Vector3(-500f, 0f, 0f),
 								"easetype",
 								iTween.EaseType.easeInSine,
 								"oncomplete",
@@ -795,10 +797,10 @@ public class UnitFightPage : InGamePage
 							"amount",
 							new Vector3(15f, 0f, 0f)
 						}));
-						Vector2 vector8 = (!attacker) ? this.muzzleflashoffsetsmirror[(int)attackerdata.UnitType].Next() : this.muzzleflashoffsets[(int)attackerdata.UnitType].Next();
-						vector8.Scale(new Vector2(Main.Instance.SpriteScale, Main.Instance.SpriteScale));
-						GameObject gameObject7 = EntityFactory.CreateParticles(this, "FX Comic MuzzleFlash Pistol BANG" + resourceSuffix, gameobjects[index].transform.position.ToVector2() + vector8);
-						gameObject7.transform.rotation = Quaternion.Euler(new Vector3(-90f, 0f, attacker ? 90f : -90f));
+						Vector2 flashoffset = (!attacker) ? this.muzzleflashoffsetsmirror[(int)attackerdata.UnitType].Next() : this.muzzleflashoffsets[(int)attackerdata.UnitType].Next();
+						flashoffset.Scale(new Vector2(Main.Instance.SpriteScale, Main.Instance.SpriteScale));
+						GameObject flash = EntityFactory.CreateParticles(this, "FX Comic MuzzleFlash Pistol BANG" + resourceSuffix, gameobjects[index].transform.position.ToVector2() + flashoffset);
+						flash.transform.rotation = Quaternion.Euler(new Vector3(-90f, 0f, attacker ? 90f : -90f));
 						break;
 					}
 					case UnitType.Artillery:
@@ -811,10 +813,10 @@ public class UnitFightPage : InGamePage
 							"amount",
 							new Vector3(15f, 0f, 0f)
 						}));
-						Vector2 vector9 = (!attacker) ? this.muzzleflashoffsetsmirror[(int)attackerdata.UnitType].Next() : this.muzzleflashoffsets[(int)attackerdata.UnitType].Next();
-						vector9.Scale(new Vector2(Main.Instance.SpriteScale, Main.Instance.SpriteScale));
-						GameObject gameObject8 = EntityFactory.CreateParticles(this, "FX Comic MuzzleFlash Pistol BANG" + resourceSuffix, gameobjects[index].transform.position.ToVector2() + vector9);
-						gameObject8.transform.rotation = Quaternion.Euler(new Vector3(-90f, 0f, (float)((!attacker) ? -110 : 110)));
+						Vector2 flashoffset = (!attacker) ? this.muzzleflashoffsetsmirror[(int)attackerdata.UnitType].Next() : this.muzzleflashoffsets[(int)attackerdata.UnitType].Next();
+						flashoffset.Scale(new Vector2(Main.Instance.SpriteScale, Main.Instance.SpriteScale));
+						GameObject flash = EntityFactory.CreateParticles(this, "FX Comic MuzzleFlash Pistol BANG" + resourceSuffix, gameobjects[index].transform.position.ToVector2() + flashoffset);
+						flash.transform.rotation = Quaternion.Euler(new Vector3(-90f, 0f, attacker ? 110f : -110f));
 						break;
 					}
 					}
@@ -836,8 +838,8 @@ public class UnitFightPage : InGamePage
 			resourceSuffix = string.Empty;
 		}
 		pos.Scale(new Vector2(Main.Instance.SpriteScale, Main.Instance.SpriteScale));
-		GameObject gameObject = EntityFactory.CreateParticles(this, fx + resourceSuffix, gameobjects[index].transform.position.ToVector2() + pos);
-		gameObject.transform.rotation = Quaternion.Euler(new Vector3(-90f, 0f, (float)((!attacker) ? -90 : 90)));
+		GameObject flash = EntityFactory.CreateParticles(this, fx + resourceSuffix, gameobjects[index].transform.position.ToVector2() + pos);
+		flash.transform.rotation = Quaternion.Euler(new Vector3(-90f, 0f, attacker ? 90f : -90f));
 	}
 
 	public override void HandleAddedToStage()
@@ -851,10 +853,9 @@ public class UnitFightPage : InGamePage
 			base.focuslist.Add(this.btnSkipReplay);
 		}
 		base.HandleAddedToStage();
-		Camera component = Futile.instance.CameraHolder.GetComponent<Camera>();
 		// Main camera shrinks to the left half while the second camera draws the right half.
 		// HandleRemovedFromStage restores it.
-		component.rect = new Rect(0f, 0f, 0.5f, 1f);
+		Futile.instance.CameraHolder.GetComponent<Camera>().rect = new Rect(0f, 0f, 0.5f, 1f);
 		this.camera.enabled = true;
 		MusicManager.Instance.PlayMusic(MusicManager.Instance.InGameMusic, 0.2f, false);
 		// Back acts as Skip. HandleRemovedFromStage unsubscribes it, so the handler is never added
@@ -867,8 +868,7 @@ public class UnitFightPage : InGamePage
 		EventManager.Instance.OnBack -= new SimpleDelegate(this.OnSkip);
 		base.HandleRemovedFromStage();
 		this.camera.enabled = false;
-		Camera component = Futile.instance.CameraHolder.GetComponent<Camera>();
 		// Restores the full-screen main camera for other pages.
-		component.rect = new Rect(0f, 0f, 1f, 1f);
+		Futile.instance.CameraHolder.GetComponent<Camera>().rect = new Rect(0f, 0f, 1f, 1f);
 	}
 }
