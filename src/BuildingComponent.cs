@@ -129,8 +129,8 @@ public class BuildingComponent : MonoBehaviour
             string name = this.Type.ToString().ToLower() + "-" + this.Team.ToString().ToLower();
 
             FAnimatedSpriteComponent anim = gameObject.GetComponent<FAnimatedSpriteComponent>();
-            FAnimatedSpriteInstance aft = anim.Sprite as FAnimatedSpriteInstance;
-            aft.ChangeElement(name);
+            FAnimatedSpriteInstance animatedsprite = anim.Sprite as FAnimatedSpriteInstance;
+            animatedsprite.ChangeElement(name);
             string pastillename = "pastille-" + (this.Team == Team.Allied ? "blue" : "red") + ".png";
             this.pastille.element = Futile.atlasManager.GetElementWithName(pastillename);
             this.pastille.HandleElementChanged();
