@@ -69,12 +69,12 @@ public class BuyMenu : FContainer, FSingleTouchableInterface, FCapturedTouchable
 
 		AddChild(banklabel);
 
-		FSprite coincost2 = new FSprite("coin.png");
-		coincost2.scale = 0.5f;
-		coincost2.anchorX = 0;
-		coincost2.x = banklabel.textRect.width / 2.0f;
-		coincost2.y = ribbon.y;
-		AddChild(coincost2);
+		FSprite bankcoin = new FSprite("coin.png");
+		bankcoin.scale = 0.5f;
+		bankcoin.anchorX = 0;
+		bankcoin.x = banklabel.textRect.width / 2.0f;
+		bankcoin.y = ribbon.y;
+		AddChild(bankcoin);
 
 		btnbuy = new StdButton(Language.Get("Buy"));
 		btnbuy.x = 150 * Main.Instance.SpriteScale;
@@ -95,8 +95,8 @@ public class BuyMenu : FContainer, FSingleTouchableInterface, FCapturedTouchable
 		for (int i = 1; i < 8; i++)
 		{
 			Team team = Team.Allied;
-			string unit = UnitType.Soldier.ToString().ToLower() + "-" + team.ToString().ToLower() + ".png";
-			FButton unitsprite = new FButton(unit, unit, "Click");
+			string elementname = UnitType.Soldier.ToString().ToLower() + "-" + team.ToString().ToLower() + ".png";
+			FButton unitsprite = new FButton(elementname, elementname, "Click");
 			// Slots sit at i/8 of a 700-wide row centred on 0. At scale 1, i = 1 gives -262.5 and
 			// i = 7 gives 262.5.
 			unitsprite.x = (i * 700 * Main.Instance.SpriteScale) / 8.0f - (700 * Main.Instance.SpriteScale) / 2.0f;
@@ -299,9 +299,9 @@ public class BuyMenu : FContainer, FSingleTouchableInterface, FCapturedTouchable
 				}
 				unitlabel.text = translatedName;
 
-				string unit_ = unittype.ToString().ToLower() + "-" + team.ToString().ToLower() + ".png";
+				string elementname = unittype.ToString().ToLower() + "-" + team.ToString().ToLower() + ".png";
 
-				unit.SetElements(unit_, unit_, null);
+				unit.SetElements(elementname, elementname, null);
 
 				focuslist.Add(unit);
 			}
@@ -362,8 +362,8 @@ public class BuyMenu : FContainer, FSingleTouchableInterface, FCapturedTouchable
 
 		UnitType type = unittypes[selected];
 
-		string unit = type.ToString().ToLower() + "-" + player.team.ToString().ToLower() + "-big.png";
-		unitbig.ChangeElement(unit);
+		string bigelementname = type.ToString().ToLower() + "-" + player.team.ToString().ToLower() + "-big.png";
+		unitbig.ChangeElement(bigelementname);
 
 		Dictionary<string, object> unitinfo = Data.UnitInfos[type.ToString()] as Dictionary<string, object>;
 		int price = unitinfo.GetFieldValue<int>("Price");
@@ -377,8 +377,6 @@ public class BuyMenu : FContainer, FSingleTouchableInterface, FCapturedTouchable
 		}
 		coincost.x = costlabel.x + cursor.width / 2.0f;
 		coincost.y = costlabel.y;
-
-		FTextParams ftparams = new FTextParams();
 
 		descriptiontext.SetText(Language.Get(type.ToString() + "Desc"));
 
@@ -396,19 +394,19 @@ public class BuyMenu : FContainer, FSingleTouchableInterface, FCapturedTouchable
 			descriptionattackrange.text = (Language.Get("Attack Range").Clamp(10) + ": \t"  + unitdata.GetFieldValue<int>("AttackRangeMin").ToString() + "-" + attackrangemax.ToString());
 		}
 		
-		// Despite its name, fbLiked is true when the Jeep is still locked behind the social-page
-		// like. It stays true only while the profile lacks a true "fblike".
-		bool fbLiked = false;
+		// likelocked is true when the Jeep is still locked behind the social-page like. It stays
+		// true only while the profile lacks a true "fblike".
+		bool likelocked = false;
 		lockicon.isVisible = false;
 
 		if (Data.facebookunlock && type == UnitType.Jeep)
 		{
-			fbLiked = true;
+			likelocked = true;
 
 			if (Main.Instance.Profile.Dictionary.ContainsKey("fblike") 
 				&& Main.Instance.Profile.Dictionary.GetFieldValue<bool>("fblike"))
 			{
-				fbLiked = false;
+				likelocked = false;
 			}
 			else
 			{
@@ -418,7 +416,7 @@ public class BuyMenu : FContainer, FSingleTouchableInterface, FCapturedTouchable
 
 		// While locked, Buy becomes the like button. The return skips the normal buy setup, so
 		// nothing can be bought.
-		if (fbLiked)
+		if (likelocked)
 		{
 			btnbuy.label.text = string.Empty;
 			btnbuy.ClickSoundName = "Click";
@@ -613,11 +611,11 @@ public class BuyMenu : FContainer, FSingleTouchableInterface, FCapturedTouchable
 		}
 		else if (o.GetType() == typeof(GameObject))
 		{
-			GameObject o_ = o as GameObject;
-			FSpriteComponent sc = o_.GetComponent<FSpriteComponent>();
+			GameObject go = o as GameObject;
+			FSpriteComponent sc = go.GetComponent<FSpriteComponent>();
 			if (sc == null)
 			{
-				FAnimatedSpriteComponent fsc = o_.GetComponent<FAnimatedSpriteComponent>();
+				FAnimatedSpriteComponent fsc = go.GetComponent<FAnimatedSpriteComponent>();
 				fsc.Sprite.scale = 1.1f;
 			}
 			else 
@@ -641,11 +639,11 @@ public class BuyMenu : FContainer, FSingleTouchableInterface, FCapturedTouchable
 		}
 		else if (o.GetType() == typeof(GameObject))
 		{
-			GameObject o_ = o as GameObject;
-			FSpriteComponent sc = o_.GetComponent<FSpriteComponent>();
+			GameObject go = o as GameObject;
+			FSpriteComponent sc = go.GetComponent<FSpriteComponent>();
 			if (sc == null)
 			{
-				FAnimatedSpriteComponent fsc = o_.GetComponent<FAnimatedSpriteComponent>();
+				FAnimatedSpriteComponent fsc = go.GetComponent<FAnimatedSpriteComponent>();
 				fsc.Sprite.scale = 1.0f;
 			}
 			else 
@@ -669,8 +667,8 @@ public class BuyMenu : FContainer, FSingleTouchableInterface, FCapturedTouchable
 		}
 		else if (o.GetType() == typeof(GameObject))
 		{
-			GameObject o_ = o as GameObject;
-			Futile.touchManager.EmulateTouch(o_.transform.position);
+			GameObject go = o as GameObject;
+			Futile.touchManager.EmulateTouch(go.transform.position);
 		}
 	}
 }
