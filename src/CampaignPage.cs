@@ -131,24 +131,24 @@ public class CampaignPage : InGamePage, FSingleTouchableInterface, FCapturedTouc
     /// </summary>
     public CampaignPage()
     {
-        // a starts at the screen height and b at 0, so b can never drop below 0 and a can never
-        // exceed the screen height. With the allied values (lowest -364, highest 205) the result
-        // is yoffset = (-364 + 205) / 2 = -79.5.
-        float a = Futile.screen.height;
-        float b = 0f;
+        // lowesty starts at the screen height and highesty at 0, so highesty can never drop below 0
+        // and lowesty can never exceed the screen height. With the allied values (lowest -364,
+        // highest 205) the result is yoffset = (-364 + 205) / 2 = -79.5.
+        float lowesty = Futile.screen.height;
+        float highesty = 0f;
         foreach (Vector2 p in missionpos)
         {
-            if (p.y > b)
+            if (p.y > highesty)
             {
-                b = p.y;
+                highesty = p.y;
             }
-            if (p.y < a)
+            if (p.y < lowesty)
             {
-                a = p.y;
+                lowesty = p.y;
             }
         }
 
-        yoffset = (a + b) / 2f;
+        yoffset = (lowesty + highesty) / 2f;
         lockicon = new FSprite("lockicon.png");
         axislockicon = new FSprite("lockicon.png");
         lockicon.scale = 0.5f;
@@ -182,7 +182,7 @@ public class CampaignPage : InGamePage, FSingleTouchableInterface, FCapturedTouc
         }
 
         btnback = new StdButton(Language.Get("Back"));
-        btnback.SignalRelease += (FButton) => { this.OnBtnBack(); };
+        btnback.SignalRelease += (button) => { this.OnBtnBack(); };
         btnback.SetPosition(uiOffset + btnback.GetWidth() / 2f, Futile.screen.height - btnback.GetHeight() / 2f);
         AddChild(btnback);
 
@@ -382,10 +382,10 @@ public class CampaignPage : InGamePage, FSingleTouchableInterface, FCapturedTouc
         {
             Main.Instance.Profile.Dictionary["alliedcamp"] = new Dictionary<string, object>();
         }
-        Dictionary<string, object> alliedcampsave = Main.Instance.Profile.Dictionary.GetFieldValue<Dictionary<string, object>>("alliedcamp");
+        Dictionary<string, object> campaignsaves = Main.Instance.Profile.Dictionary.GetFieldValue<Dictionary<string, object>>("alliedcamp");
         string msave = missions[currentmission - 1] + "save";
         string mname = missions[mindex - 1];
-        string a = string.Empty;
+        string axis = string.Empty;
         Team t = Team.Allied;
 
         if (selectedcampaign == eCampaign.AxisCampaign)
@@ -395,26 +395,26 @@ public class CampaignPage : InGamePage, FSingleTouchableInterface, FCapturedTouc
                 Main.Instance.Profile.Dictionary["axiscamp"] = new Dictionary<string, object>();
             }
 
-            alliedcampsave = Main.Instance.Profile.Dictionary.GetFieldValue<Dictionary<string, object>>("axiscamp");
+            campaignsaves = Main.Instance.Profile.Dictionary.GetFieldValue<Dictionary<string, object>>("axiscamp");
             msave = axismissions[currentmission - 1] + "save";
             mname = axismissions[mindex - 1];
-            a = "axis";
+            axis = "axis";
             t = Team.Axis;
         }
 
         // A stored save counts only when it is not the plain string "GameInfo". losingteam equal
         // to Team.NumTeams means the game had no loser yet, so it is resumed. Any other value
         // means a finished game, so a fresh one is created.
-        if (alliedcampsave.ContainsKey(msave) && alliedcampsave[msave].ToString() != "GameInfo")
+        if (campaignsaves.ContainsKey(msave) && campaignsaves[msave].ToString() != "GameInfo")
         {
-            Dictionary<string, object> missionsave = alliedcampsave.GetFieldValue<Dictionary<string, object>>(msave);
+            Dictionary<string, object> missionsave = campaignsaves.GetFieldValue<Dictionary<string, object>>(msave);
             GameInfo gi = GameInfo.Deserialize(missionsave);
 
             if (gi.losingteam != Team.NumTeams)
             {
                 Game.CreateGame("PlayerAI", mname, GameType.Campaign, null, false, diff, false, t);
-                Analytics.Instance.logEvent("startmission" + a, new Dictionary<string, string> { { "missionindex", mindex.ToString() } });
-                Analytics.Instance.logEvent("mission" + a + mindex.ToString(), new Dictionary<string, string> { { "status", "start" } });
+                Analytics.Instance.logEvent("startmission" + axis, new Dictionary<string, string> { { "missionindex", mindex.ToString() } });
+                Analytics.Instance.logEvent("mission" + axis + mindex.ToString(), new Dictionary<string, string> { { "status", "start" } });
 
             }
             else
@@ -430,8 +430,8 @@ public class CampaignPage : InGamePage, FSingleTouchableInterface, FCapturedTouc
                     Main.Instance.GoToPage(Main.Instance.Gamepage, PageTransitionType.Immediate);
                     Main.Instance.Loadingscreen.Close();
                 });
-                Analytics.Instance.logEvent("resumemission" + a, new Dictionary<string, string> { { "missionindex", mindex.ToString() } });
-                Analytics.Instance.logEvent("mission" + a + mindex.ToString(), new Dictionary<string, string> { { "status", "resume" } });
+                Analytics.Instance.logEvent("resumemission" + axis, new Dictionary<string, string> { { "missionindex", mindex.ToString() } });
+                Analytics.Instance.logEvent("mission" + axis + mindex.ToString(), new Dictionary<string, string> { { "status", "resume" } });
             }
         }
         else if ((selectedcampaign == eCampaign.AlliedCampaign && mindex > missions.Count) || (selectedcampaign == eCampaign.AxisCampaign && mindex > axismissions.Count))
@@ -443,8 +443,8 @@ public class CampaignPage : InGamePage, FSingleTouchableInterface, FCapturedTouc
         else
         {
             Game.CreateGame("PlayerAI", mname, GameType.Campaign, null, false, diff, false, t);
-            Analytics.Instance.logEvent("startmission" + a, new Dictionary<string, string> { { "missionindex", mindex.ToString() } });
-            Analytics.Instance.logEvent("mission" + a + mindex.ToString(), new Dictionary<string, string> { { "status", "start" } });
+            Analytics.Instance.logEvent("startmission" + axis, new Dictionary<string, string> { { "missionindex", mindex.ToString() } });
+            Analytics.Instance.logEvent("mission" + axis + mindex.ToString(), new Dictionary<string, string> { { "status", "start" } });
         }
     }
 
@@ -474,11 +474,11 @@ public class CampaignPage : InGamePage, FSingleTouchableInterface, FCapturedTouc
     /// </summary>
     public void RestartMission()
     {
-        string a = string.Empty;
+        string axis = string.Empty;
         string mname = missions[currentmission - 1];
         if (selectedcampaign == eCampaign.AxisCampaign)
         {
-            a = "axis";
+            axis = "axis";
             mname = axismissions[currentmission - 1];
         }
 
@@ -488,8 +488,8 @@ public class CampaignPage : InGamePage, FSingleTouchableInterface, FCapturedTouc
         Game.Instance.Release();
         Game.CreateGame("PlayerAI", mname, GameType.Campaign, () =>
         {
-            Analytics.Instance.logEvent("startmission" + a, new Dictionary<string, string> { { "missionindex", currentmission.ToString() } });
-            Analytics.Instance.logEvent("mission" + a + currentmission.ToString(), new Dictionary<string, string> { { "status", "restart" } });
+            Analytics.Instance.logEvent("startmission" + axis, new Dictionary<string, string> { { "missionindex", currentmission.ToString() } });
+            Analytics.Instance.logEvent("mission" + axis + currentmission.ToString(), new Dictionary<string, string> { { "status", "restart" } });
             // Saving right after creation overwrites the old saved game with the fresh start
             // state.
             Main.Instance.Campaignpage.SaveCurrentMission();
@@ -524,7 +524,7 @@ public class CampaignPage : InGamePage, FSingleTouchableInterface, FCapturedTouc
                 Main.Instance.Profile.Dictionary["alliedcamp"] = new Dictionary<string, object>();
             }
 
-            Dictionary<string, object> d = Main.Instance.Profile.Dictionary.GetFieldValue<Dictionary<string, object>>("alliedcamp");
+            Dictionary<string, object> campaignsaves = Main.Instance.Profile.Dictionary.GetFieldValue<Dictionary<string, object>>("alliedcamp");
             string dkey = missions[currentmission - 1];
 
             string skey = dkey + "stars";
@@ -537,7 +537,7 @@ public class CampaignPage : InGamePage, FSingleTouchableInterface, FCapturedTouc
                     Main.Instance.Profile.Dictionary["axiscamp"] = new Dictionary<string, object>();
                 }
 
-                d = Main.Instance.Profile.Dictionary.GetFieldValue<Dictionary<string, object>>("axiscamp");
+                campaignsaves = Main.Instance.Profile.Dictionary.GetFieldValue<Dictionary<string, object>>("axiscamp");
                 dkey = axismissions[currentmission - 1];
 
                 skey = dkey + "stars";
@@ -545,9 +545,9 @@ public class CampaignPage : InGamePage, FSingleTouchableInterface, FCapturedTouc
 
             // The bare mission name set to true is the completed flag that the unlock walk in
             // HandleAddedToStage checks.
-            d[dkey] = true;
-            d[skey] = stars;
-            d.Remove(savekey);
+            campaignsaves[dkey] = true;
+            campaignsaves[skey] = stars;
+            campaignsaves.Remove(savekey);
         }
         else
         {
@@ -575,7 +575,7 @@ public class CampaignPage : InGamePage, FSingleTouchableInterface, FCapturedTouc
             Main.Instance.Profile.Dictionary["alliedcamp"] = new Dictionary<string, object>();
         }
 
-        Dictionary<string, object> alliedcampsave = Main.Instance.Profile.Dictionary.GetFieldValue<Dictionary<string, object>>("alliedcamp");
+        Dictionary<string, object> campaignsaves = Main.Instance.Profile.Dictionary.GetFieldValue<Dictionary<string, object>>("alliedcamp");
         string msave = missions[currentmission - 1] + "save";
 
         if (selectedcampaign == eCampaign.AxisCampaign)
@@ -585,11 +585,11 @@ public class CampaignPage : InGamePage, FSingleTouchableInterface, FCapturedTouc
                 Main.Instance.Profile.Dictionary["axiscamp"] = new Dictionary<string, object>();
             }
 
-            alliedcampsave = Main.Instance.Profile.Dictionary.GetFieldValue<Dictionary<string, object>>("axiscamp");
+            campaignsaves = Main.Instance.Profile.Dictionary.GetFieldValue<Dictionary<string, object>>("axiscamp");
             msave = axismissions[currentmission - 1] + "save";
         }
 
-        alliedcampsave[msave] = Game.Instance.Save();
+        campaignsaves[msave] = Game.Instance.Save();
         Main.Instance.Profile.Save(immediate);
     }
 
@@ -606,9 +606,9 @@ public class CampaignPage : InGamePage, FSingleTouchableInterface, FCapturedTouc
             Main.Instance.Profile.Dictionary["alliedcamp"] = new Dictionary<string, object>();
         }
 
-        Dictionary<string, object> alliedcampsave = Main.Instance.Profile.Dictionary.GetFieldValue<Dictionary<string, object>>("alliedcamp");
+        Dictionary<string, object> campaignsaves = Main.Instance.Profile.Dictionary.GetFieldValue<Dictionary<string, object>>("alliedcamp");
         string msave = missions[mindex - 1] + "save";
-        string a = string.Empty;
+        string axis = string.Empty;
 
         if (selectedcampaign == eCampaign.AxisCampaign)
         {
@@ -617,9 +617,9 @@ public class CampaignPage : InGamePage, FSingleTouchableInterface, FCapturedTouc
                 Main.Instance.Profile.Dictionary["axiscamp"] = new Dictionary<string, object>();
             }
 
-            alliedcampsave = Main.Instance.Profile.Dictionary.GetFieldValue<Dictionary<string, object>>("axiscamp");
+            campaignsaves = Main.Instance.Profile.Dictionary.GetFieldValue<Dictionary<string, object>>("axiscamp");
             msave = axismissions[mindex - 1] + "save";
-            a = "Axis";
+            axis = "Axis";
         }
 
         // The file buttons are shared between missions. Clearing them first stops earlier handlers
@@ -638,18 +638,18 @@ public class CampaignPage : InGamePage, FSingleTouchableInterface, FCapturedTouc
         // next profile save.
         classifiedfile.restartbtn.SignalRelease += (FButton button) =>
         {
-            alliedcampsave.Remove(msave);
+            campaignsaves.Remove(msave);
             classifiedfile.StartMode();
         };
 
         // The title key is "Mission" plus an optional "Axis" plus the number, for example
         // "MissionAxis4Title". This differs in case from the "axis" prefix used in analytics.
-        classifiedfile.labeloperation.text = Language.Get("Mission" + a + mindex.ToString() + "Title");
+        classifiedfile.labeloperation.text = Language.Get("Mission" + axis + mindex.ToString() + "Title");
         classifiedfile.labeldate.text = string.Empty;
 
-        if (alliedcampsave.ContainsKey(msave) && alliedcampsave[msave].ToString() != "GameInfo")
+        if (campaignsaves.ContainsKey(msave) && campaignsaves[msave].ToString() != "GameInfo")
         {
-            Dictionary<string, object> missionsave = alliedcampsave.GetFieldValue<Dictionary<string, object>>(msave);
+            Dictionary<string, object> missionsave = campaignsaves.GetFieldValue<Dictionary<string, object>>(msave);
             GameInfo missioninfo = GameInfo.Deserialize(missionsave);
 
             // Continue is offered only for a save with no losing team. It resumes at the
@@ -891,33 +891,33 @@ public class CampaignPage : InGamePage, FSingleTouchableInterface, FCapturedTouc
                         continue;
                     }
 
-                    bool b = alliedcampsave.GetFieldValue<bool>(missionn);
+                    bool completed = alliedcampsave.GetFieldValue<bool>(missionn);
 
-                    if (!b)
+                    if (!completed)
                     {
                         continue;
                     }
 
-                    int s = alliedcampsave.GetFieldValue<int>(skey, 0);
-                    stars += s;
+                    int missionstars = alliedcampsave.GetFieldValue<int>(skey, 0);
+                    stars += missionstars;
                     int mindex = unlockedmission;
 
                     // add mission checked
                     Vector2 pos = this.europemap.GetPosition() + missionpos[mindex - 1] * Main.Instance.SpriteScale - EntityFactory.offset;
-                    GameObject mco = EntityFactory.CreateMissionChecked(checkedcontainer, pos, () =>
+                    GameObject checkmark = EntityFactory.CreateMissionChecked(checkedcontainer, pos, () =>
                     {
                         ConsoleLog.Log("Mission checked touched " + mindex);
                         // The tap opens the briefing on the next frame, not inside the touch
                         // callback.
                         EventManager.Instance.InvokeNextFrame(() => { OpenClassifiedFile(mindex); });
-                    }, s);
+                    }, missionstars);
 
-                    ToucheableComponent tc = mco.GetComponent<ToucheableComponent>();
+                    ToucheableComponent tc = checkmark.GetComponent<ToucheableComponent>();
                     // The touch area is enlarged by 10 for checkmarks and by 20 for the target,
                     // which makes the current mission easier to hit.
                     tc.expansionAmount = 10f;
-                    missionicons.Add(mco);
-                    focuslist.Add(mco);
+                    missionicons.Add(checkmark);
+                    focuslist.Add(checkmark);
 
                     // remove saved game of a finished mission
                     if (alliedcampsave.ContainsKey(savekey))
@@ -940,17 +940,16 @@ public class CampaignPage : InGamePage, FSingleTouchableInterface, FCapturedTouc
                 // add current mission target
                 if (nextmission <= missions.Count)
                 {
-                    int mindex = nextmission;
                     Vector2 pos = this.europemap.GetPosition() + missionpos[nextmission - 1] * Main.Instance.SpriteScale - EntityFactory.offset;
-                    GameObject mco = EntityFactory.CreateTarget(targetscontainer, pos, () =>
+                    GameObject target = EntityFactory.CreateTarget(targetscontainer, pos, () =>
                     {
                         ConsoleLog.Log("Mission target touched " + nextmission);
                         EventManager.Instance.InvokeNextFrame(() => { OpenClassifiedFile(nextmission); });
                     });
-                    missionicons.Add(mco);
-                    ToucheableComponent tc = mco.GetComponent<ToucheableComponent>();
+                    missionicons.Add(target);
+                    ToucheableComponent tc = target.GetComponent<ToucheableComponent>();
                     tc.expansionAmount = 20f;
-                    focuslist.Add(mco);
+                    focuslist.Add(target);
                 }
 
             }
@@ -962,7 +961,7 @@ public class CampaignPage : InGamePage, FSingleTouchableInterface, FCapturedTouc
                     Main.Instance.Profile.Dictionary["axiscamp"] = new Dictionary<string, object>();
                 }
 
-                Dictionary<string, object> alliedcampsave = Main.Instance.Profile.Dictionary.GetFieldValue<Dictionary<string, object>>("axiscamp");
+                Dictionary<string, object> axiscampsave = Main.Instance.Profile.Dictionary.GetFieldValue<Dictionary<string, object>>("axiscamp");
                 int nextmission = 1;
                 unlockedmission = 1;
 
@@ -970,12 +969,12 @@ public class CampaignPage : InGamePage, FSingleTouchableInterface, FCapturedTouc
                 {
                     string missionn = axismissions[unlockedmission - 1];
 
-                    if (!alliedcampsave.ContainsKey(missionn))
+                    if (!axiscampsave.ContainsKey(missionn))
                     {
                         break;
                     }
 
-                    bool unlocked = alliedcampsave.GetFieldValue<bool>(missionn);
+                    bool unlocked = axiscampsave.GetFieldValue<bool>(missionn);
 
                     if (!unlocked)
                     {
@@ -997,34 +996,34 @@ public class CampaignPage : InGamePage, FSingleTouchableInterface, FCapturedTouc
                     string skey = missionn + "stars";
 
                     // check if mission checked
-                    if (!alliedcampsave.ContainsKey(missionn))
+                    if (!axiscampsave.ContainsKey(missionn))
                     {
                         continue;
                     }
 
-                    bool b = alliedcampsave.GetFieldValue<bool>(missionn);
+                    bool completed = axiscampsave.GetFieldValue<bool>(missionn);
 
-                    if (!b)
+                    if (!completed)
                     {
                         continue;
                     }
 
-                    int s = alliedcampsave.GetFieldValue<int>(skey, 0);
-                    stars += s;
+                    int missionstars = axiscampsave.GetFieldValue<int>(skey, 0);
+                    stars += missionstars;
                     int mindex = unlockedmission;
 
                     // add mission checked
                     Vector2 pos = this.europemap.GetPosition() + axismissionpos[mindex - 1] * Main.Instance.SpriteScale - EntityFactory.offset;
-                    GameObject mco = EntityFactory.CreateMissionChecked(checkedcontainer, pos, () =>
+                    GameObject checkmark = EntityFactory.CreateMissionChecked(checkedcontainer, pos, () =>
                     {
                         ConsoleLog.Log("Mission checked touched " + mindex);
                         EventManager.Instance.InvokeNextFrame(() => { OpenClassifiedFile(mindex); });
-                    }, s);
+                    }, missionstars);
 
-                    ToucheableComponent tc = mco.GetComponent<ToucheableComponent>();
+                    ToucheableComponent tc = checkmark.GetComponent<ToucheableComponent>();
                     tc.expansionAmount = 10f;
-                    missionicons.Add(mco);
-                    focuslist.Add(mco);
+                    missionicons.Add(checkmark);
+                    focuslist.Add(checkmark);
                 }
 
                 int total = axismissions.Count * 3;
@@ -1033,17 +1032,16 @@ public class CampaignPage : InGamePage, FSingleTouchableInterface, FCapturedTouc
                 // add current mission target
                 if (nextmission <= axismissions.Count)
                 {
-                    int mindex = nextmission;
                     Vector2 pos = this.europemap.GetPosition() + axismissionpos[nextmission - 1] * Main.Instance.SpriteScale - EntityFactory.offset;
-                    GameObject mco = EntityFactory.CreateTarget(targetscontainer, pos, () =>
+                    GameObject target = EntityFactory.CreateTarget(targetscontainer, pos, () =>
                     {
                         ConsoleLog.Log("Mission target touched " + nextmission);
                         EventManager.Instance.InvokeNextFrame(() => { OpenClassifiedFile(nextmission); });
                     });
-                    missionicons.Add(mco);
-                    ToucheableComponent tc = mco.GetComponent<ToucheableComponent>();
+                    missionicons.Add(target);
+                    ToucheableComponent tc = target.GetComponent<ToucheableComponent>();
                     tc.expansionAmount = 20f;
-                    focuslist.Add(mco);
+                    focuslist.Add(target);
                 }
 
             }
@@ -1117,25 +1115,25 @@ public class CampaignPage : InGamePage, FSingleTouchableInterface, FCapturedTouc
     /// </summary>
     protected void ScrollMove(Vector2 scroll)
     {
-        float mapminx = (europemap.GetWidth() - Futile.screen.width) / 2;
-        float mapminy = (europemap.GetHeight() - Futile.screen.height) / 2;
+        float maxoffsetx = (europemap.GetWidth() - Futile.screen.width) / 2;
+        float maxoffsety = (europemap.GetHeight() - Futile.screen.height) / 2;
 
-        if (mapminx < 0)
+        if (maxoffsetx < 0)
         {
             mapcontainer.x = mappos.x;
         }
         else
         {
-            mapcontainer.x = Mathf.Floor(Mathf.Clamp(scroll.x, mappos.x - mapminx, mappos.x + mapminx));
+            mapcontainer.x = Mathf.Floor(Mathf.Clamp(scroll.x, mappos.x - maxoffsetx, mappos.x + maxoffsetx));
         }
 
-        if (mapminy < 0)
+        if (maxoffsety < 0)
         {
             mapcontainer.y = mappos.y;
         }
         else
         {
-            mapcontainer.y = Mathf.Floor(Mathf.Clamp(scroll.y, mappos.y - mapminy, mappos.y + mapminy));
+            mapcontainer.y = Mathf.Floor(Mathf.Clamp(scroll.y, mappos.y - maxoffsety, mappos.y + maxoffsety));
         }
 
         // Positions are floored to whole units.
