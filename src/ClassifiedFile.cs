@@ -31,8 +31,8 @@ public class ClassifiedFile : FocustListContainer, FSingleTouchableInterface, FC
         btnclose = new FButton("btnclose.png");
         // The close button's top-right anchor sits 10 scaled units inside the background's
         // top-right corner, because the sprite is centred on the origin.
-        btnclose.x = ((float)background.GetWidth() / 2.0f) - 10.0f*Main.Instance.SpriteScale;
-        btnclose.y = ((float)background.GetHeight() / 2.0f) - 10.0f*Main.Instance.SpriteScale;
+        btnclose.x = (background.GetWidth() / 2.0f) - 10.0f*Main.Instance.SpriteScale;
+        btnclose.y = (background.GetHeight() / 2.0f) - 10.0f*Main.Instance.SpriteScale;
         btnclose.anchorX = 1.0f;
         btnclose.anchorY = 1.0f;
         btnclose.scale = 0.6f;
