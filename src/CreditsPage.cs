@@ -26,17 +26,17 @@ public class CreditsPage : MenuPage
 
 		// Vertical positions are multiplied by SpriteScale and font sizes by FontScale so the
 		// layout keeps its proportions at every resolution.
-		FDFontLabel l = new FDFontLabel(Main.Instance.MainFont, "PIXELFORGE STUDIO", 50 *Main.Instance.FontScale);
-		l.x = 0;
-		l.y = 220 *Main.Instance.SpriteScale;
-		l.color = new Color(.2f ,.2f ,.2f );
-		titles.AddChild(l);
+		FDFontLabel studiolabel = new FDFontLabel(Main.Instance.MainFont, "PIXELFORGE STUDIO", 50 *Main.Instance.FontScale);
+		studiolabel.x = 0;
+		studiolabel.y = 220 *Main.Instance.SpriteScale;
+		studiolabel.color = new Color(.2f ,.2f ,.2f );
+		titles.AddChild(studiolabel);
 
-		FDFontLabel c = new FDFontLabel(Main.Instance.MainFont, "CODE", fontsize *Main.Instance.FontScale);
-		c.x = 0;
-		c.y = 175 *Main.Instance.SpriteScale;
-		c.color = new Color(.2f ,.2f ,.2f );
-		titles.AddChild(c);
+		FDFontLabel codetitle = new FDFontLabel(Main.Instance.MainFont, "CODE", fontsize *Main.Instance.FontScale);
+		codetitle.x = 0;
+		codetitle.y = 175 *Main.Instance.SpriteScale;
+		codetitle.color = new Color(.2f ,.2f ,.2f );
+		titles.AddChild(codetitle);
 		
 		FDFontLabel cname = new FDFontLabel(Main.Instance.MainFont, "ALEX MARTIN", titlesize *Main.Instance.FontScale);
 		cname.x = 0;
@@ -44,11 +44,11 @@ public class CreditsPage : MenuPage
 		cname.color = new Color(.2f ,.2f ,.2f );
 		titles.AddChild(cname);
 
-		FDFontLabel g = new FDFontLabel(Main.Instance.MainFont, "GRAPHICS", fontsize *Main.Instance.FontScale);
-		g.x = 0;
-		g.y = 100 *Main.Instance.SpriteScale;
-		g.color = new Color(.2f ,.2f ,.2f );
-		titles.AddChild(g);
+		FDFontLabel graphicstitle = new FDFontLabel(Main.Instance.MainFont, "GRAPHICS", fontsize *Main.Instance.FontScale);
+		graphicstitle.x = 0;
+		graphicstitle.y = 100 *Main.Instance.SpriteScale;
+		graphicstitle.color = new Color(.2f ,.2f ,.2f );
+		titles.AddChild(graphicstitle);
 
 		FDFontLabel gname = new FDFontLabel(Main.Instance.MainFont, "SAM 'BRUSHY' RIVERA", titlesize *Main.Instance.FontScale);
 		gname.x = 0;
@@ -56,11 +56,11 @@ public class CreditsPage : MenuPage
 		gname.color = new Color(.2f ,.2f ,.2f );
 		titles.AddChild(gname);
 
-		FDFontLabel gd = new FDFontLabel(Main.Instance.MainFont, "GAME DESIGN / LEVEL DESIGN", fontsize *Main.Instance.FontScale);
-		gd.x = 0;
-		gd.y = 20 *Main.Instance.SpriteScale;
-		gd.color = new Color(.2f ,.2f ,.2f );
-		titles.AddChild(gd);
+		FDFontLabel designtitle = new FDFontLabel(Main.Instance.MainFont, "GAME DESIGN / LEVEL DESIGN", fontsize *Main.Instance.FontScale);
+		designtitle.x = 0;
+		designtitle.y = 20 *Main.Instance.SpriteScale;
+		designtitle.color = new Color(.2f ,.2f ,.2f );
+		titles.AddChild(designtitle);
 
 		FDFontLabel gdname = new FDFontLabel(Main.Instance.MainFont, "ALEX MARTIN\nJORDAN LEE", titlesize *Main.Instance.FontScale);
 		gdname.x = 0;
@@ -68,11 +68,11 @@ public class CreditsPage : MenuPage
 		gdname.color = new Color(.2f ,.2f ,.2f );
 		titles.AddChild(gdname);
 
-		FDFontLabel q = new FDFontLabel(Main.Instance.MainFont, "TESTERS & Q.A.", fontsize *Main.Instance.FontScale);
-		q.x = 0;
-		q.y = -65 *Main.Instance.SpriteScale;
-		q.color = new Color(.2f ,.2f ,.2f );
-		titles.AddChild(q);
+		FDFontLabel qatitle = new FDFontLabel(Main.Instance.MainFont, "TESTERS & Q.A.", fontsize *Main.Instance.FontScale);
+		qatitle.x = 0;
+		qatitle.y = -65 *Main.Instance.SpriteScale;
+		qatitle.color = new Color(.2f ,.2f ,.2f );
+		titles.AddChild(qatitle);
 
 		FDFontLabel qname = new FDFontLabel(Main.Instance.MainFont, "CHRIS DUPONT\nDANA MOREAU\nROBIN CLARKE", titlesize *Main.Instance.FontScale);
 		qname.x = 0;
@@ -80,18 +80,18 @@ public class CreditsPage : MenuPage
 		qname.color = new Color(.2f ,.2f ,.2f );
 		titles.AddChild(qname);
 
-		FDFontLabel mm = new FDFontLabel(Main.Instance.MainFont, "MUSIC BY:\nTUNESMITH", titlesize *Main.Instance.FontScale);
-		mm.x = -200 *Main.Instance.SpriteScale;
-		mm.y = -200 *Main.Instance.SpriteScale;
+		FDFontLabel musiclabel = new FDFontLabel(Main.Instance.MainFont, "MUSIC BY:\nTUNESMITH", titlesize *Main.Instance.FontScale);
+		musiclabel.x = -200 *Main.Instance.SpriteScale;
+		musiclabel.y = -200 *Main.Instance.SpriteScale;
 
-		mm.color = new Color(.2f ,.2f ,.2f );
-		titles.AddChild(mm);
+		musiclabel.color = new Color(.2f ,.2f ,.2f );
+		titles.AddChild(musiclabel);
 
-		FDFontLabel thx = new FDFontLabel(Main.Instance.MainFont, "SPECIAL THANKS:\nTAYLOR GRANT AND FUTILE COMMUNITY\nMORGAN 'BRIGHTSPARK' WELLS\nKAI TANAKA & RIO SATO", titlesize *Main.Instance.FontScale);
-		thx.x = 150 *Main.Instance.SpriteScale;
-		thx.y = -200 *Main.Instance.SpriteScale;
-		thx.color = new Color(.2f ,.2f ,.2f );
-		titles.AddChild(thx);
+		FDFontLabel thankslabel = new FDFontLabel(Main.Instance.MainFont, "SPECIAL THANKS:\nTAYLOR GRANT AND FUTILE COMMUNITY\nMORGAN 'BRIGHTSPARK' WELLS\nKAI TANAKA & RIO SATO", titlesize *Main.Instance.FontScale);
+		thankslabel.x = 150 *Main.Instance.SpriteScale;
+		thankslabel.y = -200 *Main.Instance.SpriteScale;
+		thankslabel.color = new Color(.2f ,.2f ,.2f );
+		titles.AddChild(thankslabel);
 		
 		creditpanel.AddChild(titles);
 
@@ -101,20 +101,20 @@ public class CreditsPage : MenuPage
 		
 		AddChild(creditpanel);
 
-		StdButton b1 = new StdButton(Language.Get("Back"));
-		b1.SignalRelease += delegate(FButton button) {
+		StdButton btnback = new StdButton(Language.Get("Back"));
+		btnback.SignalRelease += delegate(FButton button) {
 			OnBtnBack();
 		};
 
 		// Pinned to the top-left corner of the splash area, inset by addedwidth.
-		b1.SetPosition(addedwidth+b1.GetWidth()/2,Futile.screen.height - (b1.GetHeight()/2));
-		AddChild(b1);
+		btnback.SetPosition(addedwidth+btnback.GetWidth()/2,Futile.screen.height - (btnback.GetHeight()/2));
+		AddChild(btnback);
 		// Buttons go into focuslist so the page can move focus between them.
-		focuslist.Add(b1);
+		focuslist.Add(btnback);
 
 
-		FButton b2 = new FButton("mailicon.png","mailicon.png","Click");
-		b2.SignalRelease += delegate(FButton b) {
+		FButton btnmail = new FButton("mailicon.png","mailicon.png","Click");
+		btnmail.SignalRelease += delegate(FButton b) {
 
 			// When a console log exists it handles the report itself; the e-mail fallback is used
 			// only without one.
@@ -124,32 +124,32 @@ public class CreditsPage : MenuPage
 			}
 			else
 			{
-				string body = SystemInfo.deviceType.ToString() + " - " + SystemInfo.deviceModel.ToString() + " - " + SystemInfo.deviceName.ToString();
+				string deviceinfo = SystemInfo.deviceType.ToString() + " - " + SystemInfo.deviceModel.ToString() + " - " + SystemInfo.deviceName.ToString();
 				
 				string mailto = "support@studio.example";
 				string subject = "[FrontWarsSupport]";
 				// The body carries the bundle version, the profile's Game Center id and the device
 				// description so the report identifies the build, player and device.
-				string body2 = "Please describe the bug here: \n\n\n----" + BundleVersionBindings.BundleVersion + "\n" + Main.Instance.Profile.GamecenterId + "\n" + body + "\n\n";
+				string mailbody = "Please describe the bug here: \n\n\n----" + BundleVersionBindings.BundleVersion + "\n" + Main.Instance.Profile.GamecenterId + "\n" + deviceinfo + "\n\n";
 				
 				// Only the body is URL-escaped; the address and subject are inserted as they are.
-				Application.OpenURL("mailto:" + mailto + "?subject=" + subject + "&body=" + body2.ToEscapeURL());
+				Application.OpenURL("mailto:" + mailto + "?subject=" + subject + "&body=" + mailbody.ToEscapeURL());
 			}
 		};
 
-		// Mirrors the back button at the top-right, using b1's size so both sit at the same
+		// Mirrors the back button at the top-right, using btnback's size so both sit at the same
 		// height.
-		b2.SetPosition(Futile.screen.width -addedwidth - b1.GetWidth()/2,Futile.screen.height - (b1.GetHeight()/2));
-		AddChild(b2);
-		focuslist.Add(b2);
+		btnmail.SetPosition(Futile.screen.width -addedwidth - btnback.GetWidth()/2,Futile.screen.height - (btnback.GetHeight()/2));
+		AddChild(btnmail);
+		focuslist.Add(btnmail);
 
 
-		FDFontLabel t2 = new FDFontLabel(Main.Instance.MainFont, Language.Get("Send Feedback"), 24  * Main.Instance.FontScale);
-		t2.x = b2.x;
+		FDFontLabel feedbacklabel = new FDFontLabel(Main.Instance.MainFont, Language.Get("Send Feedback"), 24  * Main.Instance.FontScale);
+		feedbacklabel.x = btnmail.x;
 		// Placed one button height below the top, just under the mail icon.
-		t2.y = Futile.screen.height - b1.GetHeight();
-		t2.color = Color.black;
-		AddChild(t2);
+		feedbacklabel.y = Futile.screen.height - btnback.GetHeight();
+		feedbacklabel.color = Color.black;
+		AddChild(feedbacklabel);
 		
 	}
 

@@ -19,11 +19,11 @@ public class CustomMapPage : Page
 			addedwidth = (Futile.screen.width - Main.Instance.Splashbg.width)/2;
 		}
 
-		StdButton b1 = new StdButton(Language.Get("Back"));
-		b1.SignalPress += delegate(FButton FButton) {
+		StdButton btnback = new StdButton(Language.Get("Back"));
+		btnback.SignalPress += delegate(FButton button) {
 			OnBtnBack();
 		};
-		AddChild(b1);
+		AddChild(btnback);
 
 		btncreate = new StdButton(Language.Get("Create"));
 		btncreate.SignalPress += new FButton.ButtonSignalDelegate(CreateMap);
@@ -38,7 +38,7 @@ public class CustomMapPage : Page
 		// 112.
 		float margin = (Futile.screen.width - editorwidth - btncreate.sprite.width)/3;
 
-		b1.SetPosition(addedwidth+ b1.sprite.GetWidth()/2 + margin,Futile.screen.height - (b1.sprite.GetHeight()/2));
+		btnback.SetPosition(addedwidth+ btnback.sprite.GetWidth()/2 + margin,Futile.screen.height - (btnback.sprite.GetHeight()/2));
 		btncreate.SetPosition(addedwidth+ btncreate.sprite.GetWidth()/2 + margin,Futile.screen.halfHeight + btncreate.sprite.GetHeight());
 		
 		listmaps.x = btncreate.sprite.width + margin*2 ;
@@ -127,8 +127,7 @@ public class CustomMapPage : Page
 			get {
 				// Bounds run upward and to the right from the item's position, covering its full
 				// width and height.
-				Bounds2D bounds = new Bounds2D(this.x,this.y,this.x + this.width,this.y + this.height);
-				return bounds;
+				return new Bounds2D(this.x,this.y,this.x + this.width,this.y + this.height);
 			}
 		}
 	}
@@ -196,11 +195,11 @@ public class CustomMapPage : Page
 
 		// The request is asynchronous; the loop below builds items from maps already stored, and
 		// the list is rebuilt once the fetched maps are stored.
-		Main.Instance.SendJsonRequest("getmaps",dico,delegate(Webrequest.RequestStatus s, string response, object o) {
-			if(s == Webrequest.RequestStatus.RequestSucceeded)
+		Main.Instance.SendJsonRequest("getmaps",dico,delegate(Webrequest.RequestStatus status, string response, object data) {
+			if(status == Webrequest.RequestStatus.RequestSucceeded)
 			{
 				// A successful response must parse to a dictionary, or the lookup below throws.
-				Dictionary<string,object> response_dico = o as Dictionary<string,object>;
+				Dictionary<string,object> response_dico = data as Dictionary<string,object>;
 
 				if(response_dico.ContainsKey("maps"))
 				{
