@@ -134,11 +134,11 @@ public class Data
 		string[] fields = tsv ? lines[0].Split(separatorstsv) : lines[0].Split(separators);
 		if (fields[0].ToLower() == "map") // special case for map (first element is the dictionary key)
 		{
-			Dictionary<string, object> azaboule = new Dictionary<string, object>();
+			Dictionary<string, object> rowsbykey = new Dictionary<string, object>();
 			for (int i = 1; i < lines.Length; i++)
 			{
 				string line = lines[i];
-				Dictionary<string, object> zaboule = new Dictionary<string, object>();
+				Dictionary<string, object> row = new Dictionary<string, object>();
 				// CSV Separator
 				string[] words = tsv ? line.Split(separatorstsv) : line.Split(separators);
 				if (words.Length >= fields.Length)
@@ -148,30 +148,30 @@ public class Data
 						int intval;
 						if (int.TryParse(words[j], out intval))
 						{
-							zaboule[fields[j]] = intval;
+							row[fields[j]] = intval;
 						}
 						else
 						{
-							zaboule[fields[j]] = words[j];
+							row[fields[j]] = words[j];
 						}
 					}
-					if (azaboule.ContainsKey(words[0]))
+					if (rowsbykey.ContainsKey(words[0]))
 					{
 						Debug.Log("! Error Duplicate " + words[0]);
 					}
-					azaboule[words[0]] = zaboule;
+					rowsbykey[words[0]] = row;
 				}
 			}
 			ConsoleLog.Log("Successfully converted " + destFile);
-			return azaboule;
+			return rowsbykey;
 		}
 		else
 		{
-			List<object> zlist = new List<object>();
+			List<object> rows = new List<object>();
 			for (int i = 1; i < lines.Length; i++)
 			{
 				string line = lines[i];
-				Dictionary<string, object> zaboule = new Dictionary<string, object>();
+				Dictionary<string, object> row = new Dictionary<string, object>();
 				// CSV Separator
 				string[] words = tsv ? line.Split(separatorstsv) : line.Split(separators);
 				if (words.Length < fields.Length)
@@ -181,17 +181,17 @@ public class Data
 					int intval;
 					if (int.TryParse(words[j], out intval))
 					{
-						zaboule[fields[j]] = intval;
+						row[fields[j]] = intval;
 					}
 					else
 					{
-						zaboule[fields[j]] = words[j];
+						row[fields[j]] = words[j];
 					}
 				}
-				zlist.Add(zaboule);
+				rows.Add(row);
 			}
 			ConsoleLog.Log("Successfully converted " + destFile);
-			return zlist;
+			return rows;
 		}
 	}
 
