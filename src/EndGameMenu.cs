@@ -94,19 +94,19 @@ public class EndGameMenu : FContainer, FSingleTouchableInterface, FCapturedTouch
 
         //RANKS
         //Header
-        FDFontLabel pointslegend = new FDFontLabel(Main.Instance.MainFont, Language.Get("PLAYER NAME"), 32 * Main.Instance.FontScale);
-        pointslegend.alignment = FLabelAlignment.Center;
-        pointslegend.x = -250 * Main.Instance.SpriteScale;
-        pointslegend.y = 40 * Main.Instance.SpriteScale;
+        FDFontLabel namelegend = new FDFontLabel(Main.Instance.MainFont, Language.Get("PLAYER NAME"), 32 * Main.Instance.FontScale);
+        namelegend.alignment = FLabelAlignment.Center;
+        namelegend.x = -250 * Main.Instance.SpriteScale;
+        namelegend.y = 40 * Main.Instance.SpriteScale;
         FDFontLabel scorelegend = new FDFontLabel(Main.Instance.MainFont, Language.Get("POINTS"), 32 * Main.Instance.FontScale);
         scorelegend.alignment = FLabelAlignment.Left;
         scorelegend.x = 50 * Main.Instance.SpriteScale;
-        scorelegend.y = pointslegend.y;
+        scorelegend.y = namelegend.y;
         FDFontLabel ranklegend = new FDFontLabel(Main.Instance.MainFont, Language.Get("RANK"), 32 * Main.Instance.FontScale);
         ranklegend.alignment = FLabelAlignment.Left;
         ranklegend.x = 150 * Main.Instance.SpriteScale;
-        ranklegend.y = pointslegend.y;
-        rankswindow.AddChild(pointslegend);
+        ranklegend.y = namelegend.y;
+        rankswindow.AddChild(namelegend);
         rankswindow.AddChild(scorelegend);
         rankswindow.AddChild(ranklegend);
 
