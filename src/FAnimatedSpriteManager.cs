@@ -69,17 +69,17 @@ public class FAnimatedSpriteManager  {
         }
         // Sorting waits until every atlas is read, so frames of one animation spread across
         // atlases still end up in index order.
-        string fAnimationNames = string.Empty;
+        string spriteNames = string.Empty;
         FFrame.FFrameComparer frameComparer = new FFrame.FFrameComparer();
         foreach (KeyValuePair<string, FAnimatedSprite> sprite in spriteLibrary)
         {
-            fAnimationNames += sprite.Key + "\n";
+            spriteNames += sprite.Key + "\n";
             foreach (KeyValuePair<string, FAnimation> anim in sprite.Value.animations)
             {
                 anim.Value.frames.Sort(frameComparer);
             }
         }
-        ConsoleLog.Log(fAnimationNames);
+        ConsoleLog.Log(spriteNames);
     }
 
 

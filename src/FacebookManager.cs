@@ -110,20 +110,20 @@ public class FacebookManager:MonoBehaviour
 				}
 				else
 				{
-					Dictionary<string,object> aa=fbuserdata.dictionaryFromJson();
+					Dictionary<string,object> userdata=fbuserdata.dictionaryFromJson();
 					// Facebook values only replace the "localuser" defaults, so a name or email
 					// the player already has is kept.
 					if(Main.Instance.Profile.Username=="localuser")
 					{
-						Main.Instance.Profile.Username=aa.GetFieldValue<string>("name");
+						Main.Instance.Profile.Username=userdata.GetFieldValue<string>("name");
 					}
 
 					if(Main.Instance.Profile.Email=="localuser")
 					{
-						Main.Instance.Profile.Email=aa.GetFieldValue<string>("email");
+						Main.Instance.Profile.Email=userdata.GetFieldValue<string>("email");
 					}
 					
-					Dictionary<string,object> friends=aa.GetFieldValue<Dictionary<string,object>>("friends");
+					Dictionary<string,object> friends=userdata.GetFieldValue<Dictionary<string,object>>("friends");
 					
 					Main.Instance.Profile.FbFriends=friends.GetFieldValue<List<System.Object>>("data");
 					
