@@ -108,15 +108,15 @@ public class FSpriteComponent : MonoBehaviour, ISpriteContainer
 
     protected void updatescaleanim()
     {
-        sprite.scale = (float)gameObject.transform.localScale.x;
+        sprite.scale = gameObject.transform.localScale.x;
         // The shadow must be assigned before the scale animation starts, because it is
         // dereferenced on every update.
-        shadowsprite.scale = (float)gameObject.transform.localScale.x;
+        shadowsprite.scale = gameObject.transform.localScale.x;
     }
 
     protected void updaterotateanim()
     {
-        sprite.rotation = (float)gameObject.transform.localRotation.y;
+        sprite.rotation = gameObject.transform.localRotation.y;
     }
 
     private void UpdateHeight(float h)
