@@ -184,7 +184,7 @@ public class Game
 		Dictionary<string, object> data = custom ? CustomMaps.Instance.GetMap(name) : MapManager.Instance.LoadMap("Multi/" + name);
 		if (data == null)
 			return null;
-		TileMap m = TileMap.Load(data);
+		TileMap tilemap = TileMap.Load(data);
 
 		var blist = data.GetFieldValue<List<object>>("b");
 		if (blist != null)
@@ -193,9 +193,9 @@ public class Game
 			{
 				var bd = o as Dictionary<string, object>;
 				int id = bd.GetFieldValue("bid", 0);
-				TileSector sector = m.GetSector(id % m.MapWidth, id / m.MapWidth);
+				TileSector sector = tilemap.GetSector(id % tilemap.MapWidth, id / tilemap.MapWidth);
 				if (sector.Building == null)
-					CreateBuilding((BuildingType)bd.GetFieldValue("bt", (int)BuildingType.City), (Team)bd.GetFieldValue("t", 0), m, sector.MapX, sector.MapY);
+					CreateBuilding((BuildingType)bd.GetFieldValue("bt", (int)BuildingType.City), (Team)bd.GetFieldValue("t", 0), tilemap, sector.MapX, sector.MapY);
 			}
 		}
 		var ulist = data.GetFieldValue<List<object>>("u");
@@ -206,17 +206,17 @@ public class Game
 				var ud = o as Dictionary<string, object>;
 				int x = ud.GetFieldValue("x", 0);
 				int y = ud.GetFieldValue("y", 0);
-				GameObject unit = AddUnit((UnitType)ud.GetFieldValue("ut", 0), ud.GetFieldValue("id", 0), (Team)ud.GetFieldValue("t", 0), m, x, y,
+				GameObject unit = AddUnit((UnitType)ud.GetFieldValue("ut", 0), ud.GetFieldValue("id", 0), (Team)ud.GetFieldValue("t", 0), tilemap, x, y,
 					(AIUnitBehavior)ud.GetFieldValue("b", (int)AIUnitBehavior.BehaviorAggressive));
 				if (ud.ContainsKey("cid"))
 				{
 					GameObject carrier = GetUnitById(ud.GetFieldValue("cid", 0));
 					carrier.GetUnitMove().LoadChildUnit(unit);
-					m.GetSector(x, y).Unit = carrier;
+					tilemap.GetSector(x, y).Unit = carrier;
 				}
 			}
 		}
-		return m;
+		return tilemap;
 	}
 
 	//-------------------------------------------------------------
