@@ -39,15 +39,15 @@ public class GameTypeSelectPage : MenuPage
 			focuslist.Add(btn_facebook);
 		}
 		
-		FButton btn_GameCenter = new StdButton( Language.Get("Online Match") );
-		btn_GameCenter.SignalRelease += delegate(FButton b) 
+		FButton btn_onlinematch = new StdButton( Language.Get("Online Match") );
+		btn_onlinematch.SignalRelease += delegate(FButton b) 
 		{
 			OnBtnOnlineMatchMaking();
 		};
-		btn_GameCenter.SetPosition( Futile.screen.halfWidth, (btnindex--) * Futile.screen.height / n_btn);
-		this.AddChild(btn_GameCenter);
+		btn_onlinematch.SetPosition( Futile.screen.halfWidth, (btnindex--) * Futile.screen.height / n_btn);
+		this.AddChild(btn_onlinematch);
 		
-		focuslist.Add(btn_GameCenter);
+		focuslist.Add(btn_onlinematch);
 		
 		StdButton btn_passPlay = new StdButton(Language.Get("Pass and Play"));
 		btn_passPlay.SignalRelease += delegate(FButton b) 
@@ -126,7 +126,7 @@ public class GameTypeSelectPage : MenuPage
 		dico.Add("h", ("" + dico["player1"]+"_REQUEST_SALT").md5().ToLower());;
 		
 		Main.Instance.Loadingscreen.Show(0.5f);
-		Main.Instance.SendJsonRequest("findgamerequest", dico, (status, response, tmpdico)=>
+		Main.Instance.SendJsonRequest("findgamerequest", dico, (status, response, data)=>
 		{
 			Main.Instance.Loadingscreen.Close();
 			
@@ -134,7 +134,7 @@ public class GameTypeSelectPage : MenuPage
 			{	
 				ConsoleLog.Log( "findgamerequest response: " + response );
 				
-				Dictionary<string, object> loadedData = tmpdico as Dictionary<string, object>;	
+				Dictionary<string, object> loadedData = data as Dictionary<string, object>;	
 				
 				if(loadedData.ContainsKey("gameid")) // found game !
 				{
@@ -144,9 +144,9 @@ public class GameTypeSelectPage : MenuPage
 					
 					string gamejson = loadedData.GetFieldValue<string>("game");
 					
-					var moveData = (Dictionary<string, object>)MiniJsonExtensions.dictionaryFromJson(gamejson);
+					var gamedata = MiniJsonExtensions.dictionaryFromJson(gamejson);
 					
-					GameInfo gameInfo = GameInfo.Deserialize(moveData);
+					GameInfo gameInfo = GameInfo.Deserialize(gamedata);
 					
 					Game.Instance.Release();
 					Main.Instance.Loadingscreen.Show(1f);
