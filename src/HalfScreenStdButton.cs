@@ -12,34 +12,34 @@ public class HalfScreenStdButton : StdButton
     public override bool HandleSingleTouchBegan(FTouch touch)
     {
         // The shift goes into a fresh FTouch, so the caller's touch is left unchanged.
-        FTouch t = new FTouch();
-        t.position = new Vector2(touch.position.x, touch.position.y);
+        FTouch shiftedtouch = new FTouch();
+        shiftedtouch.position = new Vector2(touch.position.x, touch.position.y);
         // halfWidth / 2 is a quarter of the screen width, so a 1024-wide screen gives 256.
-        t.position.x += Futile.screen.halfWidth / 2;
-        return base.HandleSingleTouchBegan(t);
+        shiftedtouch.position.x += Futile.screen.halfWidth / 2;
+        return base.HandleSingleTouchBegan(shiftedtouch);
     }
 
     public override void HandleSingleTouchMoved(FTouch touch)
     {
-        FTouch t = new FTouch();
-        t.position = new Vector2(touch.position.x, touch.position.y);
-        t.position.x += Futile.screen.halfWidth / 2;
-        base.HandleSingleTouchMoved(t);
+        FTouch shiftedtouch = new FTouch();
+        shiftedtouch.position = new Vector2(touch.position.x, touch.position.y);
+        shiftedtouch.position.x += Futile.screen.halfWidth / 2;
+        base.HandleSingleTouchMoved(shiftedtouch);
     }
 
     public override void HandleSingleTouchEnded(FTouch touch)
     {
-        FTouch t = new FTouch();
-        t.position = new Vector2(touch.position.x, touch.position.y);
-        t.position.x += Futile.screen.halfWidth / 2;
-        base.HandleSingleTouchEnded(t);
+        FTouch shiftedtouch = new FTouch();
+        shiftedtouch.position = new Vector2(touch.position.x, touch.position.y);
+        shiftedtouch.position.x += Futile.screen.halfWidth / 2;
+        base.HandleSingleTouchEnded(shiftedtouch);
     }
 
     public override void HandleSingleTouchCanceled(FTouch touch)
     {
-        FTouch t = new FTouch();
-        t.position = new Vector2(touch.position.x, touch.position.y);
-        t.position.x += Futile.screen.halfWidth / 2;
-        base.HandleSingleTouchCanceled(t);
+        FTouch shiftedtouch = new FTouch();
+        shiftedtouch.position = new Vector2(touch.position.x, touch.position.y);
+        shiftedtouch.position.x += Futile.screen.halfWidth / 2;
+        base.HandleSingleTouchCanceled(shiftedtouch);
     }
 }
