@@ -72,30 +72,30 @@ public class HealthBar : FContainer
         // count.
         for (int i = 0; i < 10; i++)
         {
-            FSprite hp = new FSprite("healthpoint-green.png");
-            hp.anchorX = 0;
-            hp.anchorY = 1;
+            FSprite pip = new FSprite("healthpoint-green.png");
+            pip.anchorX = 0;
+            pip.anchorY = 1;
             // Each pip steps by 90% of its width so neighbours overlap. With SpriteScale 1 and
             // 30-wide pips, x = 10, 37, 64 and so on.
-            hp.x = 10 * Main.Instance.SpriteScale + i * hp.GetWidth() * 0.9f;
-            hp.y = background.GetHeight() - 40 * Main.Instance.SpriteScale;
+            pip.x = 10 * Main.Instance.SpriteScale + i * pip.GetWidth() * 0.9f;
+            pip.y = background.GetHeight() - 40 * Main.Instance.SpriteScale;
             if (!left)
-                hp.x = 180 * Main.Instance.SpriteScale + i * hp.GetWidth() * 0.9f;
+                pip.x = 180 * Main.Instance.SpriteScale + i * pip.GetWidth() * 0.9f;
 
-            this.AddChild(hp);
-            healthpoints.Add(hp);
+            this.AddChild(pip);
+            healthpoints.Add(pip);
         }
 
         for (int i = 0; i < 5; i++)
         {
-            FSprite df = new FSprite("shieldicon-empty.png");
-            df.anchorY = 1;
-            df.scale = 0.6f;
-            df.SetPosition(140 * Main.Instance.SpriteScale + i * df.GetWidth() * 0.8f, background.GetHeight() - 77 * Main.Instance.SpriteScale);
+            FSprite shield = new FSprite("shieldicon-empty.png");
+            shield.anchorY = 1;
+            shield.scale = 0.6f;
+            shield.SetPosition(140 * Main.Instance.SpriteScale + i * shield.GetWidth() * 0.8f, background.GetHeight() - 77 * Main.Instance.SpriteScale);
             if (!left)
-                df.x = 340 * Main.Instance.SpriteScale + i * df.GetWidth() * 0.8f;
-            this.AddChild(df);
-            defenseicons.Add(df);
+                shield.x = 340 * Main.Instance.SpriteScale + i * shield.GetWidth() * 0.8f;
+            this.AddChild(shield);
+            defenseicons.Add(shield);
         }
 
         // For the right side, every x set above is replaced here while the y values stay shared
@@ -150,11 +150,11 @@ public class HealthBar : FContainer
         UpdateHealth(h);
         for (int i = 1; i <= 5; i++)
         {
-            FSprite df = defenseicons[i-1];
+            FSprite shield = defenseicons[i-1];
             if(i <= terrainDefense)
-                df.ChangeElement("shieldicon-full.png");
+                shield.ChangeElement("shieldicon-full.png");
             else
-                df.ChangeElement("shieldicon-empty.png");
+                shield.ChangeElement("shieldicon-empty.png");
         }
     }
 
