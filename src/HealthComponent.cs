@@ -169,9 +169,7 @@ public class HealthComponent : MonoBehaviorWithUnitData
             Main.Instance.Gamepage.ScrollTo(movecomponent.CurrentSector.MapX, movecomponent.CurrentSector.MapY, false);
         }
 
-        int amount = action.GetFieldValue("a", 0);
-
-        this.Heal(amount);
+        this.Heal(action.GetFieldValue("a", 0));
     }
 
     public void Update()
