@@ -115,7 +115,7 @@ public class InGameMenu : MonoBehaviour, FSingleTouchableInterface, FCapturedTou
         twitterbutton.y = btnmainmenu.y / 2.0f;
         icons.AddChild(twitterbutton);
 
-        twitterbutton.SignalRelease += delegate(FButton FButton)
+        twitterbutton.SignalRelease += delegate(FButton b)
         {
             FSoundManager.PlaySound("Click");
             Main.Instance.StartCoroutine("OpenTwitterPage");
@@ -128,7 +128,7 @@ public class InGameMenu : MonoBehaviour, FSingleTouchableInterface, FCapturedTou
         facebookbutton.y = btnmainmenu.y / 2.0f;
 
         icons.AddChild(facebookbutton);
-        facebookbutton.SignalRelease += delegate(FButton FButton)
+        facebookbutton.SignalRelease += delegate(FButton b)
         {
             FSoundManager.PlaySound("Click");
             Main.Instance.StartCoroutine("OpenFacebookPage");
@@ -142,7 +142,7 @@ public class InGameMenu : MonoBehaviour, FSingleTouchableInterface, FCapturedTou
 
         icons.AddChild(googleplusbutton);
 
-        googleplusbutton.SignalRelease += delegate(FButton FButton)
+        googleplusbutton.SignalRelease += delegate(FButton b)
         {
             FSoundManager.PlaySound("Click");
             Main.Instance.StartCoroutine("OpenGooglePlusPage");
@@ -473,9 +473,9 @@ public class InGameMenu : MonoBehaviour, FSingleTouchableInterface, FCapturedTou
             FSpriteComponent spritecomponent = go.GetComponent<FSpriteComponent>();
             if (spritecomponent == null)
             {
-                FAnimatedSpriteComponent spritecomponent2 = go.GetComponent<FAnimatedSpriteComponent>();
+                FAnimatedSpriteComponent animatedcomponent = go.GetComponent<FAnimatedSpriteComponent>();
                 // A GameObject without either sprite component would throw here.
-                spritecomponent2.Sprite.scale = 1.1f;
+                animatedcomponent.Sprite.scale = 1.1f;
             }
             else
             {
@@ -502,8 +502,8 @@ public class InGameMenu : MonoBehaviour, FSingleTouchableInterface, FCapturedTou
             FSpriteComponent spritecomponent = go.GetComponent<FSpriteComponent>();
             if (spritecomponent == null)
             {
-                FAnimatedSpriteComponent spritecomponent2 = go.GetComponent<FAnimatedSpriteComponent>();
-                spritecomponent2.Sprite.scale = 1.0f;
+                FAnimatedSpriteComponent animatedcomponent = go.GetComponent<FAnimatedSpriteComponent>();
+                animatedcomponent.Sprite.scale = 1.0f;
             }
             else
             {

@@ -30,7 +30,7 @@ public class LanguagePage : MenuPage
         languages.Add(LanguageCode.JA.ToString(), "日本の");
 
         StdButton button = new StdButton(Language.Get("Back"));
-        button.SignalRelease += delegate(FButton FButton) {
+        button.SignalRelease += delegate(FButton b) {
             OnBtnBack();
         };
 
@@ -42,26 +42,26 @@ public class LanguagePage : MenuPage
         int index = 0;
         int currentx = (int)(-(Futile.screen.width / 5.0f));
 
-        foreach(string l in Language.GetLanguages())
+        foreach(string code in Language.GetLanguages())
         {
             // Copied per iteration so each button's delegate keeps its own language code.
-            string curlang = l;
+            string curlang = code;
 
-            string language = l;
+            string language = code;
             // TryGetValue sets language to null for codes without a display name; those are
             // skipped below.
-            languages.TryGetValue(l, out language);
+            languages.TryGetValue(code, out language);
 
             string font = "BangersFW";
             string alternatefont = "VAGRoundedBT";
             // Cyrillic and CJK text need fonts with those glyphs, so both the main and alternate
             // fonts are replaced.
-            if (l == LanguageCode.RU.ToString())
+            if (code == LanguageCode.RU.ToString())
             {
                 font = "Arial Narrow";
                 alternatefont = "Arial Narrow";
             }
-            else if (l == LanguageCode.JA.ToString() || l == LanguageCode.ZH.ToString() || l == LanguageCode.ZH_TW.ToString())
+            else if (code == LanguageCode.JA.ToString() || code == LanguageCode.ZH.ToString() || code == LanguageCode.ZH_TW.ToString())
             {
                 font = "tetsubingothic";
                 alternatefont = "tetsubingothic";
