@@ -165,9 +165,7 @@ public class Main : MonoBehaviour, FMultiTouchableInterface {
 	//-------------------------------------------------------------
 	public void SendImageRequest(string url, Action<Texture2D> response)
 	{
-		Webrequest w = gameObject.AddComponent<Webrequest>();
-		
-		w.RequestImage(url, response);
+		gameObject.AddComponent<Webrequest>().RequestImage(url, response);
 	}
 
 	public bool amazon = false;
@@ -246,12 +244,12 @@ public class Main : MonoBehaviour, FMultiTouchableInterface {
 
 		Language.Get(string.Empty);
 
-		string lc = Language.CurrentLanguage ().ToString ();
-		ConsoleLog.Log ("Current Language : " + lc);
-		if (lc == LanguageCode.RU.ToString ()) {
+		string currentlanguage = Language.CurrentLanguage ().ToString ();
+		ConsoleLog.Log ("Current Language : " + currentlanguage);
+		if (currentlanguage == LanguageCode.RU.ToString ()) {
 			MainFont = "Arial Narrow";
 			AlternateFont = "Arial Narrow";
-		} else if (lc == LanguageCode.JA.ToString () || lc == LanguageCode.ZH.ToString () || lc == LanguageCode.ZH_TW.ToString ()) {
+		} else if (currentlanguage == LanguageCode.JA.ToString () || currentlanguage == LanguageCode.ZH.ToString () || currentlanguage == LanguageCode.ZH_TW.ToString ()) {
 			MainFont = "tetsubingothic";
 			AlternateFont = "tetsubingothic";
 			FDynamicFont.LoadDynamicFont("tetsubingothic"); 
@@ -380,8 +378,8 @@ public class Main : MonoBehaviour, FMultiTouchableInterface {
 					});
 
 					Console.Instance.AddCommand("Test Exception", () => {
-						bool[] lol = new bool[1];
-						lol[2] = false;
+						bool[] outofrange = new bool[1];
+						outofrange[2] = false;
 					});
 				}
 				
