@@ -23,13 +23,13 @@ public class MainMenuPage:MenuPage {
 
         // Height of the logo in source pixels, used as the vertical offset below the top of the
         // screen for the first menu button.
-        float logopos = Futile.atlasManager.GetElementWithName("frontwarslogo.png").sourcePixelSize.y;
-        float c = 0;
+        float logoheight = Futile.atlasManager.GetElementWithName("frontwarslogo.png").sourcePixelSize.y;
+        float inset = 0;
         // Horizontal inset used when the screen is wider than the splash background, so the bottom
         // icons line up with the background's edges rather than the screen's. Example: screen 1280
-        // and background 1024 gives c = 128.
+        // and background 1024 gives inset = 128.
         if(Futile.screen.width > Main.Instance.Splashbg.width) {
-            c = (Futile.screen.width - Main.Instance.Splashbg.width) / 2;
+            inset = (Futile.screen.width - Main.Instance.Splashbg.width) / 2;
         }
         lockicon = new FSprite("lockicon.png");
         lockicon.scale = 0.5f;
@@ -57,10 +57,10 @@ public class MainMenuPage:MenuPage {
 
 		// Buttons are stacked downward in steps of 1.1 times the campaign button's height, so all
 		// four rows use that one button's height.
-		btncampaign.SetPosition(Futile.screen.halfWidth,Futile.screen.height-logopos);
-		btnmultiplayer.SetPosition(Futile.screen.halfWidth,Futile.screen.height-logopos-btncampaign.GetHeight()*1.1f);
-		btncredits.SetPosition(Futile.screen.halfWidth,Futile.screen.height-logopos-btncampaign.GetHeight()*2.2f);
-        btnmapeditor.SetPosition(Futile.screen.halfWidth, Futile.screen.height - logopos - btncampaign.GetHeight() * 3.3f);
+		btncampaign.SetPosition(Futile.screen.halfWidth,Futile.screen.height-logoheight);
+		btnmultiplayer.SetPosition(Futile.screen.halfWidth,Futile.screen.height-logoheight-btncampaign.GetHeight()*1.1f);
+		btncredits.SetPosition(Futile.screen.halfWidth,Futile.screen.height-logoheight-btncampaign.GetHeight()*2.2f);
+        btnmapeditor.SetPosition(Futile.screen.halfWidth, Futile.screen.height - logoheight - btncampaign.GetHeight() * 3.3f);
 
 
 		AddChild(btncampaign);
@@ -116,10 +116,10 @@ public class MainMenuPage:MenuPage {
 		};
 
         FButton facebook = new FButton("facebook-icon.png");
-        facebook.x = c + facebook.sprite.width;
+        facebook.x = inset + facebook.sprite.width;
         facebook.y = facebook.sprite.height;
         AddChild(facebook);
-        facebook.SignalRelease += (FButton FButton) =>
+        facebook.SignalRelease += (FButton b) =>
         {
             FSoundManager.PlaySound("Click");
             Main.Instance.StartCoroutine("OpenFacebookPage");
@@ -127,38 +127,38 @@ public class MainMenuPage:MenuPage {
         FButton twitter = new FButton("twitter-icon.png");
         // Icons are spaced by multiples of the facebook sprite's width (1.4, 2.8, 4.2), with the
         // twitter width added as an extra offset from the second icon on.
-        twitter.x = c + (facebook.sprite.width) * 1.4f + twitter.sprite.width;
+        twitter.x = inset + (facebook.sprite.width) * 1.4f + twitter.sprite.width;
         twitter.y = facebook.sprite.height;
         AddChild(twitter);
-        twitter.SignalRelease += (FButton FButton) =>
+        twitter.SignalRelease += (FButton b) =>
         {
             FSoundManager.PlaySound("Click");
             Main.Instance.StartCoroutine("OpenTwitterPage");
         };
         FButton googleplus = new FButton("googleplus-icon.png");
-        googleplus.x = c + (facebook.sprite.width) * 2.8f + twitter.sprite.width;
+        googleplus.x = inset + (facebook.sprite.width) * 2.8f + twitter.sprite.width;
         googleplus.y = facebook.sprite.height;
         AddChild(googleplus);
-        googleplus.SignalRelease += (FButton FButton) =>
+        googleplus.SignalRelease += (FButton b) =>
         {
             FSoundManager.PlaySound("Click");
             Main.Instance.StartCoroutine("OpenGooglePlusPage");
         };
-        settingsicon.x = c + (facebook.sprite.width) * 4.2f + twitter.sprite.width;
+        settingsicon.x = inset + (facebook.sprite.width) * 4.2f + twitter.sprite.width;
         settingsicon.y = facebook.sprite.height;
         AddChild(settingsicon);
 
         // The music and sound icons, and the language button further down, are laid out from the
-        // right edge, mirroring the left-hand icons and using the same inset c.
-        musicicon.x = Futile.screen.width - facebook.sprite.width - c;
+        // right edge, mirroring the left-hand icons and using the same inset.
+        musicicon.x = Futile.screen.width - facebook.sprite.width - inset;
         musicicon.y = facebook.sprite.height;
-        soundicon.x = Futile.screen.width - (facebook.sprite.width * 1.4f + twitter.sprite.width) - c;
+        soundicon.x = Futile.screen.width - (facebook.sprite.width * 1.4f + twitter.sprite.width) - inset;
         soundicon.y = facebook.sprite.height;
         AddChild(musicicon);
         AddChild(soundicon);
 
         StdButton langbtn = new StdButton(" " + Language.CurrentLanguage().ToString(), "lang-icon.png", "lang-icon.png", Main.Instance.MainFont, new Color(0.96862745f, 0.79607844f, 0.51764706f), 32);
-        langbtn.x = Futile.screen.width - (facebook.sprite.width * 3.2f + twitter.sprite.width) - c;
+        langbtn.x = Futile.screen.width - (facebook.sprite.width * 3.2f + twitter.sprite.width) - inset;
         langbtn.y = facebook.sprite.height;
         langbtn.label.alignment = FLabelAlignment.Center;
         langbtn.alpha = 0.8f;
