@@ -20,7 +20,7 @@ public class MapEditorMenu:MonoBehaviour,FSingleTouchableInterface,FCapturedTouc
     protected FSprite soundiconoff;
 	
 	protected StdButton btncontinue;
-	protected StdButton btnsave;
+	protected StdButton btntry;
 	protected StdButton btnmainmenu;
 
 	public MapEditorMenu(){
@@ -38,21 +38,21 @@ public class MapEditorMenu:MonoBehaviour,FSingleTouchableInterface,FCapturedTouc
 		container.AddChild (greyoverlay);
 
 		btncontinue = new StdButton(Language.Get("Continue"));		
-		btnsave = new StdButton(Language.Get("Try"));		
+		btntry = new StdButton(Language.Get("Try"));		
 		btnmainmenu = new StdButton(Language.Get("Main Menu"));
         
 					
 		btncontinue.SignalRelease += Continue;
-		btnsave.SignalRelease += OnTry;
+		btntry.SignalRelease += OnTry;
         btnmainmenu.SignalRelease += OnMainMenu;
 		
 		// Buttons are stacked 1.1 button heights apart around the screen centre.
 		btncontinue.SetPosition (Futile.screen.halfWidth, Futile.screen.halfHeight+btncontinue.GetHeight()*1.1f);
-		btnsave.SetPosition (Futile.screen.halfWidth, Futile.screen.halfHeight);
+		btntry.SetPosition (Futile.screen.halfWidth, Futile.screen.halfHeight);
 		btnmainmenu.SetPosition (Futile.screen.halfWidth, Futile.screen.halfHeight-btncontinue.GetHeight()*1.1f);
 		
 		menu.AddChild (btncontinue);
-		menu.AddChild (btnsave);
+		menu.AddChild (btntry);
 		menu.AddChild (btnmainmenu);
 		
 		
@@ -92,7 +92,7 @@ public class MapEditorMenu:MonoBehaviour,FSingleTouchableInterface,FCapturedTouc
         twittericon.y = btnmainmenu.y/2;
         icons.AddChild(twittericon);
 
-        twittericon.SignalRelease += (FButton) =>
+        twittericon.SignalRelease += (b) =>
         {
             FSoundManager.PlaySound("Click");
             Main.Instance.StartCoroutine("OpenTwitterPage");
@@ -105,7 +105,7 @@ public class MapEditorMenu:MonoBehaviour,FSingleTouchableInterface,FCapturedTouc
         fbicon.y = btnmainmenu.y/2;
         icons.AddChild(fbicon);
 
-        fbicon.SignalRelease += (FButton) =>
+        fbicon.SignalRelease += (b) =>
         {
             FSoundManager.PlaySound("Click");
             Main.Instance.StartCoroutine("OpenFacebookPage");
@@ -117,7 +117,7 @@ public class MapEditorMenu:MonoBehaviour,FSingleTouchableInterface,FCapturedTouc
         plusicon.y = btnmainmenu.y/2;
         icons.AddChild(plusicon);
 
-        plusicon.SignalRelease += (FButton) =>
+        plusicon.SignalRelease += (b) =>
         {
             FSoundManager.PlaySound("Click");
             Main.Instance.StartCoroutine("OpenGooglePlusPage");
@@ -264,22 +264,22 @@ public class MapEditorMenu:MonoBehaviour,FSingleTouchableInterface,FCapturedTouc
 			
 			Main.Instance.MessageBox.Close();
 			
-			var dd = new DifficultyMenu();
+			var difficultymenu = new DifficultyMenu();
 		
-		dd.selectedteam = Team.Allied;
-		dd.mapname = mapname;
-		Futile.stage.AddChild(dd);
+		difficultymenu.selectedteam = Team.Allied;
+		difficultymenu.mapname = mapname;
+		Futile.stage.AddChild(difficultymenu);
 		});
 		
 		Main.Instance.MessageBox.SetActionOnButton("btncancel",Team.Axis.ToString(),()=>{
 			
 			Main.Instance.MessageBox.Close();
 			
-			var dd = new DifficultyMenu();
+			var difficultymenu = new DifficultyMenu();
 		
-		dd.selectedteam = Team.Axis;
-		dd.mapname = mapname;
-		Futile.stage.AddChild(dd);
+		difficultymenu.selectedteam = Team.Axis;
+		difficultymenu.mapname = mapname;
+		Futile.stage.AddChild(difficultymenu);
 		});
     }
     protected void OnSave(FButton b)
