@@ -220,54 +220,52 @@ public class MapEditorPage : InGamePage, FSingleTouchableInterface, FMultiToucha
     public Dictionary<string, object> SaveMap()
     {
         Dictionary<string, object> map = TileMap.Instance.Save();
-        List<object> l = new List<object>();
-        List<object> b = new List<object>();
-        foreach (GameObject o in unitslist)
+        List<object> units = new List<object>();
+        List<object> buildings = new List<object>();
+        foreach (GameObject unit in unitslist)
         {
-            var unitdata = o.GetComponent<UnitDataComponent>();
+            var unitdata = unit.GetComponent<UnitDataComponent>();
             if (unitdata.IsTransported)
             {
                 continue;
             }
-            Dictionary<string, object> u = new Dictionary<string, object>();
-            // Same component as unitdata above.
-            var udata = o.GetComponent<UnitDataComponent>();
-            var umove = o.GetComponent<UnitMoveComponent>();
-            u["id"] = udata.unitID;
-            u["t"] = (int)udata.Team;
-            u["ut"] = (int)udata.UnitType;
-            u["b"] = (int)udata.Behavior;
-            u["x"] = umove.CurrentSector.MapX;
-            u["y"] = umove.CurrentSector.MapY;
-            l.Add(u);
-            foreach (var cu in unitdata.CarriedUnits)
+            Dictionary<string, object> unitentry = new Dictionary<string, object>();
+            var umove = unit.GetComponent<UnitMoveComponent>();
+            unitentry["id"] = unitdata.unitID;
+            unitentry["t"] = (int)unitdata.Team;
+            unitentry["ut"] = (int)unitdata.UnitType;
+            unitentry["b"] = (int)unitdata.Behavior;
+            unitentry["x"] = umove.CurrentSector.MapX;
+            unitentry["y"] = umove.CurrentSector.MapY;
+            units.Add(unitentry);
+            foreach (var carried in unitdata.CarriedUnits)
             {
-                Dictionary<string, object> cu2 = new Dictionary<string, object>();
-                var udata2 = cu.GetComponent<UnitDataComponent>();
-                var umove2 = cu.GetComponent<UnitMoveComponent>();
-                cu2["id"] = udata2.unitID;
-                cu2["t"] = (int)udata2.Team;
-                cu2["ut"] = (int)udata2.UnitType;
-                cu2["b"] = (int)udata2.Behavior;
+                Dictionary<string, object> carriedentry = new Dictionary<string, object>();
+                var carrieddata = carried.GetComponent<UnitDataComponent>();
+                var carriedmove = carried.GetComponent<UnitMoveComponent>();
+                carriedentry["id"] = carrieddata.unitID;
+                carriedentry["t"] = (int)carrieddata.Team;
+                carriedentry["ut"] = (int)carrieddata.UnitType;
+                carriedentry["b"] = (int)carrieddata.Behavior;
                 // A passenger stores its carrier's square as its own position.
-                cu2["x"] = umove2.CurrentSector.MapX;
-                cu2["y"] = umove2.CurrentSector.MapY;
-                cu2["cid"] = unitdata.unitID;
-                l.Add(cu2);
+                carriedentry["x"] = carriedmove.CurrentSector.MapX;
+                carriedentry["y"] = carriedmove.CurrentSector.MapY;
+                carriedentry["cid"] = unitdata.unitID;
+                units.Add(carriedentry);
             }
         }
         foreach (var building in buildingslist)
         {
-            Dictionary<string, object> bd = new Dictionary<string, object>();
+            Dictionary<string, object> buildingentry = new Dictionary<string, object>();
             BuildingComponent bc = building.GetComponent<BuildingComponent>();
             // Same x + y * width packing that LoadMap unpacks.
-            bd["bid"] = (int)bc.Sector.MapX + (int)bc.Sector.MapY * currentmap.MapWidth;
-            bd["bt"] = (int)bc.Type;
-            bd["t"] = (int)bc.Team;
-            b.Add(bd);
+            buildingentry["bid"] = bc.Sector.MapX + bc.Sector.MapY * currentmap.MapWidth;
+            buildingentry["bt"] = (int)bc.Type;
+            buildingentry["t"] = (int)bc.Team;
+            buildings.Add(buildingentry);
         }
-        map.Add("b", b);
-        map.Add("u", l);
+        map.Add("b", buildings);
+        map.Add("u", units);
         map.Add("name", mapname);
         return map;
     }
@@ -1088,10 +1086,10 @@ public class MapEditorPage : InGamePage, FSingleTouchableInterface, FMultiToucha
                     {
                         // Up to two passengers of the chosen types are created on the carrier's
                         // square and loaded into it.
-                        var udata = unit.GetComponent<UnitMoveComponent>();
-                        GameObject u = EntityFactory.CreateUnit(CarriedUnitType, unitnumber++, CurrentTeam, currentmap, s.MapX, s.MapY, AIUnitBehavior.BehaviorAggressive);
-                        GameObject.Destroy(u.GetComponent<ToucheableUnitComponent>());
-                        udata.LoadChildUnit(u);
+                        var carriermove = unit.GetComponent<UnitMoveComponent>();
+                        GameObject passenger = EntityFactory.CreateUnit(CarriedUnitType, unitnumber++, CurrentTeam, currentmap, s.MapX, s.MapY, AIUnitBehavior.BehaviorAggressive);
+                        GameObject.Destroy(passenger.GetComponent<ToucheableUnitComponent>());
+                        carriermove.LoadChildUnit(passenger);
                     }
                     if (CarriedUnitType2 != UnitType.NumTypes)
                     {
@@ -1109,9 +1107,9 @@ public class MapEditorPage : InGamePage, FSingleTouchableInterface, FMultiToucha
                     // being enumerated.
                     foreach (var u in unitslist)
                     {
-                        var u2 = u.GetComponent<UnitMoveComponent>();
-                        if (u2.CurrentSector.MapX == s.MapX &&
-                            u2.CurrentSector.MapY == s.MapY)
+                        var listedmove = u.GetComponent<UnitMoveComponent>();
+                        if (listedmove.CurrentSector.MapX == s.MapX &&
+                            listedmove.CurrentSector.MapY == s.MapY)
                         {
                             ConsoleLog.Log("Unit already exist on this sector!!");
                             unitslist.Remove(u);
@@ -1238,8 +1236,7 @@ public class MapEditorPage : InGamePage, FSingleTouchableInterface, FMultiToucha
     {
         int x = (int)((touch.position.x - scroll.x) / TileMap.Instance.TileSize / mapcontainer.scale);
         int y = (int)((touch.position.y - scroll.y) / TileMap.Instance.TileSize / mapcontainer.scale);
-        var sector = TileMap.Instance.GetSector(x, y);
-        return sector;
+        return TileMap.Instance.GetSector(x, y);
     }
     /// <summary>
     /// Clamps the map inside the view. 64 scaled pixels at the right are left out of the width. An
@@ -1247,24 +1244,24 @@ public class MapEditorPage : InGamePage, FSingleTouchableInterface, FMultiToucha
     /// </summary>
     protected void ScrollMove(Vector2 scroll)
     {
-        float listwidth = TileMap.Instance.Maplimits.xMax * mapcontainer.scale - (Futile.screen.width - 64 * Main.Instance.SpriteScale);
-        float listheight = TileMap.Instance.Maplimits.yMax * mapcontainer.scale - (float)Futile.screen.height;
-        if (listwidth < 0)
+        float overflowwidth = TileMap.Instance.Maplimits.xMax * mapcontainer.scale - (Futile.screen.width - 64 * Main.Instance.SpriteScale);
+        float overflowheight = TileMap.Instance.Maplimits.yMax * mapcontainer.scale - Futile.screen.height;
+        if (overflowwidth < 0)
         {
-            mapcontainer.x = -listwidth / 2;
+            mapcontainer.x = -overflowwidth / 2;
         }
         else
         {
-            mapcontainer.x = Mathf.Floor(Mathf.Clamp(scroll.x, -listwidth, TileMap.Instance.Maplimits.xMin));
+            mapcontainer.x = Mathf.Floor(Mathf.Clamp(scroll.x, -overflowwidth, TileMap.Instance.Maplimits.xMin));
         }
 
-        if (listheight < 0)
+        if (overflowheight < 0)
         {
-            mapcontainer.y = -listheight / 2;
+            mapcontainer.y = -overflowheight / 2;
         }
         else
         {
-            mapcontainer.y = Mathf.Floor(Mathf.Clamp(scroll.y, -listheight, TileMap.Instance.Maplimits.yMin));
+            mapcontainer.y = Mathf.Floor(Mathf.Clamp(scroll.y, -overflowheight, TileMap.Instance.Maplimits.yMin));
         }
 
         // Whole-pixel positions keep tile edges sharp.
