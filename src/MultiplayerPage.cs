@@ -30,15 +30,15 @@ public class MultiplayerPage : MenuPage
 	{
 		creategame = new StdButton(Language.Get("Create Game"));
 		creategame.SignalRelease += (b=>BtnCreateGame());
-		var listx = (620f*Main.Instance.SpriteScale);
+		var listwidth = (620f*Main.Instance.SpriteScale);
 		var listheight = Futile.screen.height;
 
-		space = (Futile.screen.width - creategame.GetWidth() - listx)/3;
+		space = (Futile.screen.width - creategame.GetWidth() - listwidth)/3;
 
 
 		scrolllistgames.x = creategame.GetWidth()+space*2;
 		scrolllistgames.y = listheight;
-		scrolllistgames.TouchRegion = new Bounds2D(scrolllistgames.x,0, scrolllistgames.x + listx, listheight);
+		scrolllistgames.TouchRegion = new Bounds2D(scrolllistgames.x,0, scrolllistgames.x + listwidth, listheight);
 		AddChild(scrolllistgames);
 
 		btnback = new StdButton(Language.Get("Back"));
@@ -180,18 +180,18 @@ public class MultiplayerPage : MenuPage
 		ConsoleLog.Log("===OnReceiveMessages===");
 		if (Main.Instance.Profile.Messages.Count > 0)
 		{
-			foreach(Dictionary<string,object> m in Main.Instance.Profile.Messages)
+			foreach(Dictionary<string,object> message in Main.Instance.Profile.Messages)
 			{
-				var type = m["type"].ToString();
+				var type = message["type"].ToString();
 				if (type == "Message")
 				{
 					Main.Instance.MessageBox.Show("simplemessage",600,300);
-					Main.Instance.MessageBox.SetText("txt",m["value"].ToString());
+					Main.Instance.MessageBox.SetText("txt",message["value"].ToString());
 					Main.Instance.MessageBox.SetActionOnButton("btnok", "Ok", () => Main.Instance.MessageBox.Close());
 				}
 				else
 				{
-					var dico = m["value"].ToString().dictionaryFromJson();
+					var dico = message["value"].ToString().dictionaryFromJson();
 					if (type == "GameID")
 					{
 						var gameid = dico["gameid"].ToString();
@@ -426,8 +426,8 @@ public class MultiplayerPage : MenuPage
 				{
 					var onecall = DictionaryExtensions.GetFieldValue<bool>(p,"oc",false);
 					endgame &= onecall;
-					var tmpid = p["id"].ToString();
-					if (tmpid == Main.Instance.Profile.Email || tmpid == Main.Instance.Profile.Fbid || tmpid == Main.Instance.Profile.UserID || tmpid == Main.Instance.Profile.GamecenterId)
+					var playerid = p["id"].ToString();
+					if (playerid == Main.Instance.Profile.Email || playerid == Main.Instance.Profile.Fbid || playerid == Main.Instance.Profile.UserID || playerid == Main.Instance.Profile.GamecenterId)
 					{
 						if (onecall)
 						{
@@ -443,7 +443,7 @@ public class MultiplayerPage : MenuPage
 							gameitem.labelturn.text = Language.Get("You Won")+"!";
 						}
 					}
-					else if (tmpid.Contains("Unknown"))
+					else if (playerid.Contains("Unknown"))
 					{
 						endgame = true;
 					}
@@ -473,9 +473,9 @@ public class MultiplayerPage : MenuPage
 			
 					if (gi.turns.Count > 0)
 					{
-						var gt = gi.turns[gi.turns.Count-1];
+						var lastturn = gi.turns[gi.turns.Count-1];
 						int currenttimestamp = (int)(DateTime.UtcNow - Main.Instance.epochStart).TotalSeconds;
-						int timesincelastturn = currenttimestamp - gt.timestamp;
+						int timesincelastturn = currenttimestamp - lastturn.timestamp;
 						if (timesincelastturn > (86400 * 1))
 						{
 							gameitem.btn.isVisible = true;
@@ -483,7 +483,7 @@ public class MultiplayerPage : MenuPage
 							gameitem.btn.ClearSignalPress();
 							gameitem.btn.SignalPress += delegate(FButton button) 
 							{
-								gt.timestamp = (int)(DateTime.UtcNow - Main.Instance.epochStart).TotalSeconds;
+								lastturn.timestamp = (int)(DateTime.UtcNow - Main.Instance.epochStart).TotalSeconds;
 								if (friendid != string.Empty)
 								{
 									FacebookManager.Instance.SendAppRequest("Hey it's your turn!",friendid,string.Empty);
@@ -588,8 +588,8 @@ public class MultiplayerPage : MenuPage
 		var keystodelete = new List<string>();
 		foreach(var kvp in Main.Instance.Profile.LocalGames)
 		{
-			var jsonstring = kvp.Value as Dictionary<string,object>;
-			var gi =  GameInfo.Deserialize(jsonstring);
+			var gamedata = kvp.Value as Dictionary<string,object>;
+			var gi =  GameInfo.Deserialize(gamedata);
 			gamelist.Remove(gi.gameid);
 			if (gi.mapname == "map2" && (gi.gametype == GameType.PassAndPlay || gi.gametype == GameType.Skirmish))
 			{
@@ -650,8 +650,8 @@ public class MultiplayerPage : MenuPage
 							DeleteMessageForGameId(keys[i] as string);
 							continue;
 						}
-						var go = g as Dictionary<string,object>;
-						var json = go["value"].ToString();
+						var gameentry = g as Dictionary<string,object>;
+						var json = gameentry["value"].ToString();
 						var gi =  GameInfo.Deserialize(json.dictionaryFromJson());
 						if (gi.mapname == "map2")
 						{
@@ -661,9 +661,9 @@ public class MultiplayerPage : MenuPage
 							Main.Instance.Profile.SendGameToDelete(RefreshGameList);
 							continue;
 						}
-						if (go.ContainsKey("lastupdatetime"))
+						if (gameentry.ContainsKey("lastupdatetime"))
 						{
-							var lastupdate = go["lastupdatetime"].ToString();
+							var lastupdate = gameentry["lastupdatetime"].ToString();
 							gi.lastupdatetime = lastupdate.ToDateTime();
 						}
 						gamelist[gi.gameid] = gi;
@@ -707,12 +707,12 @@ public class MultiplayerPage : MenuPage
 	protected void DeleteMessageForGameId(string gameid)
 	{
 		gamelist.Remove (gameid);
-		foreach (Dictionary<string,object> m in Main.Instance.Profile.Messages) {
-			var type = m["type"].ToString();
-			var info = m["value"].ToString().dictionaryFromJson();
+		foreach (Dictionary<string,object> message in Main.Instance.Profile.Messages) {
+			var type = message["type"].ToString();
+			var info = message["value"].ToString().dictionaryFromJson();
 			if (type == "GameID" && info["gameid"].ToString() == gameid)
 			{
-				Main.Instance.Profile.AddMessageToDelete(m["k"]);
+				Main.Instance.Profile.AddMessageToDelete(message["k"]);
 			}
 		}
 	}
