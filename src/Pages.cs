@@ -8,7 +8,7 @@ using UnityEngine;
 public class FocustListContainer : FContainer
 {
 	protected int focusindex = 0;
-	protected float pg = 0;
+	protected float cursortimer = 0;
 	protected List<object> focuslist = new List<object>();
 	virtual public bool HasFocus
 	{
@@ -57,8 +57,8 @@ public class FocustListContainer : FContainer
 		if (focuslist.Count == 0)
 			return;
 
-		if (pg > 0)
-			pg -= dt;
+		if (cursortimer > 0)
+			cursortimer -= dt;
 
 		float x = Input.GetAxis("Horizontal");
 		float y = Input.GetAxis("Vertical");
@@ -66,10 +66,10 @@ public class FocustListContainer : FContainer
 
 		// Stick moves repeat every scrolldelay seconds while held, but key and button presses
 		// ignore the delay and act on every press.
-		if ((x > 0.8f && pg <= 0) || (Input.GetKeyDown(KeyCode.JoystickButton9) || Input.GetKeyDown(KeyCode.RightArrow)))
+		if ((x > 0.8f && cursortimer <= 0) || (Input.GetKeyDown(KeyCode.JoystickButton9) || Input.GetKeyDown(KeyCode.RightArrow)))
 		{
 
-				pg = scrolldelay;
+				cursortimer = scrolldelay;
 				FSoundManager.PlaySound("Click");
 				FocusOff(focuslist[focusindex]);
 				focusindex = (focusindex + 1) % focuslist.Count;
@@ -77,10 +77,10 @@ public class FocustListContainer : FContainer
 
 		}
 		else
-		if ((x < -0.8f && pg <= 0) || (Input.GetKeyDown(KeyCode.JoystickButton11) || Input.GetKeyDown(KeyCode.LeftArrow)))
+		if ((x < -0.8f && cursortimer <= 0) || (Input.GetKeyDown(KeyCode.JoystickButton11) || Input.GetKeyDown(KeyCode.LeftArrow)))
 		{
 
-				pg = scrolldelay;
+				cursortimer = scrolldelay;
 				FSoundManager.PlaySound("Click");
 				FocusOff(focuslist[focusindex]);
 				// Wraps backwards, e.g. with 3 items index 0 goes to 2; the modulo leaves any
@@ -92,9 +92,9 @@ public class FocustListContainer : FContainer
 
 		// Vertical input is checked separately from horizontal, so a diagonal stick can move focus
 		// twice in one frame.
-		if ((y > 0.8f && pg <= 0) || (Input.GetKeyDown(KeyCode.JoystickButton8) || Input.GetKeyDown(KeyCode.UpArrow)))
+		if ((y > 0.8f && cursortimer <= 0) || (Input.GetKeyDown(KeyCode.JoystickButton8) || Input.GetKeyDown(KeyCode.UpArrow)))
 		{
-				pg = scrolldelay;
+				cursortimer = scrolldelay;
 				FSoundManager.PlaySound("Click");
 				FocusOff(focuslist[focusindex]);
 				focusindex = (focusindex - 1 < 0 ? focuslist.Count - 1 : focusindex - 1) % focuslist.Count;
@@ -102,12 +102,12 @@ public class FocustListContainer : FContainer
 
 		}
 		else
-		if ((y < -0.8f && pg <= 0) || (Input.GetKeyDown(KeyCode.JoystickButton10) || Input.GetKeyDown(KeyCode.DownArrow)))
+		if ((y < -0.8f && cursortimer <= 0) || (Input.GetKeyDown(KeyCode.JoystickButton10) || Input.GetKeyDown(KeyCode.DownArrow)))
 
 
 		{
 
-				pg = scrolldelay;
+				cursortimer = scrolldelay;
 				FSoundManager.PlaySound("Click");
 				FocusOff(focuslist[focusindex]);
 				focusindex = (focusindex + 1) % focuslist.Count;
