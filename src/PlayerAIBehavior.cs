@@ -96,8 +96,8 @@ public class PlayerAIBehavior : MonoBehaviour
         StopCoroutine("PlayTurnFlee");
         trigger.Stop();
         EventManager.Instance.OnStartTurn -= OnStartTurn;
-        foreach (Invoker invok in invokers)
-            invok.Cancel();
+        foreach (Invoker invoker in invokers)
+            invoker.Cancel();
         invokers.Clear();
         nextframeactions.Clear();
     }
@@ -210,8 +210,8 @@ public class PlayerAIBehavior : MonoBehaviour
         if (Behavior != AIBehavior.Passive)
         {
             // Sized 16 to match defaultbuild. Every UnitType value must be below 16.
-            int[] unitcount = new int[16];
-            int[] enemyunitcount = new int[16];
+            int[] unitcount = new int[(int)UnitType.NumTypes];
+            int[] enemyunitcount = new int[(int)UnitType.NumTypes];
 
             foreach (GameObject go in unitstomove.ToArray())
                 unitcount[(int)go.GetUnitData().UnitType]++;
@@ -219,7 +219,7 @@ public class PlayerAIBehavior : MonoBehaviour
                 enemyunitcount[(int)go.GetUnitData().UnitType]++;
 
             List<UnitType> tobuy = new List<UnitType>();
-            for (int i = 0; i < 16; i++)
+            for (int i = 0; i < (int)UnitType.NumTypes; i++)
             {
                 if (unitcount[i] < enemyunitcount[i])
                 {
@@ -574,19 +574,19 @@ public class PlayerAIBehavior : MonoBehaviour
 
                     TileSector farthest = null;
                     int fardist = 0;
-                    foreach (TileSector s1 in sectors)
+                    foreach (TileSector reachable in sectors)
                     {
-                        foreach (TileSector s2 in targetsectors)
+                        foreach (TileSector attackspot in targetsectors)
                         {
-                            if (s1 == s2)
+                            if (reachable == attackspot)
                             {
-                                int dist = TileMap.Instance.GetDistance(enemymove.CurrentSector, s2);
+                                int dist = TileMap.Instance.GetDistance(enemymove.CurrentSector, attackspot);
                                 // Among reachable sectors inside attack range, the one farthest
                                 // from the enemy is chosen.
                                 if (dist > fardist)
                                 {
                                     fardist = dist;
-                                    farthest = s1;
+                                    farthest = reachable;
                                 }
                             }
                         }
@@ -706,18 +706,18 @@ public class PlayerAIBehavior : MonoBehaviour
 
                         TileSector farthest = null;
                         int fardist = 0;
-                        foreach (TileSector s1 in sectors)
+                        foreach (TileSector reachable in sectors)
                         {
-                            foreach (TileSector s2 in targetsectors)
+                            foreach (TileSector attackspot in targetsectors)
                             {
-                                if (s1 == s2)
+                                if (reachable == attackspot)
                                 {
-                                    ConsoleLog.Log("s1: " + s1.MapPos.ToString() + " == s2: " + s2.MapPos.ToString());
-                                    int dist = TileMap.Instance.GetDistance(enemymove.CurrentSector, s2);
+                                    ConsoleLog.Log("s1: " + reachable.MapPos.ToString() + " == s2: " + attackspot.MapPos.ToString());
+                                    int dist = TileMap.Instance.GetDistance(enemymove.CurrentSector, attackspot);
                                     if (dist > fardist)
                                     {
                                         fardist = dist;
-                                        farthest = s1;
+                                        farthest = reachable;
                                     }
                                 }
                             }
@@ -903,15 +903,15 @@ public class PlayerAIBehavior : MonoBehaviour
                 }
                 foreach (GameObject go in unitstomove.ToArray())
                 {
-                    UnitDataComponent udata = go.GetComponent<UnitDataComponent>();
-                    UnitMoveComponent umove = go.GetComponent<UnitMoveComponent>();
-                    if (udata.IsTransporter && udata.CarriedUnits.Count < udata.TransportCapacity)
+                    UnitDataComponent transportdata = go.GetComponent<UnitDataComponent>();
+                    UnitMoveComponent transportmove = go.GetComponent<UnitMoveComponent>();
+                    if (transportdata.IsTransporter && transportdata.CarriedUnits.Count < transportdata.TransportCapacity)
                     {
-                        int dist = TileMap.Instance.GetDistance(umove.CurrentSector, unitmove.CurrentSector);
+                        int dist = TileMap.Instance.GetDistance(transportmove.CurrentSector, unitmove.CurrentSector);
                         if (dist < closest)
                         {
                             closest = dist;
-                            enemysector = umove.CurrentSector;
+                            enemysector = transportmove.CurrentSector;
                             // Heading for a transporter cancels the capture.
                             bid = -1;
                         }
