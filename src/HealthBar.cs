@@ -165,11 +165,11 @@ public class HealthBar : FContainer
         // prints h as given.
         for (int i = 0; i < 10; i++)
         {
-            FSprite hp = healthpoints[i];
+            FSprite pip = healthpoints[i];
             if( i < h)
-                hp.ChangeElement("healthpoint-green.png");
+                pip.ChangeElement("healthpoint-green.png");
             else
-                hp.ChangeElement("healthpoint-red.png");
+                pip.ChangeElement("healthpoint-red.png");
         }
     }
 

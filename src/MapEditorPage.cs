@@ -1093,10 +1093,10 @@ public class MapEditorPage : InGamePage, FSingleTouchableInterface, FMultiToucha
                     }
                     if (CarriedUnitType2 != UnitType.NumTypes)
                     {
-                        var udata = unit.GetComponent<UnitMoveComponent>();
-                        GameObject u = EntityFactory.CreateUnit(CarriedUnitType2, unitnumber++, CurrentTeam, currentmap, s.MapX, s.MapY, AIUnitBehavior.BehaviorAggressive);
-                        GameObject.Destroy(u.GetComponent<ToucheableUnitComponent>());
-                        udata.LoadChildUnit(u);
+                        var carriermove = unit.GetComponent<UnitMoveComponent>();
+                        GameObject passenger = EntityFactory.CreateUnit(CarriedUnitType2, unitnumber++, CurrentTeam, currentmap, s.MapX, s.MapY, AIUnitBehavior.BehaviorAggressive);
+                        GameObject.Destroy(passenger.GetComponent<ToucheableUnitComponent>());
+                        carriermove.LoadChildUnit(passenger);
                     }
                     // Set again after the passengers are created, so the carrier stays the
                     // square's occupant.

@@ -209,7 +209,7 @@ public class PlayerAIBehavior : MonoBehaviour
         //count units on map
         if (Behavior != AIBehavior.Passive)
         {
-            // Sized 16 to match defaultbuild. Every UnitType value must be below 16.
+            // Sized UnitType.NumTypes (16) to match defaultbuild. Every UnitType value must be below it.
             int[] unitcount = new int[(int)UnitType.NumTypes];
             int[] enemyunitcount = new int[(int)UnitType.NumTypes];
 
