@@ -123,35 +123,34 @@ public class Profile
 			Save(true);
 		});
 
-		string str = string.Empty;
-		foreach (var obj in fbfriends)
+		string installedfriends = string.Empty;
+		foreach (var entry in fbfriends)
 		{
-			var f = obj as Dictionary<string, object>;
-			bool installed = f.ContainsKey("installed");
+			var fbfriend = entry as Dictionary<string, object>;
+			bool installed = fbfriend.ContainsKey("installed");
 			if (installed)
 			{
-				string fname = f["name"].ToString();
-				string fid = f["id"].ToString();
-				str += fname + " = " + fid + "\n";
-				object ob;
-				if (friends.TryGetValue(fid, out ob))
+				string fname = fbfriend["name"].ToString();
+				string fid = fbfriend["id"].ToString();
+				installedfriends += fname + " = " + fid + "\n";
+				object cached;
+				if (friends.TryGetValue(fid, out cached))
 				{
-					var of2 = ob as Dictionary<string, object>;
-					of2["fbid"] = fid;
-					of2["name"] = fname;
-					of2["installed"] = installed;
+					var cachedfriend = cached as Dictionary<string, object>;
+					cachedfriend["fbid"] = fid;
+					cachedfriend["name"] = fname;
+					cachedfriend["installed"] = installed;
 				}
 				else
 				{
-					f["fbid"] = fid;
-					friends.Add(fid, f);
+					fbfriend["fbid"] = fid;
+					friends.Add(fid, fbfriend);
 				}
 			}
 		}
 		if (friends.Count > 0)
 		{
-			string ss = MiniJsonExtensions.toJson(friends);
-			PlayerPrefs.SetString("friendcache", ss);
+			PlayerPrefs.SetString("friendcache", MiniJsonExtensions.toJson(friends));
 		}
 	}
 	#endregion
@@ -194,8 +193,7 @@ public class Profile
 		}
 		if (friends.Count > 0)
 		{
-			string str = MiniJsonExtensions.toJson(friends);
-			PlayerPrefs.SetString("friendcache", str);
+			PlayerPrefs.SetString("friendcache", MiniJsonExtensions.toJson(friends));
 		}
 		Load();
 	}
