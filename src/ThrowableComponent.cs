@@ -39,13 +39,13 @@ public class ThrowableComponent : MonoBehaviour  {
 		current_time += dt;
 		// coef runs 0..1 within the current bounce only.
 		float coef = Mathf.Clamp01(current_time / time);
-		float x = Mathf.Sin(coef*Mathf.PI);
+		float arc = Mathf.Sin(coef*Mathf.PI);
 		// Horizontal progress spans all bounces: bounce 1 of 4 at coef 0.5 gives 1.5/4 = 0.375 of
 		// the way.
 		float px = Mathf.Lerp(from.x, to.x, (current_bounce + coef)/numbounce);
 		float py = Mathf.Lerp(from.y, to.y, (current_bounce + coef)/numbounce);
 		// Sine arc rises to height at mid-bounce and returns to current_height at both ends.
-		float pz = current_height + height * x;
+		float pz = current_height + height * arc;
 
 		gameObject.transform.position = new Vector3(px, py, pz);
 
