@@ -95,9 +95,9 @@ public class TileMap : FContainer
 		{
 			for (int y = 0; y < _mapHeight; y++)
 			{
-				TileSector s = new TileSector(this, x, y);
-				map[x, y] = s;
-				AddChild(s);
+				TileSector sector = new TileSector(this, x, y);
+				map[x, y] = sector;
+				AddChild(sector);
 			}
 		}
 
@@ -153,9 +153,9 @@ public class TileMap : FContainer
 		{
 			cursor = EntityFactory.CreateCursor(Overlaylayer, new Vector2(0f, 0f));
 
-			ISpriteContainer c = cursor.GetComponent(typeof(ISpriteContainer)) as ISpriteContainer;
+			ISpriteContainer cursorsprite = cursor.GetComponent(typeof(ISpriteContainer)) as ISpriteContainer;
 
-			c.Container.isVisible = false;
+			cursorsprite.Container.isVisible = false;
 		}
 		else
 		{
@@ -164,7 +164,7 @@ public class TileMap : FContainer
 
 		// Computed after the tile size is final, in pixels: a 20x15 map at 64-pixel tiles spans
 		// 1280x960.
-		maplimits = Rect.MinMaxRect(0f, 0f, (float)PixelWidth, (float)PixelHeight);
+		maplimits = Rect.MinMaxRect(0f, 0f, PixelWidth, PixelHeight);
 
 		// The layers are added after every sector, so buildings, units, overlay and UI draw above
 		// the terrain in that order.
@@ -216,7 +216,7 @@ public class TileMap : FContainer
 			endgid = firstgid - 1;
 		}
 		//initialize the tilesets informations
-		sectortextures = new TileSetInfo[66];
+		sectortextures = new TileSetInfo[(int)SectorID.NumSectorIDs];
 		foreach (KeyValuePair<string, object> kvp in tilesetsinfo)
 		{
 			string tilesetname = kvp.Key;
@@ -225,11 +225,11 @@ public class TileMap : FContainer
 
 			Dictionary<string, object> tileinfo = tileset["tileproperties"] as Dictionary<string, object>;
 
-			foreach (KeyValuePair<string, object> kvp2 in tileinfo)
+			foreach (KeyValuePair<string, object> tileentry in tileinfo)
 			{
-				int tileid = Convert.ToInt32(kvp2.Key);
+				int tileid = Convert.ToInt32(tileentry.Key);
 
-				Dictionary<string, object> tiledinfo = kvp2.Value as Dictionary<string, object>;
+				Dictionary<string, object> tiledinfo = tileentry.Value as Dictionary<string, object>;
 
 				// Only tiles tagged with a SectorID fill the table; untagged ids keep a null name
 				// and id 0.
@@ -281,17 +281,17 @@ public class TileMap : FContainer
 			for (int y = 0; y < _mapHeight; y++)
 			{
 
-				TileSector s = new TileSector(this, x, y);
+				TileSector sector = new TileSector(this, x, y);
 				// Fills the blank map in a repeating 2x2 pattern of sector ids 0 to 3: (0,0)=0,
 				// (1,0)=1, (0,1)=2, (1,1)=3.
-				int val = ((x % 2) + ((y % 2) * 2));
-				Tile tile = new Tile(sectortextures[val].tilesetElementName, _tileSize, sectortextures[val].tileid);
-				s.Sectortype = SectorType.Plain;
-				s.SectorId = (SectorID)val;
+				int patternid = ((x % 2) + ((y % 2) * 2));
+				Tile tile = new Tile(sectortextures[patternid].tilesetElementName, _tileSize, sectortextures[patternid].tileid);
+				sector.Sectortype = SectorType.Plain;
+				sector.SectorId = (SectorID)patternid;
 
-				s.AddChild(tile);
-				map[x, y] = s;
-				AddChild(s);
+				sector.AddChild(tile);
+				map[x, y] = sector;
+				AddChild(sector);
 
 
 			}
@@ -301,13 +301,13 @@ public class TileMap : FContainer
 		//add the cursor
 		cursor = EntityFactory.CreateCursor(Overlaylayer, new Vector2(0f, 0f));
 
-		ISpriteContainer c = cursor.GetComponent(typeof(ISpriteContainer)) as ISpriteContainer;
+		ISpriteContainer cursorsprite = cursor.GetComponent(typeof(ISpriteContainer)) as ISpriteContainer;
 
-		c.Container.isVisible = false;
+		cursorsprite.Container.isVisible = false;
 
 
 		//finish setting up
-		maplimits = Rect.MinMaxRect(0f, 0f, (float)PixelWidth, (float)PixelHeight);
+		maplimits = Rect.MinMaxRect(0f, 0f, PixelWidth, PixelHeight);
 
 		AddChild(buildingslayer);
 		AddChild(unitslayer);
@@ -425,9 +425,7 @@ public class TileMap : FContainer
 			return null;
 		}
 
-		TileSector s = map[x, y];
-
-		return s;
+		return map[x, y];
 	}
 
 	/// <summary>
@@ -455,9 +453,7 @@ public class TileMap : FContainer
 			}
 		}
 
-		string sectorsdatastr = Convert.ToBase64String(sectors.ToArray());
-
-		sectorsdata.Add("m", sectorsdatastr);
+		sectorsdata.Add("m", Convert.ToBase64String(sectors.ToArray()));
 
 		return sectorsdata;
 	}
@@ -475,17 +471,17 @@ public class TileMap : FContainer
 
 		// The template constructor first lays its 2x2 pattern tiles; the loop below adds the saved
 		// tiles on top of them as more children.
-		TileMap m = new TileMap(width, height);
+		TileMap tilemap = new TileMap(width, height);
 		//now add the sector stuff
 		int dataindex = 0;
 
 		// Reads in the same y-then-x order and three-byte stride as Save; a shorter array throws
 		// IndexOutOfRangeException.
-		for (int y = 0; y < m.MapHeight; y++)
+		for (int y = 0; y < tilemap.MapHeight; y++)
 		{
-			for (int x = 0; x < m.MapWidth; x++)
+			for (int x = 0; x < tilemap.MapWidth; x++)
 			{
-				TileSector currenttsector = m.GetSector(x, y);
+				TileSector currenttsector = tilemap.GetSector(x, y);
 				currenttsector.Sectortype = (SectorType)sectorsdata[dataindex++];
 				SectorID sectorid = (SectorID)sectorsdata[dataindex++];
 				SectorID sectorid2 = (SectorID)sectorsdata[dataindex++];
@@ -498,30 +494,30 @@ public class TileMap : FContainer
 					if (currenttsector.SectorId != SectorID.NumSectorIDs)
 					{
 						int index = (int)currenttsector.SectorId;
-						Tile tile = new Tile(m.sectortextures[index].tilesetElementName, m.TileSize, m.sectortextures[index].tileid);
+						Tile tile = new Tile(tilemap.sectortextures[index].tilesetElementName, tilemap.TileSize, tilemap.sectortextures[index].tileid);
 						currenttsector.AddChild(tile);
 					}
 					// The sea animation sits between the base tile and the overlay tile, so an
 					// overlay draws above the waves.
 					if ((currenttsector.Sectortype == SectorType.Sea) && (currenttsector.SectorId == SectorID.Sea) && Data.seaanimations && !preview)
 					{
-						FAnimatedSpriteInstance n = SpriteManager.Instance.CreateSprite<FAnimatedSpriteInstance>("sea");
-						n.PlayAnim("cycle", true);
-						n.x = 0;
-						n.y = 0;
-						currenttsector.AddChild(n);
+						FAnimatedSpriteInstance seaanim = SpriteManager.Instance.CreateSprite<FAnimatedSpriteInstance>("sea");
+						seaanim.PlayAnim("cycle", true);
+						seaanim.x = 0;
+						seaanim.y = 0;
+						currenttsector.AddChild(seaanim);
 					}
 					if (currenttsector.SectorId2 != SectorID.NumSectorIDs)
 					{
 						int index = (int)currenttsector.SectorId2;
-						Tile tile = new Tile(m.sectortextures[index].tilesetElementName, m.TileSize, m.sectortextures[index].tileid);
+						Tile tile = new Tile(tilemap.sectortextures[index].tilesetElementName, tilemap.TileSize, tilemap.sectortextures[index].tileid);
 						currenttsector.AddChild(tile);
 					}
 				}
 			}
 		}
 
-		return m;
+		return tilemap;
 	}
 
 	/// <summary>
@@ -616,11 +612,11 @@ public class TileMap : FContainer
 		time += dt;
 
 		// Alpha pulses between 0 and 1 once per second: at time 0.25 it is 1, at 0.75 it is 0.
-		float c = 0.5f + Mathf.Sin(time * 2f * Mathf.PI) / 2f;
+		float alpha = 0.5f + Mathf.Sin(time * 2f * Mathf.PI) / 2f;
 
 		foreach (TileSector ts in TileSector.highlightedsectors)
 		{
-			ts.HightlightAlpha = c;
+			ts.HightlightAlpha = alpha;
 		}
 	}
 
@@ -631,12 +627,12 @@ public class TileMap : FContainer
 		{
 			if (cursor != null)
 			{
-				ISpriteContainer c = cursor.GetComponent(typeof(ISpriteContainer)) as ISpriteContainer;
+				ISpriteContainer cursorsprite = cursor.GetComponent(typeof(ISpriteContainer)) as ISpriteContainer;
 
-				c.Container.isVisible = true;
+				cursorsprite.Container.isVisible = true;
 
 				// Grid to pixels: cell (3,2) with 64-pixel tiles moves the cursor to (192,128).
-				cursor.transform.position = new Vector2((float)(x * TileSize), (float)(y * TileSize));
+				cursor.transform.position = new Vector2(x * TileSize, y * TileSize);
 
 				selectedsector = GetSector(x, y);
 			}
@@ -645,9 +641,9 @@ public class TileMap : FContainer
 
 	public void UnselectSector()
 	{
-		ISpriteContainer c = cursor.GetComponent(typeof(ISpriteContainer)) as ISpriteContainer;
+		ISpriteContainer cursorsprite = cursor.GetComponent(typeof(ISpriteContainer)) as ISpriteContainer;
 
-		c.Container.isVisible = false;
+		cursorsprite.Container.isVisible = false;
 
 		selectedsector = null;
 	}
@@ -657,7 +653,7 @@ public class TileMap : FContainer
 	/// </summary>
 	protected void LoadLayer(List<object> data, int layerWidth, Dictionary<string, object> tilesets)
 	{
-		int t = 0;
+		int cellindex = 0;
 
 		for (int i = 0; i < data.Count; i++)
 		{
@@ -705,9 +701,9 @@ public class TileMap : FContainer
 				if (tid >= firstgid &&
 					tid <= lastgid)
 				{
-					int x = t % layerWidth;
+					int x = cellindex % layerWidth;
 
-					int y = _mapHeight - (t / layerWidth) - 1;
+					int y = _mapHeight - (cellindex / layerWidth) - 1;
 
 					TileSector s = map[x, y];
 
@@ -735,25 +731,25 @@ public class TileMap : FContainer
 
 					if (Data.seaanimations && !preview && animid != string.Empty)
 					{
-						FAnimatedSpriteInstance n = SpriteManager.Instance.CreateSprite<FAnimatedSpriteInstance>(animid.ToLower());
-						n.PlayAnim("cycle", true);
-						n.x = 0;
-						n.y = 0;
+						FAnimatedSpriteInstance anim = SpriteManager.Instance.CreateSprite<FAnimatedSpriteInstance>(animid.ToLower());
+						anim.PlayAnim("cycle", true);
+						anim.x = 0;
+						anim.y = 0;
 						s.Sectortype = type;
-						s.AddChild(n);
+						s.AddChild(anim);
 					}
 
 				}
 
 			}
 
-			t++;
+			cellindex++;
 		}
 	}
 
 	protected void LoadUnitsLayer(List<object> data, int layerWidth, Dictionary<string, object> tilesets)
 	{
-		int t = 0;
+		int cellindex = 0;
 
 		for (int i = 0; i < data.Count; i++)
 		{
@@ -781,56 +777,56 @@ public class TileMap : FContainer
 
 						Team team = Enums.GetTeamFromName(props["Team"].ToString());
 
-						int x = t % layerWidth;
+						int x = cellindex % layerWidth;
 
-						int y = _mapHeight - (t / layerWidth) - 1;
+						int y = _mapHeight - (cellindex / layerWidth) - 1;
 
 						// Units are created per matching tile; carried units share the carrier's
 						// cell and are handed to its move component.
-						GameObject go = Game.Instance.CreateUnit(type, team, this, x, y, AIUnitBehavior.BehaviorAggressive);
+						GameObject unit = Game.Instance.CreateUnit(type, team, this, x, y, AIUnitBehavior.BehaviorAggressive);
 
 
 						//load a child unit
 						if (props.ContainsKey("CarriedUnitType"))
 						{
-							UnitMoveComponent c = go.GetComponent<UnitMoveComponent>();
+							UnitMoveComponent carriermove = unit.GetComponent<UnitMoveComponent>();
 
-							UnitType cunittype = Enums.GetUnitTypeFromName(props["CarriedUnitType"].ToString());
+							UnitType carriedtype = Enums.GetUnitTypeFromName(props["CarriedUnitType"].ToString());
 
-							GameObject cunit = Game.Instance.CreateUnit(cunittype, team, this, x, y, AIUnitBehavior.BehaviorAggressive);
+							GameObject carriedunit = Game.Instance.CreateUnit(carriedtype, team, this, x, y, AIUnitBehavior.BehaviorAggressive);
 
-							c.LoadChildUnit(cunit);
+							carriermove.LoadChildUnit(carriedunit);
 
 							TileSector s = GetSector(x, y);
-							s.Unit = go;
+							s.Unit = unit;
 						}
 
 						if (props.ContainsKey("CarriedUnitType2"))
 						{
-							UnitMoveComponent c = go.GetComponent<UnitMoveComponent>();
+							UnitMoveComponent carriermove = unit.GetComponent<UnitMoveComponent>();
 
-							UnitType cunittype = Enums.GetUnitTypeFromName(props["CarriedUnitType2"].ToString());
+							UnitType carriedtype = Enums.GetUnitTypeFromName(props["CarriedUnitType2"].ToString());
 
-							GameObject cunit = Game.Instance.CreateUnit(cunittype, team, this, x, y, AIUnitBehavior.BehaviorAggressive);
+							GameObject carriedunit = Game.Instance.CreateUnit(carriedtype, team, this, x, y, AIUnitBehavior.BehaviorAggressive);
 
-							c.LoadChildUnit(cunit);
+							carriermove.LoadChildUnit(carriedunit);
 
 							TileSector s = GetSector(x, y);
-							s.Unit = go;
+							s.Unit = unit;
 						}
 					}
 				}
 
 			}
 
-			t++;
+			cellindex++;
 		}
 	}
 
 	protected void LoadBuidingLayer(List<object> data, int layerWidth, Dictionary<string, object> tilesets)
 	{
 
-		int t = 0;
+		int cellindex = 0;
 
 		for (int i = 0; i < data.Count; i++)
 		{
@@ -858,9 +854,9 @@ public class TileMap : FContainer
 
 						Team team = Enums.GetTeamFromName(props["Team"].ToString());
 
-						int x = t % layerWidth;
+						int x = cellindex % layerWidth;
 
-						int y = _mapHeight - (t / layerWidth) - 1;
+						int y = _mapHeight - (cellindex / layerWidth) - 1;
 
 						TileSector s = map[x, y];
 
@@ -875,15 +871,15 @@ public class TileMap : FContainer
 						else
 						{
 							string animname = type.ToString().ToLower() + "-" + team.ToString().ToLower();
-							FAnimatedSpriteInstance c = SpriteManager.Instance.CreateSprite<FAnimatedSpriteInstance>(animname);
-							s.AddChild(c);
+							FAnimatedSpriteInstance buildinganim = SpriteManager.Instance.CreateSprite<FAnimatedSpriteInstance>(animname);
+							s.AddChild(buildinganim);
 						}
 					}
 				}
 
 			}
 
-			t++;
+			cellindex++;
 		}
 	}
 
@@ -893,9 +889,7 @@ public class TileMap : FContainer
 		{
 			for (int y = 0; y < _mapHeight; y++)
 			{
-				TileSector s = GetSector(x, y);
-
-				a(s);
+				a(GetSector(x, y));
 			}
 		}
 	}
@@ -905,9 +899,7 @@ public class TileMap : FContainer
 		if (x >= 0 && x < MapWidth &&
 		y >= 0 && y < MapHeight)
 		{
-			TileSector n = GetSector(x, y);
-
-			neightborslist.Add(n);
+			neightborslist.Add(GetSector(x, y));
 		}
 	}
 
@@ -934,11 +926,11 @@ public class TileMap : FContainer
 	{
 		List<TileSector> dneightborslist = new List<TileSector>();
 
-		List<Pair<TileSector, int>> l = new List<Pair<TileSector, int>>();
+		List<Pair<TileSector, int>> openlist = new List<Pair<TileSector, int>>();
 
-		l.Add(new Pair<TileSector, int>(sector, 0));
+		openlist.Add(new Pair<TileSector, int>(sector, 0));
 
-		VisitSectors(l, distancemin, distancemax, dneightborslist);
+		VisitSectors(openlist, distancemin, distancemax, dneightborslist);
 
 		return dneightborslist;
 	}
@@ -949,18 +941,18 @@ public class TileMap : FContainer
 
 		foreach (Pair<TileSector, int> info in openlist)
 		{
-			TileSector s = info.First;
+			TileSector sector = info.First;
 			int distance = info.Second;
 
 			// The first visit wins; since each level is handled in full before the next, this is
 			// the shortest step count.
-			if (s.Distance == -1)
+			if (sector.Distance == -1)
 			{
-				s.Distance = distance;
+				sector.Distance = distance;
 
 				if (distance >= distancemin)
 				{
-					neightbors.Add(s);
+					neightbors.Add(sector);
 				}
 
 				if (distance < distancemax)
@@ -968,9 +960,9 @@ public class TileMap : FContainer
 
 					// Goes through Instance rather than this, so it searches the most recently
 					// built map.
-					List<TileSector> ns = Instance.GetNeighbors(s);
+					List<TileSector> neighbors = Instance.GetNeighbors(sector);
 
-					foreach (TileSector n in ns)
+					foreach (TileSector n in neighbors)
 					{
 						myopenlist.Add(new Pair<TileSector, int>(n, (distance + 1)));
 					}
