@@ -23,18 +23,18 @@ public class TutorialPopup : FSingleTouchableInterface, FCapturedTouchableInterf
 	protected bool tutoopen;
 
 	public TutorialPopup () {
-		float sw = 650 * Main.Instance.SpriteScale;
+		float textwidth = 650 * Main.Instance.SpriteScale;
 		FTextParams tutostyle = new FTextParams (); tutostyle.kerningOffset = 5;
 		tutotext = new FPseudoHtmlText(Main.Instance.MainFont, (int)(32 * Main.Instance.SpriteScale), "tutotext",tutostyle, 650 * Main.Instance.SpriteScale, PseudoHtmlTextAlign.CENTER, 1.0f, this);
 		btnprev = new FToucheableLabel(Main.Instance.MainFont, "PREV", (int)(32*Main.Instance.SpriteScale), "Click");
 		btnprev.alignment = FLabelAlignment.Left;
 		btnprev.color = Color.black;
-		btnprev.x = -(sw/2)*Main.Instance.SpriteScale;
+		btnprev.x = -(textwidth/2)*Main.Instance.SpriteScale;
 		btnprev.y = -60;
 		btnnext = new FToucheableLabel(Main.Instance.MainFont, "NEXT", (int)(32*Main.Instance.SpriteScale), "Click");
 		btnnext.color = Color.black;
 		btnnext.alignment = FLabelAlignment.Right;
-		btnnext.x = (sw/2)*Main.Instance.SpriteScale;
+		btnnext.x = (textwidth/2)*Main.Instance.SpriteScale;
 		btnnext.y = -60;
 		btnnext.anchorX = 1;
 		bubblecontainer.AddChild(btnprev);
@@ -99,10 +99,9 @@ public class TutorialPopup : FSingleTouchableInterface, FCapturedTouchableInterf
 			Close ();
 			Main.Instance.Gamepage.ScrollLock = false;
 			Main.Instance.Gamepage.ScrollJumpTo (0, 0);
-			int mvmenttextshift = 0;
 			Main.Instance.Gamepage.ScrollLock = true;
 			Dictionary<string,object> data = Data.GetItemFromList (Data.TutorialText, "Step", step.ToString ());
-			Vector2 mappos = new Vector2 (data.GetFieldValue ("PosX", 0), data.GetFieldValue ("PosY", 0) + mvmenttextshift);
+			Vector2 mappos = new Vector2 (data.GetFieldValue ("PosX", 0), data.GetFieldValue ("PosY", 0));
 			// Tile coordinates are turned into screen position with the tile size and the entity
 			// offset. For example, with TileSize 64 and offset (32,32), tile (2,3) becomes
 			// (160,224).
@@ -153,7 +152,7 @@ public class TutorialPopup : FSingleTouchableInterface, FCapturedTouchableInterf
 
 				break;
 			case 6:
-				GameObject s1 = Game.Instance.GetUnitById (unitid);
+				GameObject infounit = Game.Instance.GetUnitById (unitid);
 				// Steps 6 and 7 pin the bubble near the right screen edge, below or above the
 				// middle, next to the info panel. The map-based position from the data is not
 				// used.
@@ -162,12 +161,12 @@ public class TutorialPopup : FSingleTouchableInterface, FCapturedTouchableInterf
 				Main.Instance.Gamepage.Unitinfosstate = GamePage.MenuState.Hidden;
 				Main.Instance.Gamepage.LockMenu (GamePage.MenuState.Hidden);
 				EventManager.Instance.SelectObject(null);
-				EventManager.Instance.SelectObject(s1);
+				EventManager.Instance.SelectObject(infounit);
 				Main.Instance.Gamepage.CheckMoveUnitInfos (GamePage.MenuState.Position2);
 				break;
 			case 7:
 				TileMap.Instance.MoveCursor ((int)mappos.x, (int)mappos.y);
-				GameObject s2 = Game.Instance.GetUnitById (unitid);
+				GameObject terrainunit = Game.Instance.GetUnitById (unitid);
 				pos = new Vector2 (Futile.screen.width - 150 * Main.Instance.SpriteScale, Futile.screen.halfHeight + 150 * Main.Instance.SpriteScale);
 				Main.Instance.Gamepage.Lockunitinfos = false;
 				Main.Instance.Gamepage.Lockterraininfos = false;
@@ -176,7 +175,7 @@ public class TutorialPopup : FSingleTouchableInterface, FCapturedTouchableInterf
 				Main.Instance.Gamepage.Terraininfosstate = GamePage.MenuState.Hidden;
 				Main.Instance.Gamepage.LockMenu (GamePage.MenuState.Hidden);
 				EventManager.Instance.SelectObject(null);
-				EventManager.Instance.SelectObject(s2);
+				EventManager.Instance.SelectObject(terrainunit);
 				Main.Instance.Gamepage.CheckMoveTerrainInfos (GamePage.MenuState.Position2);
 				break;
 			case 16:
@@ -304,8 +303,7 @@ public class TutorialPopup : FSingleTouchableInterface, FCapturedTouchableInterf
 				break;
 			case 18:
 				Main.Instance.Gamepage.LockMenu (GamePage.MenuState.Hidden);
-				GameObject gameobj = Game.Instance.GetUnitById (1);
-				pos = gameobj.transform.position;
+				pos = Game.Instance.GetUnitById (1).transform.position;
 				// EndAITurn stays subscribed and is only removed in Release, so every Axis turn
 				// from here on is ended automatically.
 				EventManager.Instance.OnStartTurn += EndAITurn;
