@@ -12,10 +12,10 @@ public struct UnitFight {
     public bool counterattack;
 
     public void Start() {
-        var attack = attacker.GetComponent<UnitCombatComponent>();
+        var combat = attacker.GetComponent<UnitCombatComponent>();
         // The bool counterattack lands in StartFight's immediate parameter, not in its
         // counterattack parameter.
-        attack.StartFight(attacker, defender, distance, counterattack);
+        combat.StartFight(attacker, defender, distance, counterattack);
     }
 
 }
@@ -94,16 +94,16 @@ public class UnitCombatComponent : MonoBehaviorWithUnitData {
         // A transporter looks for attacks only if some carried unit has not moved yet; otherwise
         // it reports no targets straight away.
         if (UnitData.IsTransporter) {
-            bool attack = false;
+            bool hasunmovedcargo = false;
             foreach (var child in UnitData.CarriedUnits) {
                 var unitdata = child.GetUnitData();
                 if (!unitdata.HasMoved) {
-                    attack = true;
+                    hasunmovedcargo = true;
                 }
             }
 
             // can only unload if no targets 
-            if (!attack) {
+            if (!hasunmovedcargo) {
                 gameObject.SendMessage("NoTargets");
                 return;
             }
@@ -144,8 +144,8 @@ public class UnitCombatComponent : MonoBehaviorWithUnitData {
             // focus on the first target, if any
 
             var target = targetunits[0];
-            var pos = GameObjectExtensions.GetUnitMove(target.defender).CurrentSector;
-            TileMap.Instance.MoveCursor(pos.MapX, pos.MapY);
+            var defendersector = GameObjectExtensions.GetUnitMove(target.defender).CurrentSector;
+            TileMap.Instance.MoveCursor(defendersector.MapX, defendersector.MapY);
         }
 	}
 
@@ -170,14 +170,14 @@ public class UnitCombatComponent : MonoBehaviorWithUnitData {
 				if (distance >= UnitData.AttackRangeMin) {
 					var enemygo = sector.Unit;
 					if (enemygo != null) {
-						var data = enemygo.GetComponent<UnitDataComponent>();
+						var enemydata = enemygo.GetComponent<UnitDataComponent>();
 
-                        bool attack = false;
+                        bool targetadded = false;
 
-						if (data.Team != UnitData.Team && !UnitData.IsTransporter && !UnitData.HasAttacked && data.IsVisible) {
+						if (enemydata.Team != UnitData.Team && !UnitData.IsTransporter && !UnitData.HasAttacked && enemydata.IsVisible) {
 
 							var damages = Data.BaseDamage[UnitData.UnitType.ToString()] as Dictionary<string, object>;
-							var damage = damages.GetFieldValue<int>(data.UnitType.ToString(), 0);
+							var damage = damages.GetFieldValue<int>(enemydata.UnitType.ToString(), 0);
 							// Only unit pairs with a positive base-damage entry become targets.
 							if (damage > 0) {
                                 ConsoleLog.Log("Add Target " + enemygo.ToString());
@@ -190,20 +190,20 @@ public class UnitCombatComponent : MonoBehaviorWithUnitData {
                                     var comb_damage = ComputeDamage(gameObject, enemygo, health_us.health, health_enemy.health, distance);
                                     // Expected damage as a percent of the defender's current
                                     // health; e.g. 35 damage on 70 health shows 50.
-                                    var percent = (int)(((float)comb_damage / (float)health_enemy.health) * 100);
+                                    var percent = (int)(((float)comb_damage / health_enemy.health) * 100);
 
                                     if (!Game.Instance.IsReplay) {
                                         // The tap callback runs StartFight, so the attack goes
                                         // through the range and HasAttacked checks again.
                                         targets.Add(EntityFactory.CreateTarget(TileMap.Instance.Overlaylayer, sector.GetPosition(), () => StartFight(gameObject, enemygo, distance), percent));
-                                        attack = true;
+                                        targetadded = true;
                                     }
                                 }
                             }
 						}
                         
                         // empty infantry are only for dropping
-                        if (!attack && (sector.Sectortype != SectorType.City || distance > UnitData.MoveRange || !UnitData.IsInfantry)) {
+                        if (!targetadded && (sector.Sectortype != SectorType.City || distance > UnitData.MoveRange || !UnitData.IsInfantry)) {
                             if (!UnitData.IsTransporter && iscurrentplayer && !Game.Instance.IsReplay) {
                                 attackoverlays.Add(EntityFactory.CreateSectorOverlay(OverlayType.Attack, TileMap.Instance.Overlaylayer, sector.GetPosition()));
                             }
@@ -338,8 +338,8 @@ public class UnitCombatComponent : MonoBehaviorWithUnitData {
         float unitDefenseBonus = 1;
         float unitAttackBonus = 1;
         
-        var bd = infos.GetFieldValue<int>(enemyunittype.ToString(), 0);
-        if (bd == 0) {
+        var tabledamage = infos.GetFieldValue<int>(enemyunittype.ToString(), 0);
+        if (tabledamage == 0) {
             return 0;
         }
 
@@ -347,7 +347,7 @@ public class UnitCombatComponent : MonoBehaviorWithUnitData {
         // half strength.
         var attackStepRatio = Mathf.CeilToInt(attackerHP / 10f);
 
-        var baseDmg = bd * unitAttackBonus / unitDefenseBonus * (attackStepRatio / 10f);
+        var baseDmg = tabledamage * unitAttackBonus / unitDefenseBonus * (attackStepRatio / 10f);
         // Missing defender health in tens, rounded up; e.g. 73 health is 27 missing, giving 3.
         var bmd = Mathf.Ceil((defenderFullHp - defenderHP) * 0.1f);
         // Example: base 50, defence 2, bmd 3 gives 2*(5-1.5)=7, so final damage 43. A badly hurt
@@ -396,9 +396,9 @@ public class UnitCombatComponent : MonoBehaviorWithUnitData {
         attackaction["type"] = (int)ActionType.ActionAttackUnit;
         attackaction["aid"] = unitdata.unitID;
         attackaction["did"] = enemydata.unitID;
-        attackaction["dist"] = (int)distance;
-        attackaction["ad"] = (int)finalDamage;
-        attackaction["cd"] = (int)counterDamage;
+        attackaction["dist"] = distance;
+        attackaction["ad"] = finalDamage;
+        attackaction["cd"] = counterDamage;
 
         // The action is recorded before it runs, with the damage fixed, so replays reproduce these
         // numbers instead of recomputing them.
@@ -462,11 +462,11 @@ public class UnitCombatComponent : MonoBehaviorWithUnitData {
         EventManager.Instance.SelectObject(null);
 
         if (immediate) {
-            defender.SendMessage("Damage", new DamageInfo() { damage = (int)finalDamage, immediate = immediate});
+            defender.SendMessage("Damage", new DamageInfo() { damage = finalDamage, immediate = immediate});
             ConsoleLog.Log(attackerData.UnitType + "(" + attackerData.unitID + ") Attack Unit " + defenderData.UnitType + "(" + defenderData.unitID + ")");
 
             if (counterDamage > 0) {
-                attacker.SendMessage("Damage", new DamageInfo() { damage = (int)counterDamage, immediate = immediate});
+                attacker.SendMessage("Damage", new DamageInfo() { damage = counterDamage, immediate = immediate});
                 ConsoleLog.Log(defenderData.UnitType + "(" + defenderData.unitID + ") Attack Unit " + attackerData.UnitType + "(" + attackerData.unitID + ")");
             }
         } else {
@@ -476,11 +476,11 @@ public class UnitCombatComponent : MonoBehaviorWithUnitData {
                 attackinvoker = null;
 
                 var action = new System.Action(() => {
-                    defender.SendMessage("Damage", new DamageInfo() { damage = (int)finalDamage, immediate = immediate});
+                    defender.SendMessage("Damage", new DamageInfo() { damage = finalDamage, immediate = immediate});
                     ConsoleLog.Log(attackerData.UnitType + "(" + attackerData.unitID + ") Attack Unit " + defenderData.UnitType + "(" + defenderData.unitID + ")");
 
                     if (counterDamage > 0) {
-                        attacker.SendMessage("Damage", new DamageInfo() { damage = (int)counterDamage, immediate = immediate});
+                        attacker.SendMessage("Damage", new DamageInfo() { damage = counterDamage, immediate = immediate});
                         ConsoleLog.Log(defenderData.UnitType + "(" + defenderData.unitID + ") Attack Unit " + attackerData.UnitType + "(" + attackerData.unitID + ")");
                     }
 
