@@ -102,7 +102,7 @@ public class UnitMoveComponent : MonoBehaviorWithUnitData
 			int range = element.Item3;
 			var istransporter = false;
 			var carryonlyinfantry = false;
-			var iscapturetarget = false;
+			var ismergetarget = false;
 			
 			if (sector.Unit != null)
 			{
@@ -121,7 +121,7 @@ public class UnitMoveComponent : MonoBehaviorWithUnitData
 				carryonlyinfantry = data.CarryOnlyInfantry;
 				// Two units of the same type that are both below 100 health can be merged, so a
 				// friendly unit on the tile is reachable instead of blocking.
-				iscapturetarget = data.Team == UnitData.Team && data.UnitType == UnitData.UnitType && selfhealth.health < 100 && targethealth.health < 100;
+				ismergetarget = data.Team == UnitData.Team && data.UnitType == UnitData.UnitType && selfhealth.health < 100 && targethealth.health < 100;
 			}
 			
 			var terraininfo = Data.TerrainInfos[sector.Sectortype.ToString()] as Dictionary<string, object>;
@@ -158,7 +158,7 @@ public class UnitMoveComponent : MonoBehaviorWithUnitData
 					{
 						this.moveable.Add(sector);
 					}
-					else if (localplayer && iscapturetarget && sector != currentsector)
+					else if (localplayer && ismergetarget && sector != currentsector)
 					{
 						//add join overlay
 						if (!Game.Instance.IsReplay)
@@ -219,27 +219,27 @@ public class UnitMoveComponent : MonoBehaviorWithUnitData
 	}
 	
 	/// <summary>
-	/// The do/while reads moveable[0] before checking the count, so the list must not be empty when
+	/// The do/while reads sectors[0] before checking the count, so the list must not be empty when
 	/// this is called.
 	/// </summary>
-	protected void RemoveNotMoveableSectors(List<TileSector> moveable)
+	protected void RemoveNotMoveableSectors(List<TileSector> sectors)
 	{
 		int i = 0;
 		
 		do
 		{
-			TileSector sector = moveable[i];
+			TileSector sector = sectors[i];
 			var terraininfo = Data.TerrainInfos[sector.Sectortype.ToString()] as Dictionary<string, object>;
 			int cost = terraininfo.GetFieldValue(UnitData.MoveClass + "Cost", 0);
 			if (cost == 0 || (sector.Unit != null && !sector.Unit.GetUnitData().IsTransporter))
 			{
-				moveable.RemoveAt(i);
+				sectors.RemoveAt(i);
 			}
 			else
 			{
 				i++;
 			}
-		} while (i < moveable.Count);
+		} while (i < sectors.Count);
 	}
 	
 	public List<TileSector> GetMoveableSectors(bool highlight = true)
@@ -398,10 +398,10 @@ public class UnitMoveComponent : MonoBehaviorWithUnitData
 	
 	public void OnTouchGround(int x, int y)
 	{
-		var targetsector = TileMap.Instance.GetSector(x, y);
+		var touchedsector = TileMap.Instance.GetSector(x, y);
 		
 		// A tile without a parent lies outside the last computed move area.
-		if (targetsector.parent == null || !Game.Instance.IsLocalPlayer(UnitData.Team))
+		if (touchedsector.parent == null || !Game.Instance.IsLocalPlayer(UnitData.Team))
 		{
 			EventManager.Instance.SelectObject(null);
 			return;
@@ -412,9 +412,9 @@ public class UnitMoveComponent : MonoBehaviorWithUnitData
 		
 		// The first touch on a tile previews the path. A second touch on the same tile performs
 		// the move.
-		if (this.targetsector == null || this.targetsector != targetsector)
+		if (this.targetsector == null || this.targetsector != touchedsector)
 		{
-			SetTargetSector(targetsector);
+			SetTargetSector(touchedsector);
 		}
 		else
 		{
@@ -436,12 +436,12 @@ public class UnitMoveComponent : MonoBehaviorWithUnitData
 			var data = targetsector.Unit.GetComponent<UnitDataComponent>();
 			var targethealth = targetsector.Unit.GetComponent<HealthComponent>();
 			var selfhealth = gameObject.GetComponent<HealthComponent>();
-			bool iscapturetarget = targetsector.Unit.GetUnitData().UnitType == UnitData.UnitType && selfhealth.health < 100 && targethealth.health < 100;
+			bool ismergetarget = targetsector.Unit.GetUnitData().UnitType == UnitData.UnitType && selfhealth.health < 100 && targethealth.health < 100;
 			// An occupied target is only valid if it is a transporter and this unit is infantry,
 			// or if it is a same-type merge.
 			if (!data.IsTransporter || !UnitData.IsInfantry)
 			{
-				if (!iscapturetarget)
+				if (!ismergetarget)
 				{
 					return;
 				}
@@ -610,10 +610,10 @@ public class UnitMoveComponent : MonoBehaviorWithUnitData
 		// the target, and the transporter is marked as having moved and attacked.
 		if (currentsector.Unit != null && currentsector.Unit != gameObject)
 		{
-			var data = currentsector.Unit.GetComponent<UnitDataComponent>();
-			data.HasMoved = true;
-			data.HasAttacked = true;
-			data.SetUnactive();
+			var carrierdata = currentsector.Unit.GetComponent<UnitDataComponent>();
+			carrierdata.HasMoved = true;
+			carrierdata.HasAttacked = true;
+			carrierdata.SetUnactive();
 			
 			path = new List<TileSector>();
 			path.Add(targetsector);
@@ -848,13 +848,13 @@ public class UnitMoveComponent : MonoBehaviorWithUnitData
 		}
 	}
 	
-	protected void LogicMoveUnitFromSectors(TileSector TargetSector)
+	protected void LogicMoveUnitFromSectors(TileSector destination)
 	{
 		//update sectors to new values
 		if (currentsector.Unit != gameObject && currentsector.Unit != null)
 		{
-			UnitMoveComponent carrydata = currentsector.Unit.GetComponent<UnitMoveComponent>();
-			carrydata.UnloadChildUnit(gameObject);
+			UnitMoveComponent carriermove = currentsector.Unit.GetComponent<UnitMoveComponent>();
+			carriermove.UnloadChildUnit(gameObject);
 		}
 		else
 		{
@@ -862,17 +862,17 @@ public class UnitMoveComponent : MonoBehaviorWithUnitData
 		}
 		
 		
-		if (TargetSector.Unit != null)
+		if (destination.Unit != null)
 		{
-			var data = TargetSector.Unit.GetComponent<UnitDataComponent>();
-			var carrydata = TargetSector.Unit.GetComponent<UnitMoveComponent>();
+			var data = destination.Unit.GetComponent<UnitDataComponent>();
+			var carriermove = destination.Unit.GetComponent<UnitMoveComponent>();
 			
 			// Merge: the target heals by the mover's health plus 9. This unit then destroys itself
 			// once its move animation ends.
 			if (data.UnitType == UnitData.UnitType)
 			{
 				var selfhealth = gameObject.GetComponent<HealthComponent>();
-				var targethealth = TargetSector.Unit.GetComponent<HealthComponent>();
+				var targethealth = destination.Unit.GetComponent<HealthComponent>();
 				targethealth.Heal(selfhealth.health + 9);
 				
 				OnMoveFinished += () => {
@@ -882,12 +882,12 @@ public class UnitMoveComponent : MonoBehaviorWithUnitData
 			}
 			else if (data.IsTransporter)
 			{
-				carrydata.LoadChildUnit(gameObject);
+				carriermove.LoadChildUnit(gameObject);
 			}
 		}
 		else
 		{
-			TargetSector.Unit = gameObject;
+			destination.Unit = gameObject;
 		}
 		
 		// Carried units follow the transporter to its new tile.
@@ -895,8 +895,8 @@ public class UnitMoveComponent : MonoBehaviorWithUnitData
 		{
 			foreach(GameObject unit in UnitData.CarriedUnits)
 			{
-				var data = unit.GetUnitMove();
-				data.CurrentSector = TargetSector;
+				var move = unit.GetUnitMove();
+				move.CurrentSector = destination;
 			}
 		}
 	}
@@ -904,18 +904,18 @@ public class UnitMoveComponent : MonoBehaviorWithUnitData
 	public void LoadChildUnit(GameObject unit)
 	{
 		var data = unit.GetComponent<UnitDataComponent>();
-		var selfdata = gameObject.GetComponent<HealthComponent>();
+		var selfhealth = gameObject.GetComponent<HealthComponent>();
 		UnitData.CarriedUnits.Add(unit);
 		data.IsTransported = true;
-		selfdata.RefreshCarrierIndicator();
+		selfhealth.RefreshCarrierIndicator();
 	}
 	
 	public void UnloadChildUnit(GameObject unit)
 	{
 		var data = unit.GetComponent<UnitDataComponent>();
-		var selfdata = gameObject.GetComponent<HealthComponent>();
+		var selfhealth = gameObject.GetComponent<HealthComponent>();
 		UnitData.CarriedUnits.Remove(unit);
-		selfdata.RefreshCarrierIndicator();
+		selfhealth.RefreshCarrierIndicator();
 		
 		data.ShowSprite();
 		data.IsTransported = false;
