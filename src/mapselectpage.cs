@@ -139,15 +139,15 @@ public class MapSelectPage : MenuPage
         // Fits the map preview to 512 units wide before SpriteScale, so a map 2048 pixels wide
         // gets scale 0.25 at SpriteScale 1; the height follows the same factor and keeps the
         // aspect ratio.
-        selectedmap.scale = (512f / (float)selectedmap.PixelWidth) * Main.Instance.SpriteScale;
+        selectedmap.scale = (512f / selectedmap.PixelWidth) * Main.Instance.SpriteScale;
         // Offsets by half the scaled size so the map's lower-left origin puts the preview centred
         // on screen.
         selectedmap.x= Futile.screen.halfWidth - selectedmap.PixelWidth / 2 * selectedmap.scale;
         selectedmap.y = Futile.screen.halfHeight - selectedmap.PixelHeight / 2 * selectedmap.scale;
         // The frame is sized from the scaled map plus a margin: 80 wider and 40 taller, times
         // SpriteScale.
-        background.width = (float)(selectedmap.PixelWidth * selectedmap.scale) + 80 * Main.Instance.SpriteScale; 
-        background.height = (float)(selectedmap.PixelHeight * selectedmap.scale) + 40 * Main.Instance.SpriteScale;
+        background.width = selectedmap.PixelWidth * selectedmap.scale + 80 * Main.Instance.SpriteScale; 
+        background.height = selectedmap.PixelHeight * selectedmap.scale + 40 * Main.Instance.SpriteScale;
 
         AddChild(selectedmap);
     }
