@@ -24,7 +24,7 @@ namespace UnityEngine
 		}
 
 		// With an argument: the one-parameter method taking object, else one whose parameter accepts the value.
-		internal static MethodInfo FindCoroutine(Type type, string name, bool hasArg, object value)
+		internal static MethodInfo FindWithArg(Type type, string name, bool hasArg, object value)
 		{
 			if (!hasArg) return Find(type, name);
 			MethodInfo assignable = null;
@@ -63,7 +63,7 @@ namespace UnityEngine
 		// SendMessage: a one-parameter method accepting the value if there is one, else the parameterless one.
 		internal static void Send(Component target, string name, bool hasArg, object value)
 		{
-			MethodInfo m = hasArg ? FindCoroutine(target.GetType(), name, true, value) : null;
+			MethodInfo m = hasArg ? FindWithArg(target.GetType(), name, true, value) : null;
 			Invoke(target, m ?? Find(target.GetType(), name), hasArg, value);
 		}
 

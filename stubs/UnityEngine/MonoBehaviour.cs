@@ -15,7 +15,7 @@ namespace UnityEngine
 
 		Coroutine StartByName(string methodName, bool hasArg, object value)
 		{
-			IEnumerator routine = Messages.Invoke(this, Messages.FindCoroutine(GetType(), methodName, hasArg, value), hasArg, value) as IEnumerator;
+			IEnumerator routine = Messages.Invoke(this, Messages.FindWithArg(GetType(), methodName, hasArg, value), hasArg, value) as IEnumerator;
 			if (routine == null)
 			{
 				Debug.Write("Coroutine '" + methodName + "' couldn't be started!", "", LogType.Error);
