@@ -183,11 +183,11 @@ namespace UnityEngine
 					if (co.stack.Count == 0) co.done = true;
 					continue;
 				}
-				object y = top.Current;
-				if (y is IEnumerator) { co.stack.Push((IEnumerator)y); continue; }
-				co.waitFor = y;
-				co.frame = inEndOfFrame && y is WaitForEndOfFrame ? FrameCount + 1 : FrameCount;
-				if (y is WaitForSeconds) co.resumeAt = Time.scaledTime + ((WaitForSeconds)y).seconds;
+				object yielded = top.Current;
+				if (yielded is IEnumerator) { co.stack.Push((IEnumerator)yielded); continue; }
+				co.waitFor = yielded;
+				co.frame = inEndOfFrame && yielded is WaitForEndOfFrame ? FrameCount + 1 : FrameCount;
+				if (yielded is WaitForSeconds) co.resumeAt = Time.scaledTime + ((WaitForSeconds)yielded).seconds;
 				return;
 			}
 		}
