@@ -112,15 +112,15 @@ public class FAtlasManager
 		{
 			string line = raw.Trim();
 			if (line.Length == 0 || line.StartsWith("#")) continue;
-			string[] w = line.Split((char[])null, System.StringSplitOptions.RemoveEmptyEntries);
+			string[] fields = line.Split((char[])null, System.StringSplitOptions.RemoveEmptyEntries);
 			float width, height;
-			if (w.Length < 3 || !float.TryParse(w[w.Length - 2], NumberStyles.Float, CultureInfo.InvariantCulture, out width)
-				|| !float.TryParse(w[w.Length - 1], NumberStyles.Float, CultureInfo.InvariantCulture, out height))
+			if (fields.Length < 3 || !float.TryParse(fields[fields.Length - 2], NumberStyles.Float, CultureInfo.InvariantCulture, out width)
+				|| !float.TryParse(fields[fields.Length - 1], NumberStyles.Float, CultureInfo.InvariantCulture, out height))
 			{
 				Debug.Log("Futile: bad line in " + assetName + ": " + line);
 				continue;
 			}
-			string elementName = string.Join(" ", w, 0, w.Length - 2);
+			string elementName = string.Join(" ", fields, 0, fields.Length - 2);
 			if (!sizes.ContainsKey(elementName)) sizes[elementName] = new Vector2(width, height);
 		}
 		return sizes;

@@ -102,10 +102,10 @@ public class Futile : MonoBehaviour
 			}
 			FMatrix m = node.GetFullMatrix();
 			Vector2 p = m.Transform(Vector2.zero);
-			Vector2 a = m.Transform(new Vector2(r.xMin, r.yMin)), b2 = m.Transform(new Vector2(r.xMax, r.yMin));
-			Vector2 c = m.Transform(new Vector2(r.xMin, r.yMax)), d = m.Transform(new Vector2(r.xMax, r.yMax));
-			float w = Mathf.Max(Mathf.Max(a.x, b2.x), Mathf.Max(c.x, d.x)) - Mathf.Min(Mathf.Min(a.x, b2.x), Mathf.Min(c.x, d.x));
-			float h = Mathf.Max(Mathf.Max(a.y, b2.y), Mathf.Max(c.y, d.y)) - Mathf.Min(Mathf.Min(a.y, b2.y), Mathf.Min(c.y, d.y));
+			Vector2 bottomLeft = m.Transform(new Vector2(r.xMin, r.yMin)), bottomRight = m.Transform(new Vector2(r.xMax, r.yMin));
+			Vector2 topLeft = m.Transform(new Vector2(r.xMin, r.yMax)), topRight = m.Transform(new Vector2(r.xMax, r.yMax));
+			float w = Mathf.Max(Mathf.Max(bottomLeft.x, bottomRight.x), Mathf.Max(topLeft.x, topRight.x)) - Mathf.Min(Mathf.Min(bottomLeft.x, bottomRight.x), Mathf.Min(topLeft.x, topRight.x));
+			float h = Mathf.Max(Mathf.Max(bottomLeft.y, bottomRight.y), Mathf.Max(topLeft.y, topRight.y)) - Mathf.Min(Mathf.Min(bottomLeft.y, bottomRight.y), Mathf.Min(topLeft.y, topRight.y));
 			lines.Add(node.GetType().Name + " \"" + (what ?? "").Replace("\n", "\\n") + "\" x=" + F(p.x) + " y=" + F(p.y) + " w=" + F(w) + " h=" + F(h));
 			if (node is FContainer) Describe((FContainer)node, lines);
 		}
