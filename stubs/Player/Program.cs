@@ -39,22 +39,22 @@ public static class Program
 	//-------------------------------------------------------------
 	static bool Run(string line)
 	{
-		string[] w = line.Split(' ', 2);
-		string arg = w.Length > 1 ? w[1] : string.Empty;
-		float[] n = Array.ConvertAll(arg.Split(' ', StringSplitOptions.RemoveEmptyEntries), s => float.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out float f) ? f : 0.0f);
-		switch (w[0])
+		string[] parts = line.Split(' ', 2);
+		string arg = parts.Length > 1 ? parts[1] : string.Empty;
+		float[] numbers = Array.ConvertAll(arg.Split(' ', StringSplitOptions.RemoveEmptyEntries), s => float.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out float f) ? f : 0.0f);
+		switch (parts[0])
 		{
 		case "":
 			break;
 		case "tap":
-			Touch(new Vector2(n[0], n[1]), TouchPhase.Began);
-			Touch(new Vector2(n[0], n[1]), TouchPhase.Ended);
+			Touch(new Vector2(numbers[0], numbers[1]), TouchPhase.Began);
+			Touch(new Vector2(numbers[0], numbers[1]), TouchPhase.Ended);
 			break;
 		case "drag":
-			Touch(new Vector2(n[0], n[1]), TouchPhase.Began);
+			Touch(new Vector2(numbers[0], numbers[1]), TouchPhase.Began);
 			for (int i = 1; i <= 5; i++)
-				Touch(Vector2.Lerp(new Vector2(n[0], n[1]), new Vector2(n[2], n[3]), i / 5.0f), TouchPhase.Moved);
-			Touch(new Vector2(n[2], n[3]), TouchPhase.Ended);
+				Touch(Vector2.Lerp(new Vector2(numbers[0], numbers[1]), new Vector2(numbers[2], numbers[3]), i / 5.0f), TouchPhase.Moved);
+			Touch(new Vector2(numbers[2], numbers[3]), TouchPhase.Ended);
 			break;
 		case "key":
 			Input.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), arg, true));
@@ -65,7 +65,7 @@ public static class Program
 			EngineLoop.Step();
 			break;
 		case "wait":
-			for (int i = 0; i < (n.Length > 0 ? (int)n[0] : 1) && !EngineLoop.QuitRequested; i++) EngineLoop.Step();
+			for (int i = 0; i < (numbers.Length > 0 ? (int)numbers[0] : 1) && !EngineLoop.QuitRequested; i++) EngineLoop.Step();
 			break;
 		case "screen":
 			foreach (string s in Futile.DescribeStage()) System.Console.WriteLine(s);
@@ -73,7 +73,7 @@ public static class Program
 		case "quit":
 			return false;
 		default:
-			System.Console.WriteLine("unknown command: " + w[0]);
+			System.Console.WriteLine("unknown command: " + parts[0]);
 			break;
 		}
 		return true;
