@@ -46,9 +46,9 @@ public static class Server
 		}
 	}
 
-	static string Str(JsonObject p, string key)
+	static string Str(JsonObject request, string key)
 	{
-		return p[key] == null ? string.Empty : p[key].ToString();
+		return request[key] == null ? string.Empty : request[key].ToString();
 	}
 
 	static string Date(DateTime t)
@@ -62,13 +62,13 @@ public static class Server
 			messages.Add((nextkey++, user, gameid));
 	}
 
-	static JsonObject Answer(string action, JsonObject p)
+	static JsonObject Answer(string action, JsonObject request)
 	{
 		switch (action)
 		{
 			case "login":
 			{
-				string user = Str(p, "user"), pw = Str(p, "pw");
+				string user = Str(request, "user"), pw = Str(request, "pw");
 				if (!passwords.ContainsKey(user))
 					passwords[user] = pw;
 				if (passwords[user] != pw)
@@ -77,7 +77,7 @@ public static class Server
 			}
 			case "findgamerequest":
 			{
-				string user = Str(p, "player1");
+				string user = Str(request, "player1");
 				foreach (var kv in games)
 				{
 					JsonNode game = JsonNode.Parse(kv.Value.game);
@@ -89,7 +89,7 @@ public static class Server
 						// the caller takes the open seat as the game's players entries hold a user
 						seat["id"] = user;
 						seat["userid"] = user;
-						seat["name"] = Str(p, "player1name");
+						seat["name"] = Str(request, "player1name");
 						games[kv.Key] = (game.ToJsonString(), DateTime.UtcNow);
 						AddGameMessage(user, kv.Key);
 						return new JsonObject { ["gameid"] = kv.Key, ["game"] = games[kv.Key].game };
@@ -99,17 +99,17 @@ public static class Server
 			}
 			case "updategame":
 			{
-				string gameid = Str(p, "gameid"), game = Str(p, "game");
+				string gameid = Str(request, "gameid"), game = Str(request, "game");
 				games[gameid] = (game, DateTime.UtcNow);
 				foreach (var o in JsonNode.Parse(game)["players"].AsArray())
 					if (o["userid"] != null)
 						AddGameMessage(o["userid"].ToString(), gameid);
-				AddGameMessage(Str(p, "to"), gameid);
+				AddGameMessage(Str(request, "to"), gameid);
 				return new JsonObject();
 			}
 			case "getmessages":
 			{
-				string user = Str(p, "uid");
+				string user = Str(request, "uid");
 				var list = new JsonArray();
 				foreach (var m in messages.Where(m => m.user == user))
 				{
@@ -127,14 +127,14 @@ public static class Server
 			}
 			case "erasemessages":
 			{
-				var keys = p["values"].AsArray().Select(k => k.GetValue<int>()).ToList();
+				var keys = request["values"].AsArray().Select(k => k.GetValue<int>()).ToList();
 				messages.RemoveAll(m => keys.Contains(m.key));
 				return new JsonObject();
 			}
 			case "getgames":
 			{
 				var list = new JsonArray();
-				foreach (var k in p["keys"].AsArray())
+				foreach (var k in request["keys"].AsArray())
 				{
 					string gameid = k.ToString();
 					list.Add(games.ContainsKey(gameid) ? new JsonObject { ["value"] = games[gameid].game, ["lastupdatetime"] = Date(games[gameid].time) } : null);
@@ -143,7 +143,7 @@ public static class Server
 			}
 			case "deletegame":
 			{
-				foreach (var k in p["keys"].AsArray())
+				foreach (var k in request["keys"].AsArray())
 				{
 					games.Remove(k.ToString());
 					messages.RemoveAll(m => m.gameid == k.ToString());
