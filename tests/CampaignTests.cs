@@ -2,7 +2,7 @@ using System.IO;
 using System.Linq;
 using Xunit;
 
-// The campaign and the tutorial (issue 7), played through the player.
+// The campaign and the tutorial, played through the player.
 public class CampaignTests
 {
 	//-------------------------------------------------------------

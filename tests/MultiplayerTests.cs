@@ -15,7 +15,7 @@ using Xunit;
 public class MultiplayerTests : IDisposable
 {
 	readonly Process server;
-	readonly (string, string) url;
+	readonly (string, string) serverurlenv;
 
 	//-------------------------------------------------------------
 	public MultiplayerTests()
@@ -24,12 +24,12 @@ public class MultiplayerTests : IDisposable
 		probe.Start();
 		int port = ((IPEndPoint)probe.LocalEndpoint).Port;
 		probe.Stop();
-		url = ("GAME_SERVER_URL", "http://127.0.0.1:" + port + "/");
+		serverurlenv = ("GAME_SERVER_URL", "http://127.0.0.1:" + port + "/");
 		ProcessStartInfo info = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "Server.dll"))
 		{
 			RedirectStandardOutput = true, UseShellExecute = false,
 		};
-		info.Environment[url.Item1] = url.Item2;
+		info.Environment[serverurlenv.Item1] = serverurlenv.Item2;
 		server = Process.Start(info);
 		Assert.StartsWith("Server listening", server.StandardOutput.ReadLine());
 		server.StandardOutput.BaseStream.CopyToAsync(Stream.Null);
@@ -45,7 +45,7 @@ public class MultiplayerTests : IDisposable
 	//-------------------------------------------------------------
 	GamePlayer Start(string dataDir = null)
 	{
-		return new GamePlayer(dataDir, url);
+		return new GamePlayer(dataDir, serverurlenv);
 	}
 
 	//-------------------------------------------------------------
@@ -201,7 +201,7 @@ public class MultiplayerTests : IDisposable
 			{
 				string game = "{\"gid\":\"g" + i + "\",\"gt\":4,\"map\":\"map1\",\"turns\":[],\"players\":[{\"id\":\"frank\",\"userid\":\"frank\",\"name\":\"frank\",\"team\":0},{\"id\":\"Unknown\",\"name\":\"Unknown\",\"team\":1}]}";
 				string body = JsonSerializer.Serialize(new { gameid = "g" + i, game, to = "" });
-				(await http.PostAsync(url.Item2 + "updategame", new StringContent(body))).EnsureSuccessStatusCode();
+				(await http.PostAsync(serverurlenv.Item2 + "updategame", new StringContent(body))).EnsureSuccessStatusCode();
 			}
 		using (GamePlayer p = Start())
 		{
@@ -220,8 +220,8 @@ public class MultiplayerTests : IDisposable
 		using (HttpClient http = new HttpClient())
 		{
 			string game = "{\"gid\":\"over\",\"gt\":4,\"lt\":1,\"map\":\"map1\",\"turns\":[],\"players\":[{\"id\":\"gina\",\"userid\":\"gina\",\"name\":\"gina\",\"team\":0},{\"id\":\"hank\",\"userid\":\"hank\",\"name\":\"hank\",\"team\":1}]}";
-			(await http.PostAsync(url.Item2 + "updategame", new StringContent(JsonSerializer.Serialize(new { gameid = "over", game, to = "" })))).EnsureSuccessStatusCode();
-			(await http.PostAsync(url.Item2 + "getmessages", new StringContent("{\"uid\":\"hank\"}"))).EnsureSuccessStatusCode();
+			(await http.PostAsync(serverurlenv.Item2 + "updategame", new StringContent(JsonSerializer.Serialize(new { gameid = "over", game, to = "" })))).EnsureSuccessStatusCode();
+			(await http.PostAsync(serverurlenv.Item2 + "getmessages", new StringContent("{\"uid\":\"hank\"}"))).EnsureSuccessStatusCode();
 		}
 		using (GamePlayer p = Start())
 		{
@@ -243,7 +243,7 @@ public class MultiplayerTests : IDisposable
 		using (HttpClient http = new HttpClient())
 		{
 			string game = "{\"gid\":\"fb\",\"cp\":0,\"gt\":4,\"map\":\"map1\",\"turns\":[],\"players\":[{\"id\":\"1234567890\",\"userid\":\"1234567890\",\"name\":\"Me\",\"team\":0},{\"id\":\"bob\",\"userid\":\"bob\",\"name\":\"bob\",\"team\":1}]}";
-			(await http.PostAsync(url.Item2 + "updategame", new StringContent(JsonSerializer.Serialize(new { gameid = "fb", game, to = "" })))).EnsureSuccessStatusCode();
+			(await http.PostAsync(serverurlenv.Item2 + "updategame", new StringContent(JsonSerializer.Serialize(new { gameid = "fb", game, to = "" })))).EnsureSuccessStatusCode();
 		}
 		using (GamePlayer p = Start(GamePlayer.DataWith("profile", "{\"user\":\"1234567890\",\"userid\":\"1234567890\",\"fbid\":\"\",\"pw\":\"x\"}")))
 		{

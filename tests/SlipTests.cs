@@ -8,7 +8,7 @@ using System.Net.Sockets;
 using System.Threading.Tasks;
 using Xunit;
 
-// Plain slips mended in place (issue 10), each seen through the player.
+// Plain slips mended in place, each seen through the player.
 public class SlipTests
 {
 	//-------------------------------------------------------------
