@@ -960,9 +960,9 @@ public class TileMap : FContainer
 
 					// Goes through Instance rather than this, so it searches the most recently
 					// built map.
-					List<TileSector> neighbors = Instance.GetNeighbors(sector);
+					List<TileSector> adjacent = Instance.GetNeighbors(sector);
 
-					foreach (TileSector n in neighbors)
+					foreach (TileSector n in adjacent)
 					{
 						myopenlist.Add(new Pair<TileSector, int>(n, (distance + 1)));
 					}
